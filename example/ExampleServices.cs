@@ -1,0 +1,23 @@
+using Jalronor.Sdk.Application.Dispatching;
+using Jalronor.Sdk.Desktop.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
+
+namespace Jalronor.Sdk.Desktop.Ui.Example;
+
+/// <summary>
+/// The services of the example product, as a product built on the library registers them; the
+/// tests compose the library the same way.
+/// </summary>
+public static class ExampleServices
+{
+    public const string Product = "Example";
+
+    public static IServiceCollection AddExample(this IServiceCollection services, IConfiguration configuration)
+    {
+        services.AddLocalization();
+        services.TryAddSingleton(TimeProvider.System);
+        services.TryAddScoped<IDispatcher, Dispatcher>();
+        services.AddDesktopDataFolder(Product, configuration);
+        return services;
+    }
+}
