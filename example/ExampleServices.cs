@@ -18,6 +18,21 @@ public static class ExampleServices
         services.TryAddSingleton(TimeProvider.System);
         services.TryAddScoped<IDispatcher, Dispatcher>();
         services.AddDesktopDataFolder(Product, configuration);
+
+        // issue 2
+
+        // issue 3
+
+        // issue 4
+
+        // issue 5
+
+        // issue 6
+
+        // issue 7
+
+        // issue 8
+
         return services;
     }
 }
