@@ -17,7 +17,17 @@ public sealed class ProjectHandlers(ProjectsStore store, TimeProvider clock) :
     public async Task<ProjectListLines> HandleAsync(GetProjectList query, CancellationToken cancellationToken)
     {
         ProjectsStore.Kept kept = await store.ReadAsync(cancellationToken);
-        return ProjectListLines.Of(kept.Projects, kept.Folders, kept.Collapsed);
+        if (string.IsNullOrWhiteSpace(query.Search))
+        {
+            return ProjectListLines.Of(kept.Projects, kept.Folders, kept.Collapsed);
+        }
+
+        List<ProjectEntry> found = kept.Projects
+            .Where(project => project.Name.Contains(query.Search.Trim(), StringComparison.CurrentCultureIgnoreCase))
+            .ToList();
+        return ProjectListLines.Of(found,
+            kept.Folders.Where(folder => found.Any(project => Same(project.Folder, folder))).ToList(),
+            kept.Collapsed);
     }
 
     public Task<ProjectEntry> HandleAsync(AddProject command, CancellationToken cancellationToken)

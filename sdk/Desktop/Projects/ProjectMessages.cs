@@ -3,8 +3,11 @@ using Jalronor.Sdk.Application.Queries;
 
 namespace Jalronor.Sdk.Desktop.Projects;
 
-/// <summary>The lines of the project list, from the projects store, the folders collapsed as kept.</summary>
-public sealed record GetProjectList : IQuery<ProjectListLines>;
+/// <summary>
+/// The lines of the project list, from the projects store, the folders collapsed as kept; with a
+/// <paramref name="Search"/>, only the projects whose name holds it, and the folders that hold them.
+/// </summary>
+public sealed record GetProjectList(string? Search = null) : IQuery<ProjectListLines>;
 
 /// <summary>Adds a project named <paramref name="Name"/> at the end of the projects in no folder.</summary>
 public sealed record AddProject(string Name) : ICommand<ProjectEntry>;
