@@ -46,10 +46,10 @@ namespace Jalronor.Sdk.Desktop.Ui.Components.Errors
         private string _after = string.Empty;
         private string? _log;
         /// <summary>
-        /// Starts from the key for this device, so the reveal link has a label even before the host
+        /// Starts from the neutral key, so the reveal link has a label even before the host
         /// answers or when it fails.
         /// </summary>
-        private string _revealKey = DesktopFileSaving.RevealKeyOf(FileManager.ThisDevice);
+        private string _revealKey = DesktopFileSaving.RevealKeyOf(FileManager.Other);
 
         private bool _restarts;
         private bool _restarting;
@@ -108,7 +108,7 @@ namespace Jalronor.Sdk.Desktop.Ui.Components.Errors
 
             Task<DesktopLogFile?> log = AskAsync<DesktopLogFile?>(new GetDesktopLogFile(), null, gone);
 
-            Task<FileManager> manager = AskAsync(new GetFileManager(), FileManager.ThisDevice, gone);
+            Task<FileManager> manager = AskAsync(new GetFileManager(), FileManager.Other, gone);
 
             this._restarts = await restarting;
 

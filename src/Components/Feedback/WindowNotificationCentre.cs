@@ -9,7 +9,7 @@ using Microsoft.Extensions.Logging;
 public sealed class WindowNotificationCentre : NotificationCentre
 {
     /// <summary>How long a success notification shows.</summary>
-    public static readonly TimeSpan SuccessLifetime = NotificationCentre.SuccessLifetime;
+    public static new readonly TimeSpan SuccessLifetime = NotificationCentre.SuccessLifetime;
 
     /// <summary>
     /// For hosts without logging: the base centre receives a null logger, which the other

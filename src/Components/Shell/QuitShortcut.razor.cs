@@ -41,6 +41,25 @@ public sealed class QuitShortcut : ComponentBase, IAsyncDisposable
         await Dispatcher.SendAsync(new RequestDesktopClose());
     }
 
+    protected override async Task OnAfterRenderAsync(bool firstRender)
+    {
+        if (!firstRender)
+            return;
+
+        var module = await Scripts.InvokeAsync<IJSObjectReference>("import", Script);
+        // Disposed while the module was loading: it is let go at once and never listens.
+        if (_disposed)
+        {
+            await module.LetGoAsync(null);
+            return;
+        }
+
+        _module = module;
+        _self = DotNetObjectReference.Create(this);
+        _listening = _module.InvokeAsync<int>("listen", _self).AsTask();
+        await _listening;
+    }
+
     public async ValueTask DisposeAsync()
     {
         // Set first so work still in flight can see the component is going away.

@@ -217,7 +217,7 @@ internal sealed partial class LastWelcomeKeeping
     /// <summary>
     /// Reads the language and the screen the kept text is shown for; null out of the page.
     /// </summary>
-    public required Func<Task<string[]>> Read { get; init; }
+    public required Func<Task<string[]?>> Read { get; init; }
 
     /// <summary>
     /// Knows whether the settings are open; while they are, nothing is kept.
