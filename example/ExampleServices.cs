@@ -24,6 +24,7 @@ public static class ExampleServices
         // issue 3
 
         // issue 4
+        services.AddDesktopProjects();
 
         // issue 5
 
