@@ -71,8 +71,8 @@ public sealed class ProjectFolderDialog : ComponentBase
     private Task<string?> Validate(string written, CancellationToken cancellation)
     {
         // A name the parser refuses reports that reason instead of "taken". The lookup uses the
-        // text as written, untrimmed.
-        var taken = Refused(written) is null && _taken.Contains(written);
+        // name as the parser normalizes it, the form the folders are kept in.
+        var taken = ProjectFolderName.TryParse(written, out var folder, out _) && _taken.Contains(folder.Value);
 
         // The taken flag feeds the field attributes, which are read at render time. Marking it
         // through InvokeAsync keeps the state change on the renderer's context instead of inside
