@@ -1,7 +1,6 @@
 using Jalronor.Sdk.Desktop.Ui.Components.About;
 using Jalronor.Sdk.Ui.Components.Overlays;
 using Jalronor.Sdk.Ui.Primitives.Actions;
-using Jalronor.Sdk.Ui.Primitives.Navigation;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.Extensions.Localization;
