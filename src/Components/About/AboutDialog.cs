@@ -58,7 +58,7 @@ public sealed partial class AboutDialog
     /// A given version wins over the build's own once trimmed, so " 2.1 " shows as "2.1". A blank
     /// one falls back to the build's version, then to the constant.
     /// </summary>
-    string VersionRunning => string.IsNullOrWhiteSpace(Version) ? Running.Version ?? OfAMachineOfDevelopment : Version.Trim();
+    string VersionRunning => string.IsNullOrWhiteSpace(Version) ? (string.IsNullOrEmpty(Running.Version) ? OfAMachineOfDevelopment : Running.Version) : Version.Trim();
 
     /// <summary>
     /// Resolved once at initialization, so a build cascaded later is not picked up.

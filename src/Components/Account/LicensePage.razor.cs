@@ -75,7 +75,7 @@ public sealed class LicensePage : ComponentBase
 
     /// <summary>The hint shown in the demo host, where no action is available; null elsewhere.</summary>
     private string? UnavailableInTheDemo =>
-        Host == DesktopHostKind.SimpleDemoUx ? Text["LicensePage_UnavailableInTheDemo"].Value : null;
+        Host == DesktopHostKind.Demo ? Text["LicensePage_UnavailableInTheDemo"].Value : null;
 
     /// <summary>
     /// Used only in the deactivation text; empty when neither the gate, the application nor the

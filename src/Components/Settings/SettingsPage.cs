@@ -17,8 +17,8 @@ public sealed class SettingsPage
     /// Words the search should match this page by beyond its name and the page's own text.
     public IReadOnlyList<string> Keywords { get; init; } = [];
 
-    /// The page body. Receives whether the section search shows every field (the query names this
-    /// section) or only the matching ones.
+    /// The page body. Receives whether the window is busy saving, while which the page's inputs
+    /// stay disabled; the search reaches the page through the cascaded SearchMark.
     public required RenderFragment<bool> Content { get; init; }
 
     /// <summary>
