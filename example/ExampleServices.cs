@@ -27,6 +27,14 @@ public static class ExampleServices
         services.AddDesktopProjects();
 
         // issue 5
+        services.AddDesktopSettings();
+        services.AddDesktopUpdates();
+        services.TryAddScoped<Components.Settings.SettingsOpening>();
+        DependencyInjection.ServiceCollectionExtensions.AddDesktopFileSaving(services);
+        DependencyInjection.ServiceCollectionExtensions.AddDesktopDialogSizes(services);
+        DependencyInjection.ServiceCollectionExtensions.AddDesktopVersionRunning(services);
+        DependencyInjection.ServiceCollectionExtensions.AddDesktopHistoryTimes(services);
+        Stubs.StubServiceCollectionExtensions.AddStubSettingsShell(services);
 
         // issue 6
 
