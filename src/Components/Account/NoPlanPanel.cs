@@ -1,4 +1,3 @@
-using Jalronor.Sdk.Localization;
 using Jalronor.Sdk.Ui.Primitives.Actions;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

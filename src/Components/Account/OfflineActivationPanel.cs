@@ -1,5 +1,4 @@
 using Jalronor.Sdk.ApiClient.ProductAccess;
-using Jalronor.Sdk.Localization;
 using Jalronor.Sdk.Ui;
 using Jalronor.Sdk.Ui.Components.Forms;
 using Jalronor.Sdk.Ui.Primitives.Actions;
