@@ -1,5 +1,6 @@
 using Jalronor.Sdk.Application.Dispatching;
 using Jalronor.Sdk.Desktop.DependencyInjection;
+using Jalronor.Sdk.Stubs;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 
 namespace Jalronor.Sdk.Desktop.Ui.Example;
@@ -22,6 +23,7 @@ public static class ExampleServices
         // issue 2
 
         // issue 3
+        services.AddRefusingProductAccess(Product, configuration);
 
         // issue 4
 

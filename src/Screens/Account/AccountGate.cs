@@ -108,7 +108,7 @@ public sealed class AccountGate : ComponentBase
     [CascadingParameter] private LastWelcomeKeeping? Keeping { get; set; }
 
     /// <summary>The window chrome the stylesheet keys the gate's header on.</summary>
-    private string WindowChrome => DesktopWindows.ChromeOf(DesktopWindows.Of(CascadedWindow));
+    private string? WindowChrome => DesktopWindows.ChromeOf(DesktopWindows.Of(CascadedWindow));
 
     private ProductStanding Standing => Reading?.Standing ?? ProductStanding.Checking;
 
@@ -423,7 +423,7 @@ public sealed class AccountGate : ComponentBase
     {
         builder.OpenComponent<ObservedRegion<ProductAccessReading>>(0);
         builder.AddComponentParameter(1, "State", _shown);
-        builder.AddComponentParameter(2, "ShownFor", TimeSpan.Zero);
+        builder.AddComponentParameter(2, "Delay", TimeSpan.Zero);
         // The gate re-renders whenever the observed reading changes; the reading passed in is
         // ignored because BuildGate reads the gate's own state.
         builder.AddComponentParameter(3, "ChildContent", (RenderFragment<ProductAccessReading>)(_ => BuildGate));
@@ -457,7 +457,7 @@ public sealed class AccountGate : ComponentBase
             builder.CloseComponent();
             builder.OpenComponent<ObservedRegion<bool>>(16);
             builder.AddComponentParameter(17, "State", _loaderShown);
-            builder.AddComponentParameter(18, "ShownFor", TimeSpan.Zero);
+            builder.AddComponentParameter(18, "Delay", TimeSpan.Zero);
             builder.AddComponentParameter(19, "ChildContent", (RenderFragment<bool>)(shown => loader =>
             {
                 if (shown)
