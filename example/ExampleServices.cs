@@ -1,5 +1,7 @@
 using Jalronor.Sdk.Application.Dispatching;
 using Jalronor.Sdk.Desktop.DependencyInjection;
+using Jalronor.Sdk.Stubs;
+using Jalronor.Sdk.Ui;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 
 namespace Jalronor.Sdk.Desktop.Ui.Example;
@@ -20,6 +22,13 @@ public static class ExampleServices
         services.AddDesktopDataFolder(Product, configuration);
 
         // issue 2
+        services.TryAdd(ServiceDescriptor.Singleton(typeof(DesktopHostKind), DesktopHostKind.Browser));
+        services.AddHttpContextAccessor();
+        // The keys are the browser's: a Mac is told by the User-Agent of the page's own request.
+        services.TryAddScoped(provider => new Keyboard(
+            provider.GetService<IHttpContextAccessor>()?.HttpContext?.Request.Headers.UserAgent.ToString().Contains("Mac", StringComparison.Ordinal)));
+        services.TryAddScoped<Clipboard>();
+        services.AddStubShell();
 
         // issue 3
 
