@@ -1,0 +1,40 @@
+using Jalronor.Sdk.Desktop.Ui.Example;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Jalronor.Sdk.Desktop.Ui.Tests;
+
+/// <summary>
+/// A bUnit context with the services the example composes, its data folder in a fresh temporary
+/// folder, and the page's scripts answering nothing.
+/// </summary>
+public class ExampleContext : BunitContext
+{
+    public ExampleContext(IReadOnlyDictionary<string, string?>? settings = null)
+    {
+        DataFolder = Directory.CreateTempSubdirectory("jalronor-tests-").FullName;
+        Configuration = new ConfigurationBuilder()
+            .AddInMemoryCollection(new Dictionary<string, string?> { ["Desktop:DataFolder"] = DataFolder })
+            .AddInMemoryCollection(settings ?? new Dictionary<string, string?>())
+            .Build();
+        Services.AddSingleton<IConfiguration>(Configuration);
+        Services.AddExample(Configuration);
+        JSInterop.Mode = JSRuntimeMode.Loose;
+        // As the example renders: interactive, on the server.
+        Renderer.SetRendererInfo(new RendererInfo("Server", isInteractive: true));
+    }
+
+    public string DataFolder { get; }
+
+    public IConfiguration Configuration { get; }
+
+    protected override void Dispose(bool disposing)
+    {
+        base.Dispose(disposing);
+        if (disposing && Directory.Exists(DataFolder))
+        {
+            Directory.Delete(DataFolder, recursive: true);
+        }
+    }
+}
