@@ -11,7 +11,7 @@ namespace Jalronor.Sdk.Desktop.Ui.Tests;
 /// </summary>
 public class ExampleContext : BunitContext
 {
-    public ExampleContext(IReadOnlyDictionary<string, string?>? settings = null)
+    public ExampleContext(IReadOnlyDictionary<string, string?>? settings = null, Action<IServiceCollection>? services = null)
     {
         DataFolder = Directory.CreateTempSubdirectory("jalronor-tests-").FullName;
         Configuration = new ConfigurationBuilder()
@@ -20,6 +20,7 @@ public class ExampleContext : BunitContext
             .Build();
         Services.AddSingleton<IConfiguration>(Configuration);
         Services.AddExample(Configuration);
+        services?.Invoke(Services);
         JSInterop.Mode = JSRuntimeMode.Loose;
         // As the example renders: interactive, on the server.
         Renderer.SetRendererInfo(new RendererInfo("Server", isInteractive: true));
