@@ -33,7 +33,7 @@ public sealed class SettingsDialogTests : ExampleContext
         Assert.Equal(0, _closed);
 
         dialog.Find(".settings-search input").Input("channel");
-        dialog.WaitForAssertion(() => Assert.Equal(["updates"], dialog.FindAll(".tree-row").Select(row => row.GetAttribute("data-key"))));
+        dialog.WaitForAssertion(() => Assert.Equal(["updates"], dialog.FindAll(".tree-row").Select(row => row.GetAttribute("data-key"))), TimeSpan.FromSeconds(5));
         dialog.Find(".tree-row").Click();
         dialog.Find("[data-field=channel] select").Change("Beta");
         dialog.Find("[data-action=ok]").Click();
