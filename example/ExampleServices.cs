@@ -45,6 +45,10 @@ public static class ExampleServices
         DependencyInjection.ServiceCollectionExtensions.AddDesktopVersionRunning(services);
         DependencyInjection.ServiceCollectionExtensions.AddDesktopHistoryTimes(services);
         Stubs.StubServiceCollectionExtensions.AddStubSettingsShell(services);
+        DependencyInjection.ServiceCollectionExtensions.AddHelpTopics(services,
+            topics => topics.Add("settings", new Uri("https://docs.example.org/settings")));
+        DependencyInjection.ServiceCollectionExtensions.AddDocumentation<ExampleDocumentation>(services,
+            documentation => documentation.Topic("example.settings", topic => topic.Help = ["settings"]));
 
         // issue 6
 
