@@ -49,9 +49,16 @@ public static partial class ServiceCollectionExtensions
             {
                 chosen = null;
             }
-            if (chosen is not null)
+            try
             {
-                CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.GetCultureInfo(chosen);
+                if (chosen is not null)
+                {
+                    CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.GetCultureInfo(chosen);
+                }
+            }
+            catch (CultureNotFoundException)
+            {
+                // A language this system doesn't know leaves the system's in force.
             }
         }
         return services;

@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Threading.Channels;
 using Jalronor.Sdk.Application.Handlers;
@@ -32,12 +31,8 @@ public sealed class GetCultureChoiceHandler(DesktopSettingsFile file) : IQueryHa
 
 public sealed class ChooseCultureHandler(DesktopSettingsFile file) : ICommandHandler<ChooseCulture>
 {
-    public Task HandleAsync(ChooseCulture command, CancellationToken cancellationToken)
-    {
-        // Only a culture .NET knows is kept: a wrong name would fail the next start.
-        string? culture = command.Culture is null ? null : CultureInfo.GetCultureInfo(command.Culture).Name;
-        return file.ChangeAsync(kept => kept with { Settings = kept.Settings with { Culture = culture } }, cancellationToken);
-    }
+    public Task HandleAsync(ChooseCulture command, CancellationToken cancellationToken) =>
+        file.ChangeAsync(kept => kept with { Settings = kept.Settings with { Culture = command.Culture } }, cancellationToken);
 }
 
 public sealed class WatchSetAsideSettingsHandler(DesktopSettingsSetAside setAside)
