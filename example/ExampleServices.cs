@@ -32,6 +32,13 @@ public static class ExampleServices
 
         // issue 3
         services.AddRefusingProductAccess(Product, configuration);
+        // The setting Desktop:Host=Desktop runs the pages as the desktop program's: the sign-in then
+        // offers the offline activation, which a browser tab has no machine for.
+        if (configuration.GetValue<DesktopHostKind?>("Desktop:Host") is { } host)
+        {
+            services.Replace(ServiceDescriptor.Singleton(typeof(DesktopHostKind), host));
+            services.AddKeptWelcome();
+        }
 
         // issue 4
 
