@@ -8,14 +8,18 @@ namespace Jalronor.Sdk.Stubs.Welcome;
 
 public sealed class KeptWelcome(DesktopDataFolder folder) : ICommandHandler<KeepLastWelcome>, ICommandHandler<ForgetLastWelcome>
 {
-    private const string File = "last-welcome.json";
+    private const string Name = "last-welcome.json";
 
     public Task HandleAsync(KeepLastWelcome command, CancellationToken cancellationToken) =>
-        folder.WriteAsync(File, command, cancellationToken);
+        folder.WriteAsync(Name, command, cancellationToken);
 
     public Task HandleAsync(ForgetLastWelcome command, CancellationToken cancellationToken)
     {
-        folder.Delete(File);
+        if (File.Exists(folder.FileOf(Name)))
+        {
+            folder.Delete(Name);
+        }
+
         return Task.CompletedTask;
     }
 }
