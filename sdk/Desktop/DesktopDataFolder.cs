@@ -51,5 +51,11 @@ public sealed class DesktopDataFolder(string path)
     }
 
     /// <summary>Deletes the file <paramref name="name"/>, where there is one.</summary>
-    public void Delete(string name) => File.Delete(FileOf(name));
+    public void Delete(string name)
+    {
+        if (File.Exists(FileOf(name)))
+        {
+            File.Delete(FileOf(name));
+        }
+    }
 }
