@@ -37,7 +37,7 @@ public static class ExampleServices
         if (configuration.GetValue<DesktopHostKind?>("Desktop:Host") is { } host)
         {
             services.Replace(ServiceDescriptor.Singleton(typeof(DesktopHostKind), host));
-            services.AddKeptWelcome();
+            services.AddDesktopWelcome();
         }
 
         // issue 4

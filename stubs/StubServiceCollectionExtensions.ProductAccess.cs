@@ -1,10 +1,8 @@
 using Jalronor.Sdk.ApiClient.ProductAccess;
 using Jalronor.Sdk.Application.Handlers;
 using Jalronor.Sdk.Desktop.Links;
-using Jalronor.Sdk.Desktop.Welcome;
 using Jalronor.Sdk.Stubs.Browser;
 using Jalronor.Sdk.Stubs.ProductAccess;
-using Jalronor.Sdk.Stubs.Welcome;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
@@ -18,14 +16,6 @@ public static partial class StubServiceCollectionExtensions
     {
         services.TryAddSingleton<RecordingBrowser>();
         services.TryAddSingleton<IExternalLinks>(p => p.GetRequiredService<RecordingBrowser>());
-        return services;
-    }
-
-    /// <summary>Registers the native shell's memory of the welcome, which a desktop host keeps.</summary>
-    public static IServiceCollection AddKeptWelcome(this IServiceCollection services)
-    {
-        services.TryAddTransient<ICommandHandler<KeepLastWelcome>, KeptWelcome>();
-        services.TryAddTransient<ICommandHandler<ForgetLastWelcome>, KeptWelcome>();
         return services;
     }
 

@@ -1,10 +1,11 @@
-// Stand-in for the native shell's memory of the welcome, which its splash shows at the next start:
-// the language and title are kept in the data folder's last-welcome.json, and forgetting deletes it.
 using Jalronor.Sdk.Application.Handlers;
-using Jalronor.Sdk.Desktop;
-using Jalronor.Sdk.Desktop.Welcome;
 
-namespace Jalronor.Sdk.Stubs.Welcome;
+namespace Jalronor.Sdk.Desktop.Welcome;
+
+/// <summary>
+/// Keeps the welcome's language and title in the data folder's last-welcome.json, which the next
+/// start's splash shows; forgetting deletes it.
+/// </summary>
 
 public sealed class KeptWelcome(DesktopDataFolder folder) : ICommandHandler<KeepLastWelcome>, ICommandHandler<ForgetLastWelcome>
 {
