@@ -1,0 +1,40 @@
+using Jalronor.Sdk.Desktop.Ui.Screens.Welcome;
+using Jalronor.Sdk.Desktop.Ui.Tests.Projects;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
+
+namespace Jalronor.Sdk.Desktop.Ui.Tests.Welcome;
+
+public sealed class WelcomeFrameTests : ProjectsContext
+{
+    [Fact]
+    public void Searches_takes_the_New_shortcut_and_shows_the_loading_after_its_delay()
+    {
+        List<string> searched = [];
+        int created = 0;
+        IRenderedComponent<WelcomeFrame> frame = Render<WelcomeFrame>(ps => ps
+            .Add(p => p.Product, "Example")
+            .Add(p => p.Logo, "logo.svg")
+            .Add(p => p.SearchLabel, "Search projects")
+            .Add(p => p.SearchChanged, searched.Add)
+            .Add(p => p.OnNew, () => created++)
+            .Add(p => p.Loading, true)
+            .Add(p => p.LoadingText, "Reading"));
+
+        frame.Find("input[type=search]").Input("alp");
+        Assert.Equal("alp", Assert.Single(searched));
+
+        frame.Find(".welcome").KeyDown(new KeyboardEventArgs { Key = "n", CtrlKey = true });
+        frame.Find(".welcome-overlays").KeyDown(new KeyboardEventArgs { Key = "n", CtrlKey = true });
+        Assert.Equal(1, created);
+
+        Assert.Empty(frame.FindAll(".welcome-loading"));
+        frame.WaitForAssertion(() => Assert.Equal("Reading", frame.Find(".welcome-loading [role=status]").TextContent));
+
+        frame.Render(ps => ps
+            .Add(p => p.Loading, false)
+            .Add(p => p.Body, (RenderFragment)(b => b.AddMarkupContent(0, "<p class=\"loaded\">Loaded</p>"))));
+        frame.WaitForAssertion(() => Assert.Single(frame.FindAll("p.loaded")));
+        Assert.Empty(frame.FindAll(".welcome-loading"));
+    }
+}
