@@ -11,7 +11,8 @@ namespace Jalronor.Sdk.Desktop.Ui.Tests;
 /// </summary>
 public class ExampleContext : BunitContext
 {
-    public ExampleContext(IReadOnlyDictionary<string, string?>? settings = null)
+    /// <param name="services">Services registered before the example's, which then keeps them (a clock, say).</param>
+    public ExampleContext(IReadOnlyDictionary<string, string?>? settings = null, Action<IServiceCollection>? services = null)
     {
         DataFolder = Directory.CreateTempSubdirectory("jalronor-tests-").FullName;
         Configuration = new ConfigurationBuilder()
@@ -19,6 +20,7 @@ public class ExampleContext : BunitContext
             .AddInMemoryCollection(settings ?? new Dictionary<string, string?>())
             .Build();
         Services.AddSingleton<IConfiguration>(Configuration);
+        services?.Invoke(Services);
         Services.AddExample(Configuration);
         JSInterop.Mode = JSRuntimeMode.Loose;
         // As the example renders: interactive, on the server.
