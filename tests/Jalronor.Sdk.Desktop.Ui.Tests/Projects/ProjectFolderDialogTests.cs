@@ -20,8 +20,11 @@ public sealed class ProjectFolderDialogTests : ProjectsContext
         Assert.Equal("New folder", dialog.Find(".dialog-title").TextContent);
 
         dialog.Find("input").Input("  Later on");
-        dialog.WaitForAssertion(() => Assert.Equal("FolderNotEmpty", dialog.Find("input").GetAttribute("data-refusal")));
-        Assert.Contains("already exists", dialog.Find(".text-field-error").TextContent);
+        dialog.WaitForAssertion(() =>
+        {
+            Assert.Equal("FolderNotEmpty", dialog.Find("input").GetAttribute("data-refusal"));
+            Assert.Contains("already exists", dialog.Find(".text-field-error").TextContent);
+        });
 
         dialog.Find("input").Input("a/b");
         dialog.WaitForAssertion(() => Assert.Contains("slash", dialog.Find(".text-field-error").TextContent));

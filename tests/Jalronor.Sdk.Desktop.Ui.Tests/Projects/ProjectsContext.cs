@@ -1,26 +1,16 @@
 using Jalronor.Sdk.Application.Dispatching;
 using Jalronor.Sdk.Desktop.Projects;
-using Jalronor.Sdk.Desktop.Ui.Example;
-using Jalronor.Sdk.Ui;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.DependencyInjection.Extensions;
 
 namespace Jalronor.Sdk.Desktop.Ui.Tests.Projects;
 
-/// <summary>The library as the example composes it, its data folder a fresh one of the test's own.</summary>
-public abstract class ProjectsContext : BunitContext
+/// <summary>The example's composition, with the projects the tests of the project list start from.</summary>
+public abstract class ProjectsContext : ExampleContext
 {
-    private readonly string _folder = Path.Combine(Path.GetTempPath(), "jalronor-tests-" + Guid.NewGuid().ToString("N"));
-
     protected ProjectsContext()
     {
-        JSInterop.Mode = JSRuntimeMode.Loose;
-        IConfiguration configuration = new ConfigurationBuilder()
-            .AddInMemoryCollection(new Dictionary<string, string?> { ["Desktop:DataFolder"] = _folder })
-            .Build();
-        Services.AddExample(configuration);
-        Services.TryAddSingleton(new Keyboard(isMac: false));
+        // The machine the tests share may be slow: the waits for a pause in typing or a load are given room.
+        DefaultWaitTimeout = TimeSpan.FromSeconds(5);
     }
 
     protected IDispatcher Dispatcher => Services.GetRequiredService<IDispatcher>();
@@ -38,14 +28,5 @@ public abstract class ProjectsContext : BunitContext
         Assert.Null(await Dispatcher.SendAsync(new CreateProjectFolder("work", [ids[0]])));
         await Dispatcher.SendAsync(new FavorProjects([ids[1]], true));
         return ids;
-    }
-
-    protected override void Dispose(bool disposing)
-    {
-        base.Dispose(disposing);
-        if (Directory.Exists(_folder))
-        {
-            Directory.Delete(_folder, recursive: true);
-        }
     }
 }

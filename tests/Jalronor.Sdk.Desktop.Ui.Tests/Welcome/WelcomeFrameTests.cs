@@ -1,14 +1,21 @@
 using Jalronor.Sdk.Desktop.Ui.Screens.Welcome;
-using Jalronor.Sdk.Desktop.Ui.Tests.Projects;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Time.Testing;
 
 namespace Jalronor.Sdk.Desktop.Ui.Tests.Welcome;
 
-public sealed class WelcomeFrameTests : ProjectsContext
+public sealed class WelcomeFrameTests : ExampleContext
 {
+    private static readonly FakeTimeProvider Clock = new();
+
+    public WelcomeFrameTests() : base(services: services => services.AddSingleton<TimeProvider>(Clock))
+    {
+    }
+
     [Fact]
-    public void Searches_takes_the_New_shortcut_and_shows_the_loading_after_its_delay()
+    public void Searches_takes_the_New_shortcut_and_shows_the_loading_after_its_delay_for_its_minimum()
     {
         List<string> searched = [];
         int created = 0;
@@ -28,12 +35,16 @@ public sealed class WelcomeFrameTests : ProjectsContext
         frame.Find(".welcome-overlays").KeyDown(new KeyboardEventArgs { Key = "n", CtrlKey = true });
         Assert.Equal(1, created);
 
+        Clock.Advance(WelcomeFrame.LoaderDelay - TimeSpan.FromMilliseconds(1));
         Assert.Empty(frame.FindAll(".welcome-loading"));
+        Clock.Advance(TimeSpan.FromMilliseconds(1));
         frame.WaitForAssertion(() => Assert.Equal("Reading", frame.Find(".welcome-loading [role=status]").TextContent));
 
         frame.Render(ps => ps
             .Add(p => p.Loading, false)
             .Add(p => p.Body, (RenderFragment)(b => b.AddMarkupContent(0, "<p class=\"loaded\">Loaded</p>"))));
+        Assert.Single(frame.FindAll(".welcome-loading"));
+        Clock.Advance(WelcomeFrame.LoaderMinimum);
         frame.WaitForAssertion(() => Assert.Single(frame.FindAll("p.loaded")));
         Assert.Empty(frame.FindAll(".welcome-loading"));
     }
