@@ -41,6 +41,7 @@ public static class ExampleServices
         }
 
         // issue 4
+        services.AddDesktopProjects();
 
         // issue 5
 
