@@ -11,6 +11,7 @@ namespace Jalronor.Sdk.Desktop.Ui.Tests;
 /// </summary>
 public class ExampleContext : BunitContext
 {
+    /// <param name="services">Services registered before the example's, which then keeps them (a clock, say).</param>
     public ExampleContext(IReadOnlyDictionary<string, string?>? settings = null, Action<IServiceCollection>? services = null)
     {
         DataFolder = Directory.CreateTempSubdirectory("jalronor-tests-").FullName;
@@ -19,8 +20,8 @@ public class ExampleContext : BunitContext
             .AddInMemoryCollection(settings ?? new Dictionary<string, string?>())
             .Build();
         Services.AddSingleton<IConfiguration>(Configuration);
-        Services.AddExample(Configuration);
         services?.Invoke(Services);
+        Services.AddExample(Configuration);
         JSInterop.Mode = JSRuntimeMode.Loose;
         // As the example renders: interactive, on the server.
         Renderer.SetRendererInfo(new RendererInfo("Server", isInteractive: true));
