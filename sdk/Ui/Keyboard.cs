@@ -29,6 +29,9 @@ public sealed class Keyboard
     /// <summary>Cmd/Ctrl+Q.</summary>
     public bool Quits(KeyboardEventArgs key) => Commands(key, "q", shift: false);
 
+    /// <summary>Cmd/Ctrl+, (comma).</summary>
+    public bool OpensSettings(KeyboardEventArgs key) => Commands(key, ",", shift: false);
+
     /// <summary>Cmd/Ctrl+Shift+PageUp moves a tab back (−1), PageDown on (+1); 0 for any other key.</summary>
     public int TabMoveStep(KeyboardEventArgs key)
         => !HoldsCommand(key) || !key.ShiftKey || key.AltKey ? 0
