@@ -19,4 +19,16 @@ public sealed class SettingsMenuTests : ExampleContext
         menu.Find("[data-key=about]").Click();
         Assert.Contains("Example", menu.Find(".dialog-title").TextContent);
     }
+
+    [Fact]
+    public void TheShortcutTheMenuShowsOpensTheSettings()
+    {
+        var opening = Services.GetRequiredService<SettingsOpening>();
+        var shortcut = Render<SettingsShortcut>();
+
+        shortcut.Instance.Press(new() { Key = "q", CtrlKey = true });
+        Assert.False(opening.IsOpen);
+        shortcut.Instance.Press(new() { Key = ",", CtrlKey = true });
+        Assert.True(opening.IsOpen);
+    }
 }
