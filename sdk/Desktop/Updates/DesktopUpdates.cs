@@ -78,7 +78,13 @@ public sealed class DesktopUpdates(IDesktopUpdateFeed feed, DesktopSettingsFile 
             Change(o => o with { Update = update, Downloading = false, Restarting = true, Failed = false, Progress = 100 });
             await feed.RestartOntoAsync(update, cancellationToken);
         }
-        catch (Exception exception) when (exception is not OperationCanceledException)
+        catch (OperationCanceledException)
+        {
+            // A stopped download leaves the offer to be taken again.
+            Change(o => o with { Update = update, Downloading = false, Restarting = false });
+            throw;
+        }
+        catch (Exception)
         {
             Change(o => o with { Update = update, Downloading = false, Restarting = false, Failed = true });
         }
