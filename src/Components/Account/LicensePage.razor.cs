@@ -209,12 +209,12 @@ public sealed class LicensePage : ComponentBase
                     // the gate or application reacts to the new reading.
                     await OnWayIn.InvokeAsync();
 
-                    // Reported as signedOut only when the standing moves to Active from anything
+                    // Reported as signedOut only when the standing moves to Granted from anything
                     // else, including no earlier reading.
                     await ChangedAsync(
                         reading,
-                        signedOut: reading.Standing == ProductStanding.Active
-                            && before != ProductStanding.Active);
+                        signedOut: reading.Standing == ProductStanding.Granted
+                            && before != ProductStanding.Granted);
                 });
                 break;
         }
