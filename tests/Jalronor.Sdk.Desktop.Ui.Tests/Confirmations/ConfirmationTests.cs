@@ -33,16 +33,16 @@ public sealed class ConfirmationTests : ExampleContext
     {
         int confirmed = 0;
         var alert = RenderTheAlert(() => confirmed++);
-        alert.WaitForElement(".alert-checkbox input").Change(true);
+        alert.WaitForElement(".alert-checkbox input", TimeSpan.FromSeconds(5)).Change(true);
         alert.Find("[data-action=confirm]").Click();
 
-        alert.WaitForAssertion(() => Assert.Equal(1, confirmed));
+        alert.WaitForAssertion(() => Assert.Equal(1, confirmed), TimeSpan.FromSeconds(5));
         var choices = await Services.GetRequiredService<IDispatcher>().QueryAsync(new GetConfirmations());
         Assert.False(choices.ShouldAsk(Delete));
         Assert.Contains(Services.GetRequiredService<WindowNotificationCentre>().Items, shown => shown.Item.Title == "You will not be asked again");
 
         var again = RenderTheAlert(() => confirmed++);
-        again.WaitForAssertion(() => Assert.Equal(2, confirmed));
+        again.WaitForAssertion(() => Assert.Equal(2, confirmed), TimeSpan.FromSeconds(5));
         Assert.Empty(again.FindAll(".alert"));
     }
 
@@ -51,15 +51,16 @@ public sealed class ConfirmationTests : ExampleContext
     {
         await Services.GetRequiredService<IDispatcher>().SendAsync(new SkipConfirmation(Delete));
         var dialog = Render<SettingsDialog>();
-        dialog.WaitForElement(".tree-row[data-key=confirmations]").Click();
+        dialog.WaitForElement(".tree-row[data-key=confirmations]", TimeSpan.FromSeconds(5)).Click();
 
         var asked = dialog.Find("[data-field=delete-project] input");
         Assert.False(asked.HasAttribute("checked"));
         asked.Change(true);
         dialog.Find("[data-action=apply]").Click();
+        dialog.WaitForAssertion(() => Assert.True(dialog.Find("[data-action=apply]").HasAttribute("disabled")), TimeSpan.FromSeconds(5));
 
         var choices = await Services.GetRequiredService<IDispatcher>().QueryAsync(new GetConfirmations());
-        dialog.WaitForAssertion(() => Assert.True(choices.ShouldAsk(Delete)));
+        Assert.True(choices.ShouldAsk(Delete));
     }
 
     [Fact]

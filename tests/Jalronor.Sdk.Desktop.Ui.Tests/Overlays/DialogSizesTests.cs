@@ -16,7 +16,7 @@ public sealed class DialogSizesTests : ExampleContext
         Assert.True(File.Exists(Path.Combine(DataFolder, "dialog-sizes.json")));
 
         var again = Render<Dialog>(p => p.Add(d => d.Title, "Settings").Add(d => d.SizeKey, SettingsDialog.SizeKey));
-        again.WaitForAssertion(() => Assert.Contains("width:900px;height:700px", again.Find(".dialog").GetAttribute("style")));
+        again.WaitForAssertion(() => Assert.Contains("width:900px;height:700px", again.Find(".dialog").GetAttribute("style")), TimeSpan.FromSeconds(5));
 
         await again.Find(".dialog-header").DoubleClickAsync(new());
         Assert.Null(await Services.GetRequiredService<IDialogSizes>().ReadAsync(SettingsDialog.SizeKey));

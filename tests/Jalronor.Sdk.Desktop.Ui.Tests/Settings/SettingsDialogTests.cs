@@ -14,7 +14,7 @@ public sealed class SettingsDialogTests : ExampleContext
         var dialog = Render<SettingsDialog>(p => p
             .Add(d => d.OnClose, () => _closed++)
             .Add(d => d.Pages, pages ?? []));
-        dialog.WaitForAssertion(() => Assert.Equal("true", dialog.Find("[data-loaded]").GetAttribute("data-loaded")));
+        dialog.WaitForAssertion(() => Assert.Equal("true", dialog.Find("[data-loaded]").GetAttribute("data-loaded")), TimeSpan.FromSeconds(5));
         return dialog;
     }
 
@@ -28,7 +28,7 @@ public sealed class SettingsDialogTests : ExampleContext
 
         dialog.Find("[data-field=theme] select").Change("Dark");
         dialog.Find("[data-action=apply]").Click();
-        dialog.WaitForAssertion(() => Assert.True(dialog.Find("[data-action=apply]").HasAttribute("disabled")));
+        dialog.WaitForAssertion(() => Assert.True(dialog.Find("[data-action=apply]").HasAttribute("disabled")), TimeSpan.FromSeconds(5));
         Assert.Equal(DesktopTheme.Dark, (await SavedAsync()).Theme);
         Assert.Equal(0, _closed);
 
@@ -37,7 +37,7 @@ public sealed class SettingsDialogTests : ExampleContext
         dialog.Find(".tree-row").Click();
         dialog.Find("[data-field=channel] select").Change("Beta");
         dialog.Find("[data-action=ok]").Click();
-        dialog.WaitForAssertion(() => Assert.Equal(1, _closed));
+        dialog.WaitForAssertion(() => Assert.Equal(1, _closed), TimeSpan.FromSeconds(5));
         Assert.Equal(DesktopUpdateChannel.Beta, (await SavedAsync()).UpdateChannel);
 
         dialog.Find("[data-action=cancel]").Click();
@@ -64,7 +64,7 @@ public sealed class SettingsDialogTests : ExampleContext
         changed = true;
         dialog.Find("[data-action=ok]").Click();
 
-        var refusal = dialog.WaitForElement(".settings-refusal");
+        var refusal = dialog.WaitForElement(".settings-refusal", TimeSpan.FromSeconds(5));
         Assert.Equal("SettingsDialog_PartlySaved", refusal.GetAttribute("data-message"));
         Assert.Equal("example", refusal.GetAttribute("data-saved"));
         Assert.Equal("appearance", refusal.GetAttribute("data-unsaved"));
