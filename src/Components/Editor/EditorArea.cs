@@ -971,8 +971,8 @@ public sealed class EditorArea<TTab> : ComponentBase, IAsyncDisposable, IHandleE
             {
                 builder.OpenComponent<Splitter>(5);
                 builder.AddComponentParameter(6, "Orientation", Workspace.Orientation == EditorSplitOrientation.SideBySide
-                    ? SplitterOrientation.Vertical : SplitterOrientation.Horizontal);
-                builder.AddComponentParameter(7, "Side", SplitterSide.Leading);
+                    ? SplitterOrientation.Horizontal : SplitterOrientation.Vertical);
+                builder.AddComponentParameter(7, "Side", SplitterSide.Start);
                 builder.AddComponentParameter(8, "Size", FirstGroupSize);
                 builder.AddComponentParameter(9, "Limits", Limits);
                 builder.AddComponentParameter(10, "Controls", GroupId(Workspace.Groups[0]));

@@ -237,7 +237,7 @@ public sealed class EditorWorkspace<TTab> where TTab : class, IEditorTab
 
     /// <summary>Split the editor with its editor groups side by side, showing the tab with the <strong>identifier</strong> on both.</summary>
     /// <param name="key">The identifier of the tab, it's the one to be shown the same way on the other side.</param>
-    public void SplitRight(string key) => Split(key, EditorSplitOrientation.Right);
+    public void SplitRight(string key) => Split(key, EditorSplitOrientation.SideBySide);
 
     /// <summary>Split the editor with its editor groups one above the other, showing the tab with the <strong>identifier</strong> on both.</summary>
     /// <param name="key">The identifier of the tab, it's the one to be shown the same way on the other side.</param>

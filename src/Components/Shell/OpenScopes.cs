@@ -1,3 +1,4 @@
+#nullable disable
 namespace Jalronor.Sdk.Desktop.Ui.Components.Shell;
 
 /// <summary>

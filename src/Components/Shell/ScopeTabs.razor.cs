@@ -1,3 +1,4 @@
+#nullable disable
 using Jalronor.Sdk.Desktop.Ui.Components.Projects;
 using Jalronor.Sdk.Ui.Components.Tabs;
 using Jalronor.Sdk.Ui.Primitives.Feedback;

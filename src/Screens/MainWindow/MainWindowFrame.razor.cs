@@ -1,3 +1,4 @@
+#nullable disable
 using System.Collections.Immutable;
 using System.Globalization;
 using System.IO;
@@ -532,9 +533,9 @@ public sealed class MainWindowFrame : ComponentBase, IAsyncDisposable, IHandleEv
 	private BarView BarOf() => new()
 	{
 		Dragged = DesktopWindows.IsDragged(Window),
-		LeavesTheRoom = Window.Chrome == DesktopWindowChrome.Inset && Window.State != DesktopWindowState.FullScreen,
+		LeavesTheRoom = Window.Chrome == DesktopWindowChrome.MacOS && Window.State != DesktopWindowState.FullScreen,
 		DrawsThePicture = DesktopWindows.DrawsThePictureOfTheButtons(Window),
-		DrawsTheButtons = Window.Chrome == DesktopWindowChrome.Custom,
+		DrawsTheButtons = Window.Chrome == DesktopWindowChrome.Windows,
 		Start = ToolbarStart,
 		End = ToolbarEnd,
 		Product = Product,
@@ -743,7 +744,7 @@ public sealed class MainWindowFrame : ComponentBase, IAsyncDisposable, IHandleEv
 			return Task.CompletedTask;
 		}
 
-		if (arranged.IsOpen(name))
+		if (arranged.IsOpen(name) && !arranged.IsHiddenByTheMaximized(name))
 		{
 			// A maximized window is restored before it is hidden, so no hidden window stays
 			// maximized.
