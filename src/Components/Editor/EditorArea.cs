@@ -1002,7 +1002,7 @@ public sealed class EditorArea<TTab> : ComponentBase, IAsyncDisposable, IHandleE
             builder.AddAttribute(24, "onkeydown", EventCallback.Factory.Create<KeyboardEventArgs>(this, MoveByTheKeys));
             builder.OpenComponent<ObservedRegion<RowView>>(26);
             builder.AddComponentParameter(27, "State", RowOf(group.Id));
-            builder.AddComponentParameter(28, "Throttle", TimeSpan.Zero);
+            builder.AddComponentParameter(28, "Delay", TimeSpan.Zero);
             builder.AddComponentParameter(29, "ChildContent", _rowContent);
             builder.CloseComponent();
             builder.CloseElement();
@@ -1013,7 +1013,7 @@ public sealed class EditorArea<TTab> : ComponentBase, IAsyncDisposable, IHandleE
             {
                 builder.OpenComponent<ObservedRegion<PanelView>>(34);
                 builder.AddComponentParameter(35, "State", state);
-                builder.AddComponentParameter(36, "Throttle", TimeSpan.Zero);
+                builder.AddComponentParameter(36, "Delay", TimeSpan.Zero);
                 builder.AddComponentParameter(37, "ChildContent", _panelContent);
                 // Keying by the state object keeps each panel's content alive when tabs are
                 // reordered.
@@ -1022,7 +1022,7 @@ public sealed class EditorArea<TTab> : ComponentBase, IAsyncDisposable, IHandleE
             }
             builder.OpenComponent<ObservedRegion<string?>>(39);
             builder.AddComponentParameter(40, "State", DropOf(group.Id));
-            builder.AddComponentParameter(41, "Throttle", TimeSpan.Zero);
+            builder.AddComponentParameter(41, "Delay", TimeSpan.Zero);
             builder.AddComponentParameter(42, "ChildContent", _dropContent);
             builder.CloseComponent();
             builder.CloseElement();
