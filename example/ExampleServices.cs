@@ -28,6 +28,9 @@ public static class ExampleServices
         // issue 5
 
         // issue 6
+        services.AddDesktopLayout();
+        services.TryAddSingleton<Projects.ExampleEditorSessions>();
+        services.TryAddScoped<Projects.ExampleOpenProjects>();
 
         // issue 7
 
