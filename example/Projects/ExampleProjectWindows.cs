@@ -8,11 +8,11 @@ using Microsoft.AspNetCore.Components;
 namespace Jalronor.Sdk.Desktop.Ui.Example.Projects;
 
 /// <summary>An open project, as the scope tabs of the example's main window show it.</summary>
-public sealed record ExampleProject(string Key, string Name, string Initials, IdentityColor Color, string? Detail) : IOpenScope
+public sealed record ExampleProject(string Key, string Name, string Initials, IdentityColor Color, string Detail) : IOpenScope
 {
     public static ExampleProject Of(ProjectEntry project) => new(
         project.Id, project.Name, project.Initials, project.Color,
-        string.IsNullOrWhiteSpace(project.Detail) ? null : project.Detail);
+        project.Detail);
 }
 
 /// <summary>A document of a project, opened as an editor tab.</summary>

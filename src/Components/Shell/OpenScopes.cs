@@ -1,4 +1,4 @@
-#nullable disable
+#nullable disable warnings
 namespace Jalronor.Sdk.Desktop.Ui.Components.Shell;
 
 /// <summary>

@@ -1,4 +1,4 @@
-#nullable disable
+#nullable disable warnings
 using Jalronor.Sdk.Desktop.Ui.Components.Projects;
 using Jalronor.Sdk.Ui.Components.Tabs;
 using Jalronor.Sdk.Ui.Primitives.Feedback;

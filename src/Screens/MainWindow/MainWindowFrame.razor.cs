@@ -1,4 +1,4 @@
-#nullable disable
+#nullable disable warnings
 using System.Collections.Immutable;
 using System.Globalization;
 using System.IO;

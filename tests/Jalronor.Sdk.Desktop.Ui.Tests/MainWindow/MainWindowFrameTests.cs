@@ -1,0 +1,73 @@
+using Jalronor.Sdk.Desktop.Layout;
+using Jalronor.Sdk.Desktop.Ui.Screens.MainWindow;
+using Jalronor.Sdk.Ui.Components.Overlays;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
+
+namespace Jalronor.Sdk.Desktop.Ui.Tests.MainWindow;
+
+public sealed class MainWindowFrameTests : MainWindowContext
+{
+    private static readonly MainWindowToolWindow[] ToolWindows =
+    [
+        new() { Name = "files", Title = "Files", Icon = "tools/folder", Content = body => body.AddContent(0, "the files") },
+        new() { Name = "outline", Title = "Outline", Icon = "tools/list", Content = body => body.AddContent(0, "the outline") },
+    ];
+
+    private IRenderedComponent<MainWindowFrame> RenderTheFrame(string scope)
+    {
+        IRenderedComponent<MainWindowFrame> frame = Render<MainWindowFrame>(ps => ps
+            .Add(p => p.Scope, scope)
+            .Add(p => p.ToolWindows, ToolWindows)
+            .Add(p => p.Product, "Example")
+            .Add(p => p.Logo, "logo.svg")
+            .Add(p => p.Editor, (RenderFragment<WindowArrangement>)(_ => editor => editor.AddContent(0, "the editor"))));
+        frame.WaitForState(() => frame.Instance.Arrangement is not null);
+        return frame;
+    }
+
+    private static Task ChooseAsync(IRenderedComponent<MainWindowFrame> frame, string name, string line)
+    {
+        frame.Find($"button.stripe-button[data-key={name}]").ContextMenu(new MouseEventArgs { ClientX = 10, ClientY = 10 });
+        Popup menu = frame.FindComponent<Popup>().Instance;
+        return frame.InvokeAsync(() => menu.OnChoose.InvokeAsync(line));
+    }
+
+    [Fact]
+    public async Task Opens_moves_splits_floats_maximizes_and_keeps_the_arrangement_of_each_scope()
+    {
+        IRenderedComponent<MainWindowFrame> frame = RenderTheFrame("alpha");
+        Assert.Empty(frame.FindAll("section.tool-window"));
+
+        frame.Find("button.stripe-button[data-key=files]").Click();
+        Assert.Contains("the files", frame.Find("#main-window-side-left #main-window-tool-files").TextContent);
+
+        await ChooseAsync(frame, "files", "move:bottom");
+        frame.Find("#main-window-side-bottom #main-window-tool-files");
+        await ChooseAsync(frame, "outline", "move:bottom");
+        await ChooseAsync(frame, "files", "split:outline");
+        Assert.Equal(2, frame.FindAll("#main-window-side-bottom section.tool-window-sized").Count);
+
+        frame.Find("#main-window-tool-files header").DoubleClick();
+        Assert.Contains("main-window-side-maximized", frame.Find("#main-window-side-bottom").ClassName);
+        frame.Find("#main-window-tool-files").KeyDown(new KeyboardEventArgs { Key = "Escape" });
+        Assert.DoesNotContain("main-window-side-maximized", frame.Find("#main-window-side-bottom").ClassName);
+
+        await ChooseAsync(frame, "outline", "mode:Floating");
+        frame.Find(".floating-tool-window #main-window-tool-outline");
+        await ChooseAsync(frame, "files", "hide");
+        Assert.Empty(frame.FindAll("#main-window-tool-files"));
+
+        await frame.InvokeAsync(frame.Instance.FlushAsync);
+        WindowArrangement kept = await Dispatcher.QueryAsync(new GetWindowArrangement("alpha"));
+        Assert.Equal(
+            new ToolWindowPosition { Side = ToolWindowSide.Bottom, Mode = ToolWindowMode.Floating, IsOpen = true, Share = 1, Order = 1 },
+            kept.PositionOf("outline") with { Size = 0, Bounds = null });
+        Assert.False(kept.PositionOf("files").IsOpen);
+
+        frame.Render(ps => ps.Add(p => p.Scope, "beta"));
+        frame.WaitForState(() => frame.Instance.Arrangement?.ToolWindows.Count == 0);
+        frame.Render(ps => ps.Add(p => p.Scope, "alpha"));
+        frame.WaitForState(() => frame.Instance.Arrangement?.PositionOf("outline").Mode == ToolWindowMode.Floating);
+    }
+}
