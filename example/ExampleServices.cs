@@ -31,11 +31,20 @@ public static class ExampleServices
         services.AddStubShell();
 
         // issue 3
+        services.AddRefusingProductAccess(Product, configuration);
 
         // issue 4
         services.AddDesktopProjects();
 
         // issue 5
+        services.AddDesktopSettings();
+        services.AddDesktopUpdates();
+        services.TryAddScoped<Components.Settings.SettingsOpening>();
+        DependencyInjection.ServiceCollectionExtensions.AddDesktopFileSaving(services);
+        DependencyInjection.ServiceCollectionExtensions.AddDesktopDialogSizes(services);
+        DependencyInjection.ServiceCollectionExtensions.AddDesktopVersionRunning(services);
+        DependencyInjection.ServiceCollectionExtensions.AddDesktopHistoryTimes(services);
+        Stubs.StubServiceCollectionExtensions.AddStubSettingsShell(services);
 
         // issue 6
         services.AddDesktopLayout();
