@@ -39,7 +39,7 @@ public static class ExampleServices
         // issue 5
         services.AddDesktopSettings();
         services.AddDesktopUpdates();
-        services.TryAddScoped<Components.Settings.SettingsOpening>();
+        services.TryAddScoped<Jalronor.Sdk.Desktop.Ui.Components.Settings.SettingsOpening>();
         DependencyInjection.ServiceCollectionExtensions.AddDesktopFileSaving(services);
         DependencyInjection.ServiceCollectionExtensions.AddDesktopDialogSizes(services);
         DependencyInjection.ServiceCollectionExtensions.AddDesktopVersionRunning(services);
