@@ -1,12 +1,14 @@
+using Jalronor.Sdk.Application.Dispatching;
 using Jalronor.Sdk.Desktop.Layout;
 using Jalronor.Sdk.Desktop.Ui.Screens.MainWindow;
 using Jalronor.Sdk.Ui.Components.Overlays;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Jalronor.Sdk.Desktop.Ui.Tests.MainWindow;
 
-public sealed class MainWindowFrameTests : MainWindowContext
+public sealed class MainWindowFrameTests : ExampleContext
 {
     private static readonly MainWindowToolWindow[] ToolWindows =
     [
@@ -59,7 +61,7 @@ public sealed class MainWindowFrameTests : MainWindowContext
         Assert.Empty(frame.FindAll("#main-window-tool-files"));
 
         await frame.InvokeAsync(frame.Instance.FlushAsync);
-        WindowArrangement kept = await Dispatcher.QueryAsync(new GetWindowArrangement("alpha"));
+        WindowArrangement kept = await Services.GetRequiredService<IDispatcher>().QueryAsync(new GetWindowArrangement("alpha"));
         Assert.Equal(
             new ToolWindowPosition { Side = ToolWindowSide.Bottom, Mode = ToolWindowMode.Floating, IsOpen = true, Share = 1, Order = 1 },
             kept.PositionOf("outline") with { Size = 0, Bounds = null });
