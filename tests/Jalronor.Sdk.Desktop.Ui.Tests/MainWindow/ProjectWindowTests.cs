@@ -1,0 +1,35 @@
+using Jalronor.Sdk.Application.Dispatching;
+using Jalronor.Sdk.Desktop.Projects;
+using Jalronor.Sdk.Desktop.Sessions;
+using Jalronor.Sdk.Desktop.Ui.Components.Feedback;
+using Jalronor.Sdk.Desktop.Ui.Example.Components.Pages;
+using Jalronor.Sdk.Desktop.Ui.Example.Projects;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Jalronor.Sdk.Desktop.Ui.Tests.MainWindow;
+
+public sealed class ProjectWindowTests : ExampleContext
+{
+    [Fact]
+    public async Task Opens_a_project_in_its_main_window_with_its_tool_windows_its_editor_and_its_tab()
+    {
+        ProjectEntry project = await Services.GetRequiredService<IDispatcher>().SendAsync(new AddProject("Alpha"));
+        var readme = new ExampleDocument("readme", "README.md", "# Readme");
+        Services.GetRequiredService<ExampleEditorSessions>().Keep(project.Id, EditorSession<ExampleDocument>.Of(
+            [EditorTabGroup<ExampleDocument>.Of([readme, new ExampleDocument("untitled-9", "untitled-9.txt", "")], "readme")],
+            0, EditorSplitOrientation.SideBySide, true));
+
+        IRenderedComponent<ProjectWindow> window = Render<ProjectWindow>(ps => ps.Add(p => p.Id, project.Id));
+
+        window.WaitForAssertion(() => window.Find("#main-window-side-left #main-window-tool-files"));
+        Assert.Equal("Alpha", window.Find(".main-toolbar [role=tab][aria-selected=true] .editor-tab-label").TextContent);
+        window.Find("#main-window-side-right #main-window-tool-outline");
+        window.Find(".vertical-stripe button.stripe-button[data-key=problems]");
+        Assert.Equal(["README.md"], window.FindAll(".editor-area [role=tab] .editor-tab-label").Select(tab => tab.TextContent));
+        window.Find($".notification[data-key='{DroppedEditorTabsNotice.Key}']");
+
+        window.FindAll("button.example-file").Single(file => file.TextContent == "schema.sql").Click();
+        Assert.Equal(["README.md", "schema.sql"], window.FindAll(".editor-area [role=tab] .editor-tab-label").Select(tab => tab.TextContent));
+        Assert.Equal(["Tables", "Views"], window.FindAll("#main-window-tool-outline li").Select(line => line.TextContent));
+    }
+}
