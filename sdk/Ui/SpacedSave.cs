@@ -46,30 +46,29 @@ public sealed class SpacedSave(
         return SaveAsync();
     }
 
-    /// <summary>Saves a pending change now.</summary>
-    public Task FlushAsync()
+    /// <summary>Saves a pending change now, once a running save has finished.</summary>
+    public async Task FlushAsync()
     {
+        Task saving;
         lock (_gate)
         {
             _timer?.Dispose();
             _timer = null;
+            saving = _saving;
         }
 
-        return SaveAsync();
+        await SaveAsync();
+        await saving;
     }
 
     /// <summary>Saves a pending change and lets a running save finish; asks after this do nothing.</summary>
     public async ValueTask DisposeAsync()
     {
         await FlushAsync();
-        Task saving;
         lock (_gate)
         {
             _disposed = true;
-            saving = _saving;
         }
-
-        await saving;
     }
 
     private async Task SaveOnTimeAsync()

@@ -13,12 +13,12 @@ public sealed class EditorAreaTests : ExampleContext
     private static string[] LabelsOf(IRenderedComponent<EditorArea<ExampleDocument>> area, int group) =>
         [.. area.FindAll($"section[data-group='{group}'] [role=tab] .editor-tab-label").Select(label => label.TextContent)];
 
-    private static Task ChooseAsync(IRenderedComponent<EditorArea<ExampleDocument>> area, int group, string key, string line)
+    private static async Task ChooseAsync(IRenderedComponent<EditorArea<ExampleDocument>> area, int group, string key, string line)
     {
-        area.FindAll($"section[data-group='{group}'] [role=tab]").Single(tab => tab.GetAttribute("data-key") == key)
-            .ContextMenu(new MouseEventArgs());
+        await area.FindAll($"section[data-group='{group}'] [role=tab]").Single(tab => tab.GetAttribute("data-key") == key)
+            .ContextMenuAsync(new MouseEventArgs());
         Popup menu = area.FindComponent<Popup>().Instance;
-        return area.InvokeAsync(() => menu.OnChoose.InvokeAsync(line));
+        await area.InvokeAsync(() => menu.OnChoose.InvokeAsync(line));
     }
 
     [Fact]
@@ -36,7 +36,7 @@ public sealed class EditorAreaTests : ExampleContext
         Assert.Equal(["a.txt", "b.txt", "c.txt", "d.txt"], LabelsOf(area, 0));
         Assert.Equal("text of d", area.Find(".editor-area-panel:not([hidden])").TextContent);
 
-        area.Find("[role=tab][data-key=b] .editor-tab-close").Click();
+        await area.Find("[role=tab][data-key=b] .editor-tab-close").ClickAsync(new MouseEventArgs());
         await ChooseAsync(area, 0, "c", "editor-tabs:close-others");
         Assert.Equal(["c.txt"], LabelsOf(area, 0));
 

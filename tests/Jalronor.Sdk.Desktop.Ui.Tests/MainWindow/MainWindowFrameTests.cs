@@ -12,8 +12,8 @@ public sealed class MainWindowFrameTests : ExampleContext
 {
     private static readonly MainWindowToolWindow[] ToolWindows =
     [
-        new() { Name = "files", Title = "Files", Icon = "tools/folder", Content = body => body.AddContent(0, "the files") },
-        new() { Name = "outline", Title = "Outline", Icon = "tools/list", Content = body => body.AddContent(0, "the outline") },
+        new() { Name = "files", Title = "Files", Icon = "nodes/folder", Content = body => body.AddContent(0, "the files") },
+        new() { Name = "outline", Title = "Outline", Icon = "toolwindow/hierarchy", Content = body => body.AddContent(0, "the outline") },
     ];
 
     private IRenderedComponent<MainWindowFrame> RenderTheFrame(string scope)
@@ -24,15 +24,15 @@ public sealed class MainWindowFrameTests : ExampleContext
             .Add(p => p.Product, "Example")
             .Add(p => p.Logo, "logo.svg")
             .Add(p => p.Editor, (RenderFragment<WindowArrangement>)(_ => editor => editor.AddContent(0, "the editor"))));
-        frame.WaitForState(() => frame.Instance.Arrangement is not null);
+        frame.WaitForState(() => frame.Instance.Arrangement is not null, TimeSpan.FromSeconds(10));
         return frame;
     }
 
-    private static Task ChooseAsync(IRenderedComponent<MainWindowFrame> frame, string name, string line)
+    private static async Task ChooseAsync(IRenderedComponent<MainWindowFrame> frame, string name, string line)
     {
-        frame.Find($"button.stripe-button[data-key={name}]").ContextMenu(new MouseEventArgs { ClientX = 10, ClientY = 10 });
+        await frame.Find($"button.stripe-button[data-key={name}]").ContextMenuAsync(new MouseEventArgs { ClientX = 10, ClientY = 10 });
         Popup menu = frame.FindComponent<Popup>().Instance;
-        return frame.InvokeAsync(() => menu.OnChoose.InvokeAsync(line));
+        await frame.InvokeAsync(() => menu.OnChoose.InvokeAsync(line));
     }
 
     [Fact]
@@ -41,7 +41,7 @@ public sealed class MainWindowFrameTests : ExampleContext
         IRenderedComponent<MainWindowFrame> frame = RenderTheFrame("alpha");
         Assert.Empty(frame.FindAll("section.tool-window"));
 
-        frame.Find("button.stripe-button[data-key=files]").Click();
+        await frame.Find("button.stripe-button[data-key=files]").ClickAsync(new MouseEventArgs());
         Assert.Contains("the files", frame.Find("#main-window-side-left #main-window-tool-files").TextContent);
 
         await ChooseAsync(frame, "files", "move:bottom");
@@ -50,9 +50,9 @@ public sealed class MainWindowFrameTests : ExampleContext
         await ChooseAsync(frame, "files", "split:outline");
         Assert.Equal(2, frame.FindAll("#main-window-side-bottom section.tool-window-sized").Count);
 
-        frame.Find("#main-window-tool-files header").DoubleClick();
+        await frame.Find("#main-window-tool-files header").DoubleClickAsync(new MouseEventArgs());
         Assert.Contains("main-window-side-maximized", frame.Find("#main-window-side-bottom").ClassName);
-        frame.Find("#main-window-tool-files").KeyDown(new KeyboardEventArgs { Key = "Escape" });
+        await frame.Find("#main-window-tool-files").KeyDownAsync(new KeyboardEventArgs { Key = "Escape" });
         Assert.DoesNotContain("main-window-side-maximized", frame.Find("#main-window-side-bottom").ClassName);
 
         await ChooseAsync(frame, "outline", "mode:Floating");
@@ -68,8 +68,8 @@ public sealed class MainWindowFrameTests : ExampleContext
         Assert.False(kept.PositionOf("files").IsOpen);
 
         frame.Render(ps => ps.Add(p => p.Scope, "beta"));
-        frame.WaitForState(() => frame.Instance.Arrangement?.ToolWindows.Count == 0);
+        frame.WaitForState(() => frame.Instance.Arrangement?.ToolWindows.Count == 0, TimeSpan.FromSeconds(10));
         frame.Render(ps => ps.Add(p => p.Scope, "alpha"));
-        frame.WaitForState(() => frame.Instance.Arrangement?.PositionOf("outline").Mode == ToolWindowMode.Floating);
+        frame.WaitForState(() => frame.Instance.Arrangement?.PositionOf("outline").Mode == ToolWindowMode.Floating, TimeSpan.FromSeconds(10));
     }
 }

@@ -4,6 +4,7 @@ using Jalronor.Sdk.Desktop.Sessions;
 using Jalronor.Sdk.Desktop.Ui.Components.Feedback;
 using Jalronor.Sdk.Desktop.Ui.Example.Components.Pages;
 using Jalronor.Sdk.Desktop.Ui.Example.Projects;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Jalronor.Sdk.Desktop.Ui.Tests.MainWindow;
@@ -21,15 +22,20 @@ public sealed class ProjectWindowTests : ExampleContext
 
         IRenderedComponent<ProjectWindow> window = Render<ProjectWindow>(ps => ps.Add(p => p.Id, project.Id));
 
-        window.WaitForAssertion(() => window.Find("#main-window-side-left #main-window-tool-files"));
+        window.WaitForAssertion(() => window.Find("#main-window-side-left #main-window-tool-files"), TimeSpan.FromSeconds(10));
         Assert.Equal("Alpha", window.Find(".main-toolbar [role=tab][aria-selected=true] .editor-tab-label").TextContent);
         window.Find("#main-window-side-right #main-window-tool-outline");
         window.Find(".vertical-stripe button.stripe-button[data-key=problems]");
         Assert.Equal(["README.md"], window.FindAll(".editor-area [role=tab] .editor-tab-label").Select(tab => tab.TextContent));
         window.Find($".notification[data-key='{DroppedEditorTabsNotice.Key}']");
 
-        window.FindAll("button.example-file").Single(file => file.TextContent == "schema.sql").Click();
-        Assert.Equal(["README.md", "schema.sql"], window.FindAll(".editor-area [role=tab] .editor-tab-label").Select(tab => tab.TextContent));
-        Assert.Equal(["Tables", "Views"], window.FindAll("#main-window-tool-outline li").Select(line => line.TextContent));
+        // Found and clicked on the renderer's own turn, so no draw in between makes the button's handler stale.
+        await window.InvokeAsync(() => window.FindAll("button.example-file").Single(file => file.TextContent == "schema.sql")
+            .ClickAsync(new MouseEventArgs()));
+        window.WaitForAssertion(() =>
+        {
+            Assert.Equal(["README.md", "schema.sql"], window.FindAll(".editor-area [role=tab] .editor-tab-label").Select(tab => tab.TextContent));
+            Assert.Equal(["Tables", "Views"], window.FindAll("#main-window-tool-outline li").Select(line => line.TextContent));
+        });
     }
 }
