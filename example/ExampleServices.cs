@@ -32,6 +32,13 @@ public static class ExampleServices
 
         // issue 3
         services.AddRefusingProductAccess(Product, configuration);
+        // The setting Desktop:Host=Desktop runs the pages as the desktop program's: the sign-in then
+        // offers the offline activation, which a browser tab has no machine for.
+        if (configuration.GetValue<DesktopHostKind?>("Desktop:Host") is { } host)
+        {
+            services.Replace(ServiceDescriptor.Singleton(typeof(DesktopHostKind), host));
+            services.AddDesktopWelcome();
+        }
 
         // issue 4
         services.AddDesktopProjects();
@@ -39,12 +46,16 @@ public static class ExampleServices
         // issue 5
         services.AddDesktopSettings();
         services.AddDesktopUpdates();
-        services.TryAddScoped<Jalronor.Sdk.Desktop.Ui.Components.Settings.SettingsOpening>();
+        services.TryAddScoped<Ui.Components.Settings.SettingsOpening>();
         DependencyInjection.ServiceCollectionExtensions.AddDesktopFileSaving(services);
         DependencyInjection.ServiceCollectionExtensions.AddDesktopDialogSizes(services);
         DependencyInjection.ServiceCollectionExtensions.AddDesktopVersionRunning(services);
         DependencyInjection.ServiceCollectionExtensions.AddDesktopHistoryTimes(services);
         Stubs.StubServiceCollectionExtensions.AddStubSettingsShell(services);
+        DependencyInjection.ServiceCollectionExtensions.AddHelpTopics(services,
+            topics => topics.Add("settings", new Uri("https://docs.example.org/settings")));
+        DependencyInjection.ServiceCollectionExtensions.AddDocumentation<ExampleDocumentation>(services,
+            documentation => documentation.Topic("example.settings", topic => topic.Help = ["settings"]));
 
         // issue 6
         services.AddDesktopLayout();
