@@ -58,6 +58,9 @@ public static class ExampleServices
             documentation => documentation.Topic("example.settings", topic => topic.Help = ["settings"]));
 
         // issue 6
+        services.AddDesktopLayout();
+        services.TryAddSingleton<Projects.ExampleEditorSessions>();
+        services.TryAddScoped<Projects.ExampleOpenProjects>();
 
         // issue 7
 

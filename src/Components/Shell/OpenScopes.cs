@@ -1,3 +1,4 @@
+#nullable disable warnings
 namespace Jalronor.Sdk.Desktop.Ui.Components.Shell;
 
 /// <summary>
