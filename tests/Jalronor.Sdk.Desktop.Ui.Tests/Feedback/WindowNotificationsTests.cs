@@ -21,14 +21,18 @@ public sealed class WindowNotificationsTests : ExampleContext
         var offer = window.WaitForElement("[data-key=desktop-update]", TimeSpan.FromSeconds(5));
         Assert.Equal("Example 99.0.0 is available", offer.QuerySelector(".notification-title")!.TextContent);
         offer.QuerySelector(".notification-actions .link")!.Click();
-        Assert.Equal(["Faster start", "Safer saves"], window.FindAll(".release-notes-line").Select(line => line.TextContent));
+        window.WaitForAssertion(() => Assert.Equal(["Faster start", "Safer saves"],
+            window.FindAll(".release-notes-line").Select(line => line.TextContent)), TimeSpan.FromSeconds(5));
 
         window.Find("[data-action=update]").Click();
         window.WaitForAssertion(() => Assert.Equal(new DesktopUpdate("99.0.0", DesktopUpdateMode.Restart), feed.RestartedOnto), TimeSpan.FromSeconds(5));
 
         feed.Offer(new DesktopUpdateRelease { Update = new("100.0.0", DesktopUpdateMode.Restart), Mandatory = true });
         await Services.GetRequiredService<IDispatcher>().SendAsync(new CheckForDesktopUpdate());
-        window.WaitForAssertion(() => Assert.NotNull(window.Find("dialog.mandatory-update")), TimeSpan.FromSeconds(5));
-        Assert.Empty(window.FindAll("[data-key=desktop-update]"));
+        window.WaitForAssertion(() =>
+        {
+            Assert.NotNull(window.Find("dialog.mandatory-update"));
+            Assert.Empty(window.FindAll("[data-key=desktop-update]"));
+        }, TimeSpan.FromSeconds(5));
     }
 }
