@@ -17,7 +17,7 @@ namespace Jalronor.Sdk.Desktop.Ui.Components.Connections;
 public sealed class ImportConnectionsDialog : ComponentBase
 {
     /// <summary>
-    /// The height of a row — it is its <c>--row-height</c> in <c>ImportConnectionsDialog.css</c>, and
+    /// The height of a row — it is its <c>--row-height</c> in <c>ImportConnectionsDialog.razor.css</c>, and
     /// virtualization spaces out every row by this much without measuring one.
     /// </summary>
     internal const float RowHeight = 56f;
@@ -68,7 +68,8 @@ public sealed class ImportConnectionsDialog : ComponentBase
 
         _placed = Candidates;
         // Positions are 0..Count-1, e.g. three candidates give [0, 1, 2]; the left-out set is
-        // keyed on Index instead, so it survives this reset.
+        // keyed on Index instead, so it survives this reset for the candidates still listed.
+        _left.IntersectWith(Candidates.Select(candidate => candidate.Index));
         _places = new int[Candidates.Count];
         for (int i = 0; i < _places.Length; i++) _places[i] = i;
     }

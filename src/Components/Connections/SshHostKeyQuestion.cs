@@ -47,8 +47,8 @@ public sealed class SshHostKeyQuestion : ComponentBase
     [Parameter] public EventCallback OnTrust { get; set; }
 
     /// <summary>
-    /// Settle the question against the caller. The caller decides between
-    /// dismissal and cancel.
+    /// Settle the question against the caller, by Cancel or by dismissing
+    /// the question alike.
     /// </summary>
     [Parameter] public EventCallback OnCancel { get; set; }
 

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using Application.Dispatching;
 using Desktop.Connections.Tls;
 using Desktop.Files;
-using Localization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
 using Jalronor.Sdk.Ui.Primitives.Feedback;
@@ -185,7 +184,7 @@ public sealed partial class TlsFields : ComponentBase, IDisposable
             new FileKind(Localized["TlsFields_KeyFiles"], [".key", ".pem"]),
             FileKind.Any
         ];
-        _keystoreKinds = [new FileKind(Localized["TlsFields_KeystoreFiles"], [".p12", ".pfx"])];
+        _keystoreKinds = [new FileKind(Localized["TlsFields_KeystoreFiles"], [".p12", ".pfx"]), FileKind.Any];
     }
 
     /// <inheritdoc />
@@ -363,7 +362,7 @@ public sealed partial class TlsFields : ComponentBase, IDisposable
         _authorities = listed;
     }
 
-    private static string DayOf(DateTimeOffset instant) => instant.ToLocalTime()
+    private string DayOf(DateTimeOffset instant) => TimeZoneInfo.ConvertTime(instant, Clock.LocalTimeZone)
         .ToString("d", CultureInfo.CurrentCulture);
 
     private string ErrorOf(TlsField field)

@@ -49,10 +49,10 @@ public sealed class UserPasswordFields : ComponentBase
     public ValueTask FocusAsync(UserPasswordField field) => (field == UserPasswordField.User ? _user : _password)?.FocusAsync() ?? ValueTask.CompletedTask;
 
     /// <summary>
-    /// The localized text is formatted with 255 as argument zero, so a message like "at most {0}
+    /// The localized text is formatted with the longest user name, 255, as argument zero, so a message like "at most {0}
     /// characters" reads "at most 255 characters"; messages without a placeholder ignore it.
     /// </summary>
-    private string? ErrorOf(UserPasswordField field) => RefusalOf(field) is { } key ? string.Format(CultureInfo.CurrentCulture, Localized[key].Value, 255) : null;
+    private string? ErrorOf(UserPasswordField field) => RefusalOf(field) is { } key ? string.Format(CultureInfo.CurrentCulture, Localized[key].Value, UserPasswordSettings.MaximumUserLength) : null;
 
     private string? RefusalOf(UserPasswordField field) => _refusals.GetValueOrDefault(field);
 

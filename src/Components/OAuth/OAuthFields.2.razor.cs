@@ -55,12 +55,12 @@ internal static class OAuthFieldsLayout
 
         // A refusal already recorded for the discovery address outranks the issuer refusal, which
         // only fills an empty slot.
-        if (!refusals.ContainsKey(OAuthField.EndpointDiscoveryUrl)
+        if (!refusals.ContainsKey(OAuthField.Issuer)
             && issuerRefused is { } refusal2
             && KeyOf(refusal2)
                 is { } next)
         {
-            refusals[OAuthField.EndpointDiscoveryUrl] = next;
+            refusals[OAuthField.Issuer] = next;
         }
 
         return refusals;
@@ -88,7 +88,7 @@ internal static class OAuthFieldsLayout
 
         foreach (OAuthFieldRefusal refusal in refused)
         {
-            if (refusal.Field == OAuthField.EndpointDiscoveryUrl)
+            if (refusal.Field == OAuthField.Issuer)
             {
                 return refusal.Reason;
             }

@@ -206,6 +206,12 @@ public sealed partial class OAuthFields : ComponentBase
             await PasswordChanged.InvokeAsync(null);
         }
 
+        // Implicit has no client secret, so one typed earlier goes too.
+        if (flow == OAuthFlow.Implicit)
+        {
+            await ClientSecretChanged.InvokeAsync(null);
+        }
+
         foreach (OAuthField field in Enum.GetValues<OAuthField>())
         {
             await FieldChanged.InvokeAsync(field);
@@ -222,6 +228,8 @@ public sealed partial class OAuthFields : ComponentBase
 
         // A document discovered under the old mode would describe endpoints that no longer apply.
         _discovered = null;
+        _issuerRefused = null;
+        LayOutTheRefusals();
 
         await SettingsChanged.InvokeAsync(Settings with { UsesDiscovery = discovery });
 
@@ -281,12 +289,16 @@ public sealed partial class OAuthFields : ComponentBase
         // Shown as busy on the button for the whole query, and reset in `finally` so a throwing
         // query does not leave it spinning.
         _discovering = true;
+        string? asked = Settings.Issuer;
         try
         {
-            // Not cancelled; if the issuer is typed over while this runs, the result still lands
-            // in `_discovered` afterwards.
+            // Not cancelled; if the issuer is typed over while this runs, the result is dropped.
             OAuthDiscovery discovered = await Dispatcher.QueryAsync(
                 new DiscoverOAuthEndpoints(issuer), CancellationToken.None);
+            if (Settings.Issuer != asked)
+            {
+                return;
+            }
 
             // `_found` is only read when endpoints exist, so leaving it null on a failure is
             // harmless.

@@ -5,7 +5,6 @@ using Jalronor.Sdk.Desktop.OAuth.Tokens;
 using Jalronor.Sdk.Desktop.OAuth.Waits;
 using Jalronor.Sdk.Ui;
 using Jalronor.Sdk.Ui.Components.Feedback;
-using Jalronor.Sdk.Ui.Components.Tables;
 using Jalronor.Sdk.Ui.Primitives.Actions;
 using Jalronor.Sdk.Ui.Primitives.Inputs;
 using Jalronor.Sdk.Ui.Primitives.Tables;
@@ -197,7 +196,7 @@ public sealed class OAuthTokenState : ComponentBase, IDisposable
         var slot = Slot;
         var cancellationToken = _watching.Token;
 
-        Watches.FollowAsync(
+        _ = Watches.FollowAsync(
             Dispatcher,
             new WatchKeptOAuthToken(slot),
             token => InvokeAsync(() =>
@@ -209,7 +208,7 @@ public sealed class OAuthTokenState : ComponentBase, IDisposable
             Log,
             _ => Task.CompletedTask,
             cancellationToken);
-        Watches.FollowAsync(
+        _ = Watches.FollowAsync(
             Dispatcher,
             new WatchOAuthWait(slot.Name),
             waiting => InvokeAsync(() => _shown.Update(shown => shown with { Waiting = waiting })),
@@ -225,7 +224,7 @@ public sealed class OAuthTokenState : ComponentBase, IDisposable
         builder.AddAttribute(1, "class", "oauth-token-state");
         builder.AddAttribute(2, "id", Id);
         builder.OpenComponent<ObservedRegion<Shown>>(3);
-        builder.AddComponentParameter(4, "Value", _shown);
+        builder.AddComponentParameter(4, "State", _shown);
         builder.AddComponentParameter(5, "Delay", TimeSpan.Zero);
         builder.AddComponentParameter(6, "ChildContent", (RenderFragment<Shown>)(shown => inner => BuildShown(inner, shown)));
         builder.CloseComponent();
@@ -336,7 +335,7 @@ public sealed class OAuthTokenState : ComponentBase, IDisposable
                 builder.AddComponentParameter(56, "OnClick", EventCallback.Factory.Create(this, OpenPageAsync));
                 builder.CloseComponent();
                 builder.OpenComponent<ObservedRegion<string>>(57);
-                builder.AddComponentParameter(58, "Value", _remaining);
+                builder.AddComponentParameter(58, "State", _remaining);
                 builder.AddComponentParameter(59, "Delay", TimeSpan.Zero);
                 builder.AddComponentParameter(60, "Refresh", (Func<CancellationToken, Task<string>>)RemainingAsync);
                 builder.AddComponentParameter(61, "RefreshEvery", (TimeSpan?)TheCountdown);
