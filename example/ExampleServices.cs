@@ -31,6 +31,7 @@ public static class ExampleServices
         services.AddStubShell();
 
         // issue 3
+        services.AddRefusingProductAccess(Product, configuration);
 
         // issue 4
         services.AddDesktopProjects();
