@@ -47,6 +47,9 @@ public static class ExampleServices
         Stubs.StubServiceCollectionExtensions.AddStubSettingsShell(services);
 
         // issue 6
+        services.AddDesktopLayout();
+        services.TryAddSingleton<Projects.ExampleEditorSessions>();
+        services.TryAddScoped<Projects.ExampleOpenProjects>();
 
         // issue 7
 
