@@ -52,6 +52,11 @@ public static class ExampleServices
         services.TryAddScoped<Projects.ExampleOpenProjects>();
 
         // issue 7
+        services.AddDesktopConnections();
+        services.AddDesktopOAuth();
+        services.AddOAuthProviderStandIn(configuration);
+        // The transfer dialog copies its refusals through the window's notifications.
+        DependencyInjection.ServiceCollectionExtensions.AddWindowNotifications(services);
 
         // issue 8
 

@@ -1,8 +1,10 @@
 using Jalronor.Sdk.Application.Handlers;
 using Jalronor.Sdk.Desktop.Connections.Tls;
 using Jalronor.Sdk.Desktop.Credentials;
+using Jalronor.Sdk.Desktop.Links;
 using Jalronor.Sdk.Desktop.OAuth.Tokens;
 using Jalronor.Sdk.Desktop.OAuth.Waits;
+using Jalronor.Sdk.Desktop.Projects.Exchange;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 
@@ -10,13 +12,21 @@ namespace Jalronor.Sdk.Desktop.DependencyInjection;
 
 public static partial class ServiceCollectionExtensions
 {
-    /// <summary>Registers the handlers of connections: TLS files and the AWS profiles.</summary>
+    /// <summary>
+    /// Registers the handlers of connections: TLS files, the AWS profiles, opening links, and the exchange of
+    /// connections with a file (over the projects store of <see cref="AddDesktopProjects"/>).
+    /// </summary>
     public static IServiceCollection AddDesktopConnections(this IServiceCollection services)
     {
         ArgumentNullException.ThrowIfNull(services);
         services.TryAddTransient<IQueryHandler<ReadTrustedCertificateAuthorities, TlsMaterialReading<IReadOnlyList<TlsAuthority>>>, ReadTrustedCertificateAuthoritiesHandler>();
         services.TryAddTransient<IQueryHandler<ReadClientIdentity, TlsMaterialReading<string>>, ReadClientIdentityHandler>();
         services.TryAddTransient<IQueryHandler<ListAwsProfiles, IReadOnlyCollection<string>>, ListAwsProfilesHandler>();
+        services.TryAddTransient<ICommandHandler<OpenExternalLink>, OpenExternalLinkHandler>();
+        services.TryAddTransient<ConnectionExchangeHandlers>();
+        services.TryAddTransient<IQueryHandler<ReadConnectionsFile, ConnectionsFile>>(p => p.GetRequiredService<ConnectionExchangeHandlers>());
+        services.TryAddTransient<ICommandHandler<ImportConnections, int>>(p => p.GetRequiredService<ConnectionExchangeHandlers>());
+        services.TryAddTransient<ICommandHandler<ExportConnections, int>>(p => p.GetRequiredService<ConnectionExchangeHandlers>());
         return services;
     }
 
