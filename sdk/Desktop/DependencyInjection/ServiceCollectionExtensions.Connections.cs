@@ -5,6 +5,7 @@ using Jalronor.Sdk.Desktop.Links;
 using Jalronor.Sdk.Desktop.OAuth.Tokens;
 using Jalronor.Sdk.Desktop.OAuth.Waits;
 using Jalronor.Sdk.Desktop.Projects.Exchange;
+using Jalronor.Sdk.Tunnels.Ssh;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 
@@ -13,7 +14,7 @@ namespace Jalronor.Sdk.Desktop.DependencyInjection;
 public static partial class ServiceCollectionExtensions
 {
     /// <summary>
-    /// Registers the handlers of connections: TLS files, the AWS profiles, opening links, and the exchange of
+    /// Registers the handlers of connections: TLS files, the SSH tunnel, the AWS profiles, opening links, and the exchange of
     /// connections with a file (over the projects store of <see cref="AddDesktopProjects"/>).
     /// </summary>
     public static IServiceCollection AddDesktopConnections(this IServiceCollection services)
@@ -23,6 +24,7 @@ public static partial class ServiceCollectionExtensions
         services.TryAddTransient<IQueryHandler<ReadClientIdentity, TlsMaterialReading<string>>, ReadClientIdentityHandler>();
         services.TryAddTransient<IQueryHandler<ListAwsProfiles, IReadOnlyCollection<string>>, ListAwsProfilesHandler>();
         services.TryAddTransient<ICommandHandler<OpenExternalLink>, OpenExternalLinkHandler>();
+        services.TryAddTransient<IQueryHandler<CheckSshTunnel, Desktop.Connections.ConnectionRefusal?>, CheckSshTunnelHandler>();
         services.TryAddTransient<ConnectionExchangeHandlers>();
         services.TryAddTransient<IQueryHandler<ReadConnectionsFile, ConnectionsFile>>(p => p.GetRequiredService<ConnectionExchangeHandlers>());
         services.TryAddTransient<ICommandHandler<ImportConnections, int>>(p => p.GetRequiredService<ConnectionExchangeHandlers>());

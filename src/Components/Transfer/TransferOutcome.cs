@@ -9,7 +9,7 @@ namespace Jalronor.Sdk.Desktop.Ui.Components.Transfer;
 public sealed record TransferOutcome
 {
     /// <summary>The file the transfer ends with, or nothing when it ended without one.</summary>
-    public string Path { get; init; }
+    public string? Path { get; init; }
 
     /// <summary>The mechanism refused a step before the transfer completed.</summary>
     public bool Stopped { get; init; }
