@@ -117,9 +117,14 @@ public sealed class ConnectionExchangeHandlers(ProjectsStore store) :
             {
                 try
                 {
-                    project = entry.Record!.Deserialize<ProjectEntry>(Json);
+                    // The file names no id, for each store gives its own; initials follow the name where it names none.
+                    JsonObject record = entry.Record!;
+                    record["id"] = string.Empty;
+                    if (record["initials"] is null && record["name"]?.GetValueKind() == JsonValueKind.String)
+                        record["initials"] = new string([.. record["name"]!.GetValue<string>().Where(char.IsLetterOrDigit).Take(2)]).ToUpperInvariant();
+                    project = record.Deserialize<ProjectEntry>(Json);
                 }
-                catch (JsonException)
+                catch (Exception e) when (e is JsonException or InvalidOperationException)
                 {
                 }
             }

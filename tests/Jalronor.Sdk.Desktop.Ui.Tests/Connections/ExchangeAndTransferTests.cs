@@ -1,0 +1,93 @@
+using Jalronor.Sdk.Application.Dispatching;
+using Jalronor.Sdk.Desktop.Projects;
+using Jalronor.Sdk.Desktop.Projects.Exchange;
+using Jalronor.Sdk.Desktop.Records;
+using Jalronor.Sdk.Desktop.Ui.Components.Connections;
+using Jalronor.Sdk.Desktop.Ui.Components.Transfer;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Localization;
+
+namespace Jalronor.Sdk.Desktop.Ui.Tests.Connections;
+
+public sealed class ExchangeAndTransferTests : ExampleContext
+{
+    private IDispatcher Dispatcher => Services.GetRequiredService<IDispatcher>();
+
+    [Fact]
+    public async Task Connections_exported_come_back_renamed_where_taken_and_only_the_chosen_are_imported()
+    {
+        bool? carried = null;
+        var export = Render<ExportConnectionsDialog>(ps => ps.Add(p => p.Count, 2).Add(p => p.OnExport, carry => carried = carry));
+        Assert.Equal("Export 2 connections", export.Find(".dialog-title").TextContent);
+        export.Find("input[type=checkbox]").Change(true);
+        export.Find("[data-action=export]").Click();
+        Assert.True(carried);
+
+        ProjectEntry billing = await Dispatcher.SendAsync(new AddProject("Billing"));
+        ProjectEntry orders = await Dispatcher.SendAsync(new AddProject("Orders"));
+        string file = Path.Combine(DataFolder, "connections.jsonl");
+        await using (FileStream stream = File.Create(file))
+            Assert.Equal(2, await Dispatcher.SendAsync(new ExportConnections([billing.Id, orders.Id], false, stream)));
+        File.AppendAllText(file, "{\"name\": \"Billing\", \"initials\": \"BI\", \"folder\": \"Imported\"}\nnot json\n");
+
+        ConnectionsFile read = await Dispatcher.QueryAsync(new ReadConnectionsFile(file));
+        Assert.Equal(4, Assert.Single(read.Faults).Line);
+        Assert.Equal(["Billing (2)", "Orders (2)", "Billing (3)"], read.Candidates.Select(c => c.Name));
+        Assert.Equal([ImportNameTaken.Here, ImportNameTaken.Here, ImportNameTaken.Here], read.Candidates.Select(c => c.NameTakenBy));
+        Assert.Contains(ImportWarning.SecretsNotCarried, read.Candidates[0].Warnings);
+
+        IReadOnlyList<ImportCandidate>? imported = null;
+        var import = Render<ImportConnectionsDialog>(ps => ps.Add(p => p.Candidates, read.Candidates)
+            .Add(p => p.SecretLabels, labels => labels).Add(p => p.WarningText, warning => warning.ToString())
+            .Add(p => p.OnImport, chosen => imported = chosen));
+        Assert.Equal("ImportConnections_NewFolder", import.FindAll(".import-connections-row")[2].QuerySelector("[data-message=ImportConnections_NewFolder]")?.GetAttribute("data-message"));
+        import.FindAll(".import-connections-row input[type=checkbox]")[1].Change(false);
+        Assert.Equal("Import 2", import.Find("[data-action=import]").TextContent.Trim());
+
+        // A new list without the one left out counts every one it lists.
+        import.Render(ps => ps.Add(p => p.Candidates, [read.Candidates[0], read.Candidates[2]]));
+        Assert.Equal("2", import.Find("[data-action=import]").GetAttribute("data-count"));
+        import.Render(ps => ps.Add(p => p.Candidates, read.Candidates));
+        Assert.Equal("3", import.Find("[data-action=import]").GetAttribute("data-count"));
+        import.FindAll(".import-connections-row input[type=checkbox]")[1].Change(false);
+        import.Find("[data-action=import]").Click();
+        Assert.Equal(["Billing (2)", "Billing (3)"], imported!.Select(c => c.Name));
+
+        Assert.Equal(2, await Dispatcher.SendAsync(new ImportConnections(imported!)));
+        ProjectListLines lines = await Dispatcher.QueryAsync(new GetProjectList("Billing"));
+        Assert.Equal(["Billing", "Billing (2)", "Billing (3)"], lines.All.Select(line => line.Project?.Name).OfType<string>().Order());
+    }
+
+    [Fact]
+    public void The_transfer_dialog_counts_on_stops_once_and_lists_the_first_refusals_by_line()
+    {
+        int stopped = 0;
+        var transfer = Render<TransferDialog>(ps => ps.Add(p => p.Title, "Importing").Add(p => p.Done, 0).Add(p => p.Total, 10)
+            .Add(p => p.OnStop, () => stopped++));
+        Assert.Equal("TransferDialog_Progress", transfer.Find(".transfer-progress").GetAttribute("data-message"));
+        transfer.Instance.Report(4);
+        transfer.WaitForAssertion(() => Assert.Equal("4", transfer.Find(".transfer-progress").GetAttribute("data-count")));
+        transfer.Find("[data-action=stop]").Click();
+        Assert.Equal("ProgressBar_Stopping", transfer.Find(".transfer-progress").GetAttribute("data-message"));
+        Assert.True(transfer.Find("[data-action=stop]").HasAttribute("disabled"));
+        Assert.Equal(1, stopped);
+
+        var refusalText = Services.GetRequiredService<IStringLocalizer<TransferRefusal>>();
+        List<TransferRefusal> refusals = [.. Enumerable.Range(1, 12).Select(line => TransferRefusal.Of(
+            new RecordFileEntry { Line = line, Fault = RecordFileFault.CellCountMismatch, Cells = ["a"], Header = ["a", "b"] }, refusalText))];
+        transfer.Render(ps => ps.Add(p => p.Done, 7).Add(p => p.Outcome, new TransferOutcome
+        {
+            Path = "out.jsonl",
+            Refusals = refusals,
+            RefusalsText = TransferOutcome.TextOf(refusals, Services.GetRequiredService<IStringLocalizer<TransferDialog>>()),
+        }));
+        Assert.Equal("Wrote 7 items to out.jsonl.", transfer.Find(".transfer-summary .banner-text, .transfer-summary").TextContent.Trim().Split('\n')[0].Trim());
+        Assert.Equal(10, transfer.FindAll(".transfer-refusal[data-line]").Count);
+        Assert.Equal("Line 1: 1 cells where the header has 2", transfer.Find(".transfer-refusal").TextContent);
+        Assert.Equal("2", transfer.Find(".transfer-refusal-more").GetAttribute("data-count"));
+        Assert.Single(transfer.FindAll("[data-action=copy-refusals]"));
+
+        transfer.Render(ps => ps.Add(p => p.Outcome, new TransferOutcome { Path = "out.jsonl", Refusals = refusals }));
+        Assert.Empty(transfer.FindAll("[data-action=copy-refusals]"));
+    }
+}
