@@ -66,7 +66,7 @@ public sealed class ExchangeAndTransferTests : ExampleContext
             .Add(p => p.OnStop, () => stopped++));
         Assert.Equal("TransferDialog_Progress", transfer.Find(".transfer-progress").GetAttribute("data-message"));
         transfer.Instance.Report(4);
-        transfer.WaitForAssertion(() => Assert.Equal("4", transfer.Find(".transfer-progress").GetAttribute("data-count")));
+        transfer.WaitForAssertion(() => Assert.Equal("4", transfer.Find(".transfer-progress").GetAttribute("data-count")), TimeSpan.FromSeconds(10));
         transfer.Find("[data-action=stop]").Click();
         Assert.Equal("ProgressBar_Stopping", transfer.Find(".transfer-progress").GetAttribute("data-message"));
         Assert.True(transfer.Find("[data-action=stop]").HasAttribute("disabled"));

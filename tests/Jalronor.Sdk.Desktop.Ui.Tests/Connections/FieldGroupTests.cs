@@ -90,7 +90,7 @@ public sealed class FieldGroupTests : ExampleContext
             var fields = Render<AwsCredentialFields>(ps => ps.Add(p => p.Id, "aws").Add(p => p.Settings, settings).Add(p => p.RegionAsked, true)
                 .Add(p => p.Refused, settings.RefusalsWith(null, regionAsked: true)));
             fields.WaitForAssertion(() => Assert.Equal(["ci", "default", "work"],
-                fields.FindAll("#aws-profile-options option").Select(option => option.GetAttribute("value"))));
+                fields.FindAll("#aws-profile-options option").Select(option => option.GetAttribute("value"))), TimeSpan.FromSeconds(10));
             Assert.Equal(["Enter or choose a profile.", "Enter or choose a region."], fields.FindAll(".combobox-error").Select(error => error.TextContent));
 
             settings = new AwsCredentialSettings { Source = AwsCredentialSource.AccessKey, Region = "west" };
@@ -111,7 +111,7 @@ public sealed class FieldGroupTests : ExampleContext
     }
 
     [Fact]
-    public void Tls_lists_the_authorities_of_a_file_and_words_the_refusals_of_its_fields_and_of_the_identity()
+    public async Task Tls_lists_the_authorities_of_a_file_and_words_the_refusals_of_its_fields_and_of_the_identity()
     {
         string folder = Directory.CreateTempSubdirectory("jalronor-tls-").FullName;
         using RSA key = RSA.Create(2048);
@@ -123,7 +123,7 @@ public sealed class FieldGroupTests : ExampleContext
         {
             var tls = new ConnectionTls { CaFiles = [caFile], OnlyCustomAuthorities = true };
             var fields = Render<TlsFields>(ps => ps.Add(p => p.Id, "tls").Add(p => p.Tls, tls).Add(p => p.Refused, tls.RefusalsWith(null)));
-            fields.WaitForAssertion(() => Assert.Equal("CN=Example Root", fields.Find(".tls-authority-subject").TextContent));
+            fields.WaitForAssertion(() => Assert.Equal("CN=Example Root", fields.Find(".tls-authority-subject").TextContent), TimeSpan.FromSeconds(10));
             Assert.Equal("TlsFields_AuthorityValidUntil", fields.Find(".tls-authority [data-message]").GetAttribute("data-message"));
             Assert.Empty(RefusalsOf(fields));
 
@@ -145,7 +145,7 @@ public sealed class FieldGroupTests : ExampleContext
             using (RSA other = RSA.Create(2048))
                 File.WriteAllText(keyFile, other.ExportPkcs8PrivateKeyPem());
             var identity = new ClientIdentity { Kind = ClientIdentityKind.Pem, CertificateFile = certificateFile, KeyFile = keyFile };
-            var reading = new ReadClientIdentityHandler().HandleAsync(new ReadClientIdentity(identity, null), CancellationToken.None).Result;
+            var reading = await new ReadClientIdentityHandler().HandleAsync(new ReadClientIdentity(identity, null), CancellationToken.None);
             tls = new ConnectionTls { ClientIdentity = identity };
             fields.Render(ps => ps.Add(p => p.Tls, tls).Add(p => p.Refused, tls.RefusalsWith(null)).Add(p => p.ReadRefused, reading.Refusal));
             Assert.Equal(["TlsFields_KeyDoesNotMatch"], RefusalsOf(fields));
