@@ -19,8 +19,8 @@ public sealed class ExchangeAndTransferTests : ExampleContext
         bool? carried = null;
         var export = Render<ExportConnectionsDialog>(ps => ps.Add(p => p.Count, 2).Add(p => p.OnExport, carry => carried = carry));
         Assert.Equal("Export 2 connections", export.Find(".dialog-title").TextContent);
-        export.Find("input[type=checkbox]").Change(true);
-        export.Find("[data-action=export]").Click();
+        await export.InvokeAsync(() => export.Find("input[type=checkbox]").Change(true));
+        await export.InvokeAsync(() => export.Find("[data-action=export]").Click());
         Assert.True(carried);
 
         ProjectEntry billing = await Dispatcher.SendAsync(new AddProject("Billing"));
@@ -41,7 +41,7 @@ public sealed class ExchangeAndTransferTests : ExampleContext
             .Add(p => p.SecretLabels, labels => labels).Add(p => p.WarningText, warning => warning.ToString())
             .Add(p => p.OnImport, chosen => imported = chosen));
         Assert.Equal("ImportConnections_NewFolder", import.FindAll(".import-connections-row")[2].QuerySelector("[data-message=ImportConnections_NewFolder]")?.GetAttribute("data-message"));
-        import.FindAll(".import-connections-row input[type=checkbox]")[1].Change(false);
+        await import.InvokeAsync(() => import.FindAll(".import-connections-row input[type=checkbox]")[1].Change(false));
         Assert.Equal("Import 2", import.Find("[data-action=import]").TextContent.Trim());
 
         // A new list without the one left out counts every one it lists.
@@ -49,8 +49,8 @@ public sealed class ExchangeAndTransferTests : ExampleContext
         Assert.Equal("2", import.Find("[data-action=import]").GetAttribute("data-count"));
         import.Render(ps => ps.Add(p => p.Candidates, read.Candidates));
         Assert.Equal("3", import.Find("[data-action=import]").GetAttribute("data-count"));
-        import.FindAll(".import-connections-row input[type=checkbox]")[1].Change(false);
-        import.Find("[data-action=import]").Click();
+        await import.InvokeAsync(() => import.FindAll(".import-connections-row input[type=checkbox]")[1].Change(false));
+        await import.InvokeAsync(() => import.Find("[data-action=import]").Click());
         Assert.Equal(["Billing (2)", "Billing (3)"], imported!.Select(c => c.Name));
 
         Assert.Equal(2, await Dispatcher.SendAsync(new ImportConnections(imported!)));
@@ -59,7 +59,7 @@ public sealed class ExchangeAndTransferTests : ExampleContext
     }
 
     [Fact]
-    public void The_transfer_dialog_counts_on_stops_once_and_lists_the_first_refusals_by_line()
+    public async Task The_transfer_dialog_counts_on_stops_once_and_lists_the_first_refusals_by_line()
     {
         int stopped = 0;
         var transfer = Render<TransferDialog>(ps => ps.Add(p => p.Title, "Importing").Add(p => p.Done, 0).Add(p => p.Total, 10)
@@ -67,7 +67,7 @@ public sealed class ExchangeAndTransferTests : ExampleContext
         Assert.Equal("TransferDialog_Progress", transfer.Find(".transfer-progress").GetAttribute("data-message"));
         transfer.Instance.Report(4);
         transfer.WaitForAssertion(() => Assert.Equal("4", transfer.Find(".transfer-progress").GetAttribute("data-count")), TimeSpan.FromSeconds(10));
-        transfer.Find("[data-action=stop]").Click();
+        await transfer.InvokeAsync(() => transfer.Find("[data-action=stop]").Click());
         Assert.Equal("ProgressBar_Stopping", transfer.Find(".transfer-progress").GetAttribute("data-message"));
         Assert.True(transfer.Find("[data-action=stop]").HasAttribute("disabled"));
         Assert.Equal(1, stopped);
