@@ -37,7 +37,7 @@ public static class ExampleServices
         if (configuration.GetValue<DesktopHostKind?>("Desktop:Host") is { } host)
         {
             services.Replace(ServiceDescriptor.Singleton(typeof(DesktopHostKind), host));
-            services.AddKeptWelcome();
+            services.AddDesktopWelcome();
         }
 
         // issue 4
@@ -52,6 +52,10 @@ public static class ExampleServices
         DependencyInjection.ServiceCollectionExtensions.AddDesktopVersionRunning(services);
         DependencyInjection.ServiceCollectionExtensions.AddDesktopHistoryTimes(services);
         Stubs.StubServiceCollectionExtensions.AddStubSettingsShell(services);
+        DependencyInjection.ServiceCollectionExtensions.AddHelpTopics(services,
+            topics => topics.Add("settings", new Uri("https://docs.example.org/settings")));
+        DependencyInjection.ServiceCollectionExtensions.AddDocumentation<ExampleDocumentation>(services,
+            documentation => documentation.Topic("example.settings", topic => topic.Help = ["settings"]));
 
         // issue 6
         services.AddDesktopLayout();
