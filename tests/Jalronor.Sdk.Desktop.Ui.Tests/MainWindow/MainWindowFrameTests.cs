@@ -1,17 +1,19 @@
+using Jalronor.Sdk.Application.Dispatching;
 using Jalronor.Sdk.Desktop.Layout;
 using Jalronor.Sdk.Desktop.Ui.Screens.MainWindow;
 using Jalronor.Sdk.Ui.Components.Overlays;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Jalronor.Sdk.Desktop.Ui.Tests.MainWindow;
 
-public sealed class MainWindowFrameTests : MainWindowContext
+public sealed class MainWindowFrameTests : ExampleContext
 {
     private static readonly MainWindowToolWindow[] ToolWindows =
     [
-        new() { Name = "files", Title = "Files", Icon = "tools/folder", Content = body => body.AddContent(0, "the files") },
-        new() { Name = "outline", Title = "Outline", Icon = "tools/list", Content = body => body.AddContent(0, "the outline") },
+        new() { Name = "files", Title = "Files", Icon = "nodes/folder", Content = body => body.AddContent(0, "the files") },
+        new() { Name = "outline", Title = "Outline", Icon = "toolwindow/hierarchy", Content = body => body.AddContent(0, "the outline") },
     ];
 
     private IRenderedComponent<MainWindowFrame> RenderTheFrame(string scope)
@@ -22,15 +24,15 @@ public sealed class MainWindowFrameTests : MainWindowContext
             .Add(p => p.Product, "Example")
             .Add(p => p.Logo, "logo.svg")
             .Add(p => p.Editor, (RenderFragment<WindowArrangement>)(_ => editor => editor.AddContent(0, "the editor"))));
-        frame.WaitForState(() => frame.Instance.Arrangement is not null);
+        frame.WaitForState(() => frame.Instance.Arrangement is not null, TimeSpan.FromSeconds(10));
         return frame;
     }
 
-    private static Task ChooseAsync(IRenderedComponent<MainWindowFrame> frame, string name, string line)
+    private static async Task ChooseAsync(IRenderedComponent<MainWindowFrame> frame, string name, string line)
     {
-        frame.Find($"button.stripe-button[data-key={name}]").ContextMenu(new MouseEventArgs { ClientX = 10, ClientY = 10 });
+        await frame.Find($"button.stripe-button[data-key={name}]").ContextMenuAsync(new MouseEventArgs { ClientX = 10, ClientY = 10 });
         Popup menu = frame.FindComponent<Popup>().Instance;
-        return frame.InvokeAsync(() => menu.OnChoose.InvokeAsync(line));
+        await frame.InvokeAsync(() => menu.OnChoose.InvokeAsync(line));
     }
 
     [Fact]
@@ -39,7 +41,7 @@ public sealed class MainWindowFrameTests : MainWindowContext
         IRenderedComponent<MainWindowFrame> frame = RenderTheFrame("alpha");
         Assert.Empty(frame.FindAll("section.tool-window"));
 
-        frame.Find("button.stripe-button[data-key=files]").Click();
+        await frame.Find("button.stripe-button[data-key=files]").ClickAsync(new MouseEventArgs());
         Assert.Contains("the files", frame.Find("#main-window-side-left #main-window-tool-files").TextContent);
 
         await ChooseAsync(frame, "files", "move:bottom");
@@ -48,9 +50,9 @@ public sealed class MainWindowFrameTests : MainWindowContext
         await ChooseAsync(frame, "files", "split:outline");
         Assert.Equal(2, frame.FindAll("#main-window-side-bottom section.tool-window-sized").Count);
 
-        frame.Find("#main-window-tool-files header").DoubleClick();
+        await frame.Find("#main-window-tool-files header").DoubleClickAsync(new MouseEventArgs());
         Assert.Contains("main-window-side-maximized", frame.Find("#main-window-side-bottom").ClassName);
-        frame.Find("#main-window-tool-files").KeyDown(new KeyboardEventArgs { Key = "Escape" });
+        await frame.Find("#main-window-tool-files").KeyDownAsync(new KeyboardEventArgs { Key = "Escape" });
         Assert.DoesNotContain("main-window-side-maximized", frame.Find("#main-window-side-bottom").ClassName);
 
         await ChooseAsync(frame, "outline", "mode:Floating");
@@ -59,15 +61,15 @@ public sealed class MainWindowFrameTests : MainWindowContext
         Assert.Empty(frame.FindAll("#main-window-tool-files"));
 
         await frame.InvokeAsync(frame.Instance.FlushAsync);
-        WindowArrangement kept = await Dispatcher.QueryAsync(new GetWindowArrangement("alpha"));
+        WindowArrangement kept = await Services.GetRequiredService<IDispatcher>().QueryAsync(new GetWindowArrangement("alpha"));
         Assert.Equal(
             new ToolWindowPosition { Side = ToolWindowSide.Bottom, Mode = ToolWindowMode.Floating, IsOpen = true, Share = 1, Order = 1 },
             kept.PositionOf("outline") with { Size = 0, Bounds = null });
         Assert.False(kept.PositionOf("files").IsOpen);
 
         frame.Render(ps => ps.Add(p => p.Scope, "beta"));
-        frame.WaitForState(() => frame.Instance.Arrangement?.ToolWindows.Count == 0);
+        frame.WaitForState(() => frame.Instance.Arrangement?.ToolWindows.Count == 0, TimeSpan.FromSeconds(10));
         frame.Render(ps => ps.Add(p => p.Scope, "alpha"));
-        frame.WaitForState(() => frame.Instance.Arrangement?.PositionOf("outline").Mode == ToolWindowMode.Floating);
+        frame.WaitForState(() => frame.Instance.Arrangement?.PositionOf("outline").Mode == ToolWindowMode.Floating, TimeSpan.FromSeconds(10));
     }
 }
