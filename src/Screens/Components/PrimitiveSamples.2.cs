@@ -37,7 +37,7 @@ public sealed partial class PrimitiveSamples : ComponentBase
     // The chart span, the lane window and the lanes' "now" are all derived from this one reading,
     // so they stay consistent with each other; reading the clock again would let them drift apart.
     _chartTo = Clock.GetUtcNow();      // pinned once: the span's one end
-    _chartFrom = _chartTo.AddMinutes( -10 ); // and the other, ten minutes back
+    _chartFrom = _chartTo.AddHours( -1 ); // and the other, an hour back
     // Both series are built back from _chartTo, so they share the same right edge; the average is
     // the dashed line drawn over usage.
     _chart =

@@ -1,10 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Diagnostics.CodeAnalysis;
-using Jalronor.Sdk.Desktop.Localization;
-using Jalronor.Sdk.Desktop.Ui.Deployment;
-using Jalronor.Sdk.Desktop.Ui.EditorTabs;
-using Jalronor.Sdk.Desktop.Ui.Preferences;
 using Jalronor.Sdk.Ui;
 using Jalronor.Sdk.Ui.Components.Charts;
 using Jalronor.Sdk.Ui.Components.Graphs;
@@ -74,9 +70,9 @@ public sealed partial class PrimitiveSamples : ComponentBase
         // constants must match exactly.
         _shown = new HashSet<string>(StringComparer.Ordinal) { ShowIcons, ShowCaptions };
         _editorTab = ReadmeTab;
-        _colour = ProjectColor.Purple;
+        _colour = ProjectColor.Violet;
         _filtered = true;
-        _stripe = TooltipPlacement.Top;
+        _stripe = TooltipPlacement.Below;
         _name = string.Empty;
         _email = string.Empty;
         _password = string.Empty;
@@ -131,21 +127,21 @@ public sealed partial class PrimitiveSamples : ComponentBase
         // sets compare ordinally. Leaves pass null for Children, not an empty list.
         _treeNodes =
         [
-            new SampleNode("documents", nameof(Text.PrimitiveSamples_TreeDocuments),
+            new SampleNode("documents", "PrimitiveSamples_TreeDocuments",
             [
-                new SampleNode("notes", nameof(Text.PrimitiveSamples_TreeNotes), null),
-                new SampleNode("plan", nameof(Text.PrimitiveSamples_TreePlan), null)
+                new SampleNode("notes", "PrimitiveSamples_TreeNotes", null),
+                new SampleNode("plan", "PrimitiveSamples_TreePlan", null)
             ]),
-            new SampleNode("archive", nameof(Text.PrimitiveSamples_TreeArchive),
+            new SampleNode("archive", "PrimitiveSamples_TreeArchive",
             [
-                new SampleNode("old", nameof(Text.PrimitiveSamples_TreeOld), null)
+                new SampleNode("old", "PrimitiveSamples_TreeOld", null)
             ]),
-            new SampleNode(ReadOnlyFolder, nameof(Text.PrimitiveSamples_TreeReadOnly),
+            new SampleNode(ReadOnlyFolder, "PrimitiveSamples_TreeReadOnly",
             [
-                new SampleNode("locked", nameof(Text.PrimitiveSamples_TreeLocked), null)
+                new SampleNode("locked", "PrimitiveSamples_TreeLocked", null)
             ]),
-            new SampleNode(ReadmeTab, nameof(Text.PrimitiveSamples_TreeReadme), null),
-            new SampleNode("changelog", nameof(Text.PrimitiveSamples_TreeChangelog), null)
+            new SampleNode(ReadmeTab, "PrimitiveSamples_TreeReadme", null),
+            new SampleNode("changelog", "PrimitiveSamples_TreeChangelog", null)
         ];
     }
 
@@ -185,7 +181,7 @@ public sealed partial class PrimitiveSamples : ComponentBase
     ];
 
     private static readonly IReadOnlyList<TooltipPlacement> TooltipPlacements =
-        Enum.GetValues<TooltipPlacement>();
+        [TooltipPlacement.Below, TooltipPlacement.BelowEnd, TooltipPlacement.Right, TooltipPlacement.Left];
 
     private static readonly IReadOnlyList<ProjectColor> ProjectColors =
         Enum.GetValues<ProjectColor>();
@@ -196,17 +192,17 @@ public sealed partial class PrimitiveSamples : ComponentBase
     /// </summary>
     private static readonly SampleField[] Fields =
     [
-        new SampleField("id", nameof(Text.PrimitiveSamples_FieldId), nameof(Text.PrimitiveSamples_FieldIdValue), nameof(Text.PrimitiveSamples_TypeInteger), null),
-        new SampleField("status", nameof(Text.PrimitiveSamples_FieldStatus), nameof(Text.PrimitiveSamples_FieldStatusValue), nameof(Text.PrimitiveSamples_TypeString), null),
-        new SampleField("address", nameof(Text.PrimitiveSamples_FieldAddress), null, nameof(Text.PrimitiveSamples_TypeObject),
+        new SampleField("id", "PrimitiveSamples_FieldId", "PrimitiveSamples_FieldIdValue", "PrimitiveSamples_TypeInteger", null),
+        new SampleField("status", "PrimitiveSamples_FieldStatus", "PrimitiveSamples_FieldStatusValue", "PrimitiveSamples_TypeString", null),
+        new SampleField("address", "PrimitiveSamples_FieldAddress", null, "PrimitiveSamples_TypeObject",
         [
-            new SampleField("address/city", nameof(Text.PrimitiveSamples_FieldCity), nameof(Text.PrimitiveSamples_FieldCityValue), nameof(Text.PrimitiveSamples_TypeString), null),
-            new SampleField("address/geo", nameof(Text.PrimitiveSamples_FieldGeo), null, nameof(Text.PrimitiveSamples_TypeObject),
+            new SampleField("address/city", "PrimitiveSamples_FieldCity", "PrimitiveSamples_FieldCityValue", "PrimitiveSamples_TypeString", null),
+            new SampleField("address/geo", "PrimitiveSamples_FieldGeo", null, "PrimitiveSamples_TypeObject",
             [
-                new SampleField("address/geo/latitude", nameof(Text.PrimitiveSamples_FieldLatitude), nameof(Text.PrimitiveSamples_FieldLatitudeValue), nameof(Text.PrimitiveSamples_TypeDouble), null)
+                new SampleField("address/geo/latitude", "PrimitiveSamples_FieldLatitude", "PrimitiveSamples_FieldLatitudeValue", "PrimitiveSamples_TypeDouble", null)
             ])
         ]),
-        new SampleField("note", nameof(Text.PrimitiveSamples_FieldNote), nameof(Text.PrimitiveSamples_FieldNoteValue), nameof(Text.PrimitiveSamples_TypeString), null)
+        new SampleField("note", "PrimitiveSamples_FieldNote", "PrimitiveSamples_FieldNoteValue", "PrimitiveSamples_TypeString", null)
     ];
 
     /// <summary>
@@ -238,7 +234,7 @@ public sealed partial class PrimitiveSamples : ComponentBase
             Children = node.Children is null
                 ? null
                 : node.Children.Count == 0
-                    ? [new TreeItem { Key = $"{node.Key}/empty", Label = Text[nameof(Text.PrimitiveSamples_TreeEmpty)], Placeholder = true }]
+                    ? [new TreeItem { Key = $"{node.Key}/empty", Label = Text["PrimitiveSamples_TreeEmpty"], Placeholder = true }]
                     : ItemsOf(node.Children)
         };
     }

@@ -13,7 +13,6 @@ using Jalronor.Sdk.Ui.Components.Tabs;
 using Jalronor.Sdk.Ui.Components.Trees;
 using Jalronor.Sdk.Ui.Components.Shell;
 using Jalronor.Sdk.Ui.Primitives.Feedback;
-using Jalronor.Sdk.Ui.Primitives.Buttons;
 using Jalronor.Sdk.Ui.Primitives.Inputs;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
@@ -51,7 +50,7 @@ public sealed partial class PrimitiveSamples
                     Label = Text["PrimitiveSamples_TimeLanesRollout"],
                     Start = _chartTo.AddMinutes(-20),
                     Open = true,
-                    Tone = StatusTone.Info
+                    Tone = StatusTone.Information
                 }
             ]
         },
@@ -75,7 +74,7 @@ public sealed partial class PrimitiveSamples
                     Key = "failed",
                     Label = Text["PrimitiveSamples_TimeLanesFailed"],
                     Start = _chartTo.AddMinutes(-15),
-                    Tone = StatusTone.Danger,
+                    Tone = StatusTone.Error,
                     Count = 2
                 }
             ]
@@ -100,21 +99,21 @@ public sealed partial class PrimitiveSamples
                     Key = "slow-1",
                     Label = Text["PrimitiveSamples_TimeLanesSlow"],
                     Start = _chartTo.AddMinutes(-25),
-                    Tone = StatusTone.Warn
+                    Tone = StatusTone.Warning
                 },
                 new TimeLaneItem
                 {
                     Key = "slow-2",
                     Label = Text["PrimitiveSamples_TimeLanesSlow"],
                     Start = _chartTo.AddMinutes(-25).AddSeconds(5),
-                    Tone = StatusTone.Warn
+                    Tone = StatusTone.Warning
                 },
                 new TimeLaneItem
                 {
                     Key = "slow-3",
                     Label = Text["PrimitiveSamples_TimeLanesSlow"],
                     Start = _chartTo.AddMinutes(-25).AddSeconds(10),
-                    Tone = StatusTone.Warn
+                    Tone = StatusTone.Warning
                 }
             ]
         }
@@ -387,7 +386,7 @@ public sealed partial class PrimitiveSamples
 
     private void ResizeTheNames(int width)
     {
-        _columns.Resized("name", width);
+        _columns = _columns.Resized("name", width);
         Redraw(_tableDrawn);
     }
 
@@ -467,22 +466,14 @@ public sealed partial class PrimitiveSamples
     private IReadOnlyList<TreeItem> ItemsOf(List<SampleNode> nodes)
     {
         List<TreeItem> items = new();
-        items.AddRange(nodes.Select(node => new TreeItem
-        {
-            Key = node.Key,
-            Label = node.Label,
-            Icon = node.Icon,
-            Expanded = node.Expanded,
-            Children = node.Children is null ? null : ItemsOf(node.Children),
-            CanDrag = node.CanDrag ? static _ => true : null
-        }));
+        items.AddRange(nodes.Select(node => ItemOf(node) with { CanDrag = static _ => true }));
         return items;
     }
 
     private IReadOnlyList<TreeItem> FieldsOf(IEnumerable<SampleField> fields)
     {
         List<TreeItem> items = new();
-        items.AddRange(fields.Select(field => new TreeItem { Key = field.Key, Label = field.Label, Icon = field.Icon }));
+        items.AddRange(fields.Select(FieldOf));
         return items;
     }
 
@@ -547,8 +538,8 @@ public sealed partial class PrimitiveSamples
 
     private IReadOnlyList<ProjectSwitcherEntry> SampleProjects() =>
     [
-        new ProjectSwitcherEntry { Key = SampleProject, Name = Text["PrimitiveSamples_Project"], Initials = Text["PrimitiveSamples_Initials"], Color = ProjectColor.Sprout },
-        new ProjectSwitcherEntry { Key = "other", Name = Text["PrimitiveSamples_OtherProject"], Initials = Text["PrimitiveSamples_OtherInitials"], Color = ProjectColor.Sunset }
+        new ProjectSwitcherEntry { Key = SampleProject, Name = Text["PrimitiveSamples_Project"], Initials = Text["PrimitiveSamples_Initials"], Color = ProjectColor.Emerald },
+        new ProjectSwitcherEntry { Key = "other", Name = Text["PrimitiveSamples_OtherProject"], Initials = Text["PrimitiveSamples_OtherInitials"], Color = ProjectColor.Coral }
     ];
 
     private void AddEnvironment()

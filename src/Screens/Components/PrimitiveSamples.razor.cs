@@ -141,7 +141,7 @@ public sealed partial class PrimitiveSamples
     /// Headers come from Strings.For rather than the injected Text. Field initialisers run before
     /// injection sets Text, so Text would still be null here.
     /// </summary>
-    private readonly TableColumns _columns = TableColumns.Of(
+    private TableColumns _columns = TableColumns.Of(
         new TableColumn { Key = NameColumn, Header = Strings.For<PrimitiveSamples>()["PrimitiveSamples_ColumnName"], Sortable = true },
         new TableColumn { Key = "touched", Header = Strings.For<PrimitiveSamples>()["PrimitiveSamples_ColumnTouched"] },
         new TableColumn { Key = "size", Header = Strings.For<PrimitiveSamples>()["PrimitiveSamples_ColumnSize"], Sortable = true });
@@ -219,14 +219,14 @@ public sealed partial class PrimitiveSamples
     private DateTimeOffset _chartTo = DateTimeOffset.MinValue;
     private LineChartDrawing? _chartDrawing;
     private GraphDrawing? _graphDrawing;
-    private string _graphSelected = "api";
+    private string _graphSelected = "service";
 
     /// <summary>The node whose context menu is open, or none.</summary>
     private GraphMenuRequest? _graphMenu;
 
     private TimeLanesLayout? _timeLanesLayout;
 
-    private string _timeLanesSelected = "lane-requests";
+    private string _timeLanesSelected = "release";
     private GraphView? _graph;
     private string _graphFind = string.Empty;
     private string _shownDirection = AcrossDirection;
@@ -246,33 +246,7 @@ public sealed partial class PrimitiveSamples
     private TreeRows _treeRows = null!;
     private TreeRows _fieldsRows = null!;
 
-    /// <summary>
-    /// Only wread1 is marked Select, and both read-only files carry the same badge.
-    /// </summary>
-    private readonly List<SampleNode> _treeNodes =
-    [
-        new()
-        {
-            Key = "wroot",
-            Label = Strings.For<PrimitiveSamples>()["PrimitiveSamples_FolderRoot"],
-            Children =
-            [
-                new() { Key = "wread1", Label = Strings.For<PrimitiveSamples>()["PrimitiveSamples_FileReadOnly1"], Badge = ReadOnlyFolder, Select = true },
-                new() { Key = "wread2", Label = Strings.For<PrimitiveSamples>()["PrimitiveSamples_FileReadOnly2"], Badge = ReadOnlyFolder },
-                new() { Key = "wplain", Label = Strings.For<PrimitiveSamples>()["PrimitiveSamples_FilePlain"] },
-            ],
-        },
-    ];
-
-    /// <summary>
-    /// The source field starts expanded and has one child, so the fields tree shows a nested row on
-    /// first draw.
-    /// </summary>
-    private static readonly SampleField[] Fields =
-    [
-        new() { Name = Strings.For<PrimitiveSamples>()["PrimitiveSamples_FieldSource"], Type = Strings.For<PrimitiveSamples>()["PrimitiveSamples_TypeNode"], Value = Strings.For<PrimitiveSamples>()["PrimitiveSamples_ValueHovered"], Expanded = true, Children = [new SampleField { Name = Strings.For<PrimitiveSamples>()["PrimitiveSamples_FieldOutcome"], Type = Strings.For<PrimitiveSamples>()["PrimitiveSamples_TypeStatus"], Value = Strings.For<PrimitiveSamples>()["PrimitiveSamples_ValueOk"] }] },
-        new() { Name = Strings.For<PrimitiveSamples>()["PrimitiveSamples_FieldReply"], Type = Strings.For<PrimitiveSamples>()["PrimitiveSamples_TypeNode"], Value = Strings.For<PrimitiveSamples>()["PrimitiveSamples_ValueReply"] },
-    ];
+    private readonly List<SampleNode> _treeNodes;
 
     /// <summary>True when the named page of the window-chrome demo is showing one of the
     ///   Windows title-bar variants.</summary>
