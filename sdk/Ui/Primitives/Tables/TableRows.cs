@@ -6,6 +6,12 @@ namespace Jalronor.Sdk.Ui.Primitives.Tables;
 public sealed record DataColumn
 {
     public required string Label { get; init; }
+
+    /// <summary>The key the column's width and sort order go by.</summary>
+    public string? Key { get; init; }
+
+    /// <summary>Whether a click on the header sorts the rows by this column.</summary>
+    public bool Sortable { get; init; }
 }
 
 /// <summary>The items of a <see cref="DataTable{T}"/>, each with the key its row keeps across renders.</summary>
