@@ -49,7 +49,7 @@ public sealed partial class PrimitiveSamples
     /// <summary>
     ///   The logo next to the Windows chrome's caption.
     /// </summary>
-    private const string WindowsBarLogo = "_content/Jalronor.Sdk.Ui/brand/jalronor.svg";
+    private const string WindowsBarLogo = "_content/Jalronor.Sdk/brand/jalronor.svg";
 
     /// <summary>
     /// Number of replica nodes added to the service graph after the six fixed ones. This value
