@@ -87,4 +87,30 @@ public sealed class PrimitiveSamplesTests : ExampleContext
         samples.WaitForAssertion(() => Assert.Equal("true", samples.Find("[data-item=backup]").GetAttribute("aria-selected")));
         Assert.Equal("false", samples.Find("[data-lane=release] .time-lane-head").GetAttribute("aria-selected"));
     }
+
+    [Fact]
+    public void AChangeFromOutsideFlashesTheLinesItChanged()
+    {
+        var samples = Render<PrimitiveSamples>();
+
+        samples.Find("[data-sample=flash] button").Click();
+
+        samples.WaitForAssertion(() => Assert.Equal(["3", "4", "5"],
+            samples.FindAll("[data-sample=flash] .code-editor-flash").Select(line => line.GetAttribute("data-line"))));
+        Assert.Contains("\"carrier\": \"Acme\"", samples.Find("[data-sample=flash] [data-line='5']").TextContent);
+    }
+
+    [Fact]
+    public void TheListPopupMovesItsActiveOptionByKeysAndChoosesIt()
+    {
+        var samples = Render<PrimitiveSamples>();
+
+        samples.FindAll("[data-sample=lists] .primitive-samples-list-button")[1].Click();
+        samples.WaitForElement(".anchored-popup-resizable .option-list").KeyDown(new KeyboardEventArgs { Key = "ArrowDown" });
+        samples.WaitForAssertion(() => Assert.Equal("date", samples.Find(".option-list-active").GetAttribute("data-value")));
+        samples.Find(".option-list").KeyDown(new KeyboardEventArgs { Key = "Enter" });
+
+        samples.WaitForAssertion(() => Assert.Empty(samples.FindAll(".anchored-popup")));
+        Assert.Equal("date", samples.Find("[data-list-order]").GetAttribute("data-list-order"));
+    }
 }
