@@ -113,4 +113,13 @@ public sealed class PrimitiveSamplesTests : ExampleContext
         samples.WaitForAssertion(() => Assert.Empty(samples.FindAll(".anchored-popup")));
         Assert.Equal("date", samples.Find("[data-list-order]").GetAttribute("data-list-order"));
     }
+
+    [Fact]
+    public void TheObservedCountAndThePolledReadingMoveOnTheirOwn()
+    {
+        var samples = Render<PrimitiveSamples>();
+
+        samples.WaitForAssertion(() => Assert.Equal("Readings: 1", samples.Find("[data-refreshed]").TextContent), TimeSpan.FromSeconds(5));
+        Assert.NotEqual("Counted 0", samples.Find("[data-observed]").TextContent);
+    }
 }
