@@ -39,6 +39,7 @@ public sealed class OAuthTokenState : ComponentBase, IDisposable
     private readonly ObservedState<string> _remaining = new(string.Empty, null);
     private IReadOnlyList<DataColumn> _claimColumns = Array.Empty<DataColumn>();
     private CancellationTokenSource? _watching;
+    private ITimer? _expiry;
     private OAuthTokenSlot? _watched;
 
     /// <summary>The element id of the view.</summary>
@@ -95,6 +96,9 @@ public sealed class OAuthTokenState : ComponentBase, IDisposable
         /// <summary>The held token, absent when none is.</summary>
         public OAuthToken? Token { get; init; }
 
+        /// <summary>Whether the held token's expiry has passed while it was shown.</summary>
+        public bool Expired { get; init; }
+
         /// <summary>The claims the held token names, absent when it names none.</summary>
         public TableRows<OAuthClaim>? Claims { get; init; }
 
@@ -118,6 +122,7 @@ public sealed class OAuthTokenState : ComponentBase, IDisposable
             {
                 Read = true,
                 Token = token,
+                Expired = false,
                 Claims = token?.Claims is { Count: > 0 } claims
                     ? TableRows<OAuthClaim>.Of(claims, claim => claim.Name)
                     : null,
@@ -146,6 +151,7 @@ public sealed class OAuthTokenState : ComponentBase, IDisposable
         // on _gone are cancelled.
         _watching?.Cancel();
         _watching?.Dispose();
+        _expiry?.Dispose();
         _gone.Cancel();
         _gone.Dispose();
     }
@@ -204,6 +210,12 @@ public sealed class OAuthTokenState : ComponentBase, IDisposable
                 // Watch callbacks can arrive off the renderer thread, so the state is changed
                 // inside InvokeAsync.
                 _shown.Update(shown => shown.Holding(token));
+                // The status says "valid until" only until then: at the expiry it is drawn again, as expired.
+                _expiry?.Dispose();
+                _expiry = token?.ExpiresAt is { } at && at > Clock.GetUtcNow()
+                    ? Clock.CreateTimer(_ => InvokeAsync(() => _shown.Update(shown => shown with { Expired = true })),
+                        null, TimeSpan.FromMilliseconds(Math.Min((at - Clock.GetUtcNow()).TotalMilliseconds, uint.MaxValue - 1d)), Timeout.InfiniteTimeSpan)
+                    : null;
             }),
             Log,
             _ => Task.CompletedTask,

@@ -165,7 +165,7 @@ public sealed partial class TransferDialog : ComponentBase, IDisposable
         _minutesLeft = null;
         if (Total is int total && _shown > 0 && _shown < total && since is long start)
             {
-                var elapsed = Clock.GetElapsedTime(start);
+                var elapsed = _clock.GetElapsedTime(start);
                 var counted = _shown - from;
                 if (elapsed >= MeasuredBeforeSaying && counted > 0)
                 {
