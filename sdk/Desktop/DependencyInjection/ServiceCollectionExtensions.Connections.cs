@@ -40,6 +40,8 @@ public static partial class ServiceCollectionExtensions
         services.TryAddSingleton(TimeProvider.System);
         services.TryAddSingleton<OAuthTokenVault>();
         services.TryAddSingleton<OAuthWaits>();
+        // The browser flows open the provider's page as links are opened.
+        services.TryAddTransient<ICommandHandler<OpenExternalLink>, OpenExternalLinkHandler>();
         services.TryAddTransient<IQueryHandler<DiscoverOAuthEndpoints, OAuthDiscovery>, DiscoverOAuthEndpointsHandler>();
         services.TryAddTransient<ICommandHandler<ObtainOAuthToken, OAuthObtained>, ObtainOAuthTokenHandler>();
         services.TryAddTransient<ICommandHandler<ForgetOAuthToken>, ForgetOAuthTokenHandler>();
