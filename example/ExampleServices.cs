@@ -44,8 +44,23 @@ public static class ExampleServices
         services.AddDesktopProjects();
 
         // issue 5
+        services.AddDesktopSettings();
+        services.AddDesktopUpdates();
+        services.TryAddScoped<Ui.Components.Settings.SettingsOpening>();
+        DependencyInjection.ServiceCollectionExtensions.AddDesktopFileSaving(services);
+        DependencyInjection.ServiceCollectionExtensions.AddDesktopDialogSizes(services);
+        DependencyInjection.ServiceCollectionExtensions.AddDesktopVersionRunning(services);
+        DependencyInjection.ServiceCollectionExtensions.AddDesktopHistoryTimes(services);
+        Stubs.StubServiceCollectionExtensions.AddStubSettingsShell(services);
+        DependencyInjection.ServiceCollectionExtensions.AddHelpTopics(services,
+            topics => topics.Add("settings", new Uri("https://docs.example.org/settings")));
+        DependencyInjection.ServiceCollectionExtensions.AddDocumentation<ExampleDocumentation>(services,
+            documentation => documentation.Topic("example.settings", topic => topic.Help = ["settings"]));
 
         // issue 6
+        services.AddDesktopLayout();
+        services.TryAddSingleton<Projects.ExampleEditorSessions>();
+        services.TryAddScoped<Projects.ExampleOpenProjects>();
 
         // issue 7
 
