@@ -5,7 +5,6 @@ using Jalronor.Sdk.Desktop.OAuth.Tokens;
 using Jalronor.Sdk.Desktop.OAuth.Waits;
 using Jalronor.Sdk.Ui;
 using Jalronor.Sdk.Ui.Components.Feedback;
-using Jalronor.Sdk.Ui.Components.Tables;
 using Jalronor.Sdk.Ui.Primitives.Actions;
 using Jalronor.Sdk.Ui.Primitives.Inputs;
 using Jalronor.Sdk.Ui.Primitives.Tables;
@@ -40,6 +39,7 @@ public sealed class OAuthTokenState : ComponentBase, IDisposable
     private readonly ObservedState<string> _remaining = new(string.Empty, null);
     private IReadOnlyList<DataColumn> _claimColumns = Array.Empty<DataColumn>();
     private CancellationTokenSource? _watching;
+    private ITimer? _expiry;
     private OAuthTokenSlot? _watched;
 
     /// <summary>The element id of the view.</summary>
@@ -96,6 +96,9 @@ public sealed class OAuthTokenState : ComponentBase, IDisposable
         /// <summary>The held token, absent when none is.</summary>
         public OAuthToken? Token { get; init; }
 
+        /// <summary>Whether the held token's expiry has passed while it was shown.</summary>
+        public bool Expired { get; init; }
+
         /// <summary>The claims the held token names, absent when it names none.</summary>
         public TableRows<OAuthClaim>? Claims { get; init; }
 
@@ -119,6 +122,7 @@ public sealed class OAuthTokenState : ComponentBase, IDisposable
             {
                 Read = true,
                 Token = token,
+                Expired = false,
                 Claims = token?.Claims is { Count: > 0 } claims
                     ? TableRows<OAuthClaim>.Of(claims, claim => claim.Name)
                     : null,
@@ -147,6 +151,7 @@ public sealed class OAuthTokenState : ComponentBase, IDisposable
         // on _gone are cancelled.
         _watching?.Cancel();
         _watching?.Dispose();
+        _expiry?.Dispose();
         _gone.Cancel();
         _gone.Dispose();
     }
@@ -197,7 +202,7 @@ public sealed class OAuthTokenState : ComponentBase, IDisposable
         var slot = Slot;
         var cancellationToken = _watching.Token;
 
-        Watches.FollowAsync(
+        _ = Watches.FollowAsync(
             Dispatcher,
             new WatchKeptOAuthToken(slot),
             token => InvokeAsync(() =>
@@ -205,11 +210,17 @@ public sealed class OAuthTokenState : ComponentBase, IDisposable
                 // Watch callbacks can arrive off the renderer thread, so the state is changed
                 // inside InvokeAsync.
                 _shown.Update(shown => shown.Holding(token));
+                // The status says "valid until" only until then: at the expiry it is drawn again, as expired.
+                _expiry?.Dispose();
+                _expiry = token?.ExpiresAt is { } at && at > Clock.GetUtcNow()
+                    ? Clock.CreateTimer(_ => InvokeAsync(() => _shown.Update(shown => shown with { Expired = true })),
+                        null, TimeSpan.FromMilliseconds(Math.Min((at - Clock.GetUtcNow()).TotalMilliseconds, uint.MaxValue - 1d)), Timeout.InfiniteTimeSpan)
+                    : null;
             }),
             Log,
             _ => Task.CompletedTask,
             cancellationToken);
-        Watches.FollowAsync(
+        _ = Watches.FollowAsync(
             Dispatcher,
             new WatchOAuthWait(slot.Name),
             waiting => InvokeAsync(() => _shown.Update(shown => shown with { Waiting = waiting })),
@@ -225,7 +236,7 @@ public sealed class OAuthTokenState : ComponentBase, IDisposable
         builder.AddAttribute(1, "class", "oauth-token-state");
         builder.AddAttribute(2, "id", Id);
         builder.OpenComponent<ObservedRegion<Shown>>(3);
-        builder.AddComponentParameter(4, "Value", _shown);
+        builder.AddComponentParameter(4, "State", _shown);
         builder.AddComponentParameter(5, "Delay", TimeSpan.Zero);
         builder.AddComponentParameter(6, "ChildContent", (RenderFragment<Shown>)(shown => inner => BuildShown(inner, shown)));
         builder.CloseComponent();
@@ -336,7 +347,7 @@ public sealed class OAuthTokenState : ComponentBase, IDisposable
                 builder.AddComponentParameter(56, "OnClick", EventCallback.Factory.Create(this, OpenPageAsync));
                 builder.CloseComponent();
                 builder.OpenComponent<ObservedRegion<string>>(57);
-                builder.AddComponentParameter(58, "Value", _remaining);
+                builder.AddComponentParameter(58, "State", _remaining);
                 builder.AddComponentParameter(59, "Delay", TimeSpan.Zero);
                 builder.AddComponentParameter(60, "Refresh", (Func<CancellationToken, Task<string>>)RemainingAsync);
                 builder.AddComponentParameter(61, "RefreshEvery", (TimeSpan?)TheCountdown);
