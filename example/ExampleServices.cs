@@ -1,5 +1,6 @@
 using Jalronor.Sdk.Application.Dispatching;
 using Jalronor.Sdk.Desktop.DependencyInjection;
+using Jalronor.Sdk.Desktop.Ui.DependencyInjection;
 using Jalronor.Sdk.Stubs;
 using Jalronor.Sdk.Ui;
 using Microsoft.Extensions.DependencyInjection.Extensions;
@@ -21,7 +22,7 @@ public static class ExampleServices
         services.TryAddScoped<IDispatcher, Dispatcher>();
         services.AddDesktopDataFolder(Product, configuration);
 
-        // issue 2
+        // The window, the keys, the clipboard and the native shell's stand-ins.
         services.TryAdd(ServiceDescriptor.Singleton(typeof(DesktopHostKind), DesktopHostKind.Browser));
         services.AddHttpContextAccessor();
         // The keys are the browser's: a Mac is told by the User-Agent of the page's own request.
@@ -30,7 +31,7 @@ public static class ExampleServices
         services.TryAddScoped<Clipboard>();
         services.AddStubShell();
 
-        // issue 3
+        // The account gate, behind the refusing licence server.
         services.AddRefusingProductAccess(Product, configuration);
         // The setting Desktop:Host=Desktop runs the pages as the desktop program's: the sign-in then
         // offers the offline activation, which a browser tab has no machine for.
@@ -40,36 +41,33 @@ public static class ExampleServices
             services.AddDesktopWelcome();
         }
 
-        // issue 4
+        // The projects.
         services.AddDesktopProjects();
 
-        // issue 5
+        // Settings, updates, file saving, dialog sizes, help and documentation.
         services.AddDesktopSettings();
         services.AddDesktopUpdates();
         services.TryAddScoped<Ui.Components.Settings.SettingsOpening>();
-        DependencyInjection.ServiceCollectionExtensions.AddDesktopFileSaving(services);
-        DependencyInjection.ServiceCollectionExtensions.AddDesktopDialogSizes(services);
-        DependencyInjection.ServiceCollectionExtensions.AddDesktopVersionRunning(services);
-        DependencyInjection.ServiceCollectionExtensions.AddDesktopHistoryTimes(services);
-        Stubs.StubServiceCollectionExtensions.AddStubSettingsShell(services);
-        DependencyInjection.ServiceCollectionExtensions.AddHelpTopics(services,
-            topics => topics.Add("settings", new Uri("https://docs.example.org/settings")));
-        DependencyInjection.ServiceCollectionExtensions.AddDocumentation<ExampleDocumentation>(services,
+        services.AddDesktopFileSaving();
+        services.AddDesktopDialogSizes();
+        services.AddDesktopVersionRunning();
+        services.AddDesktopHistoryTimes();
+        services.AddStubSettingsShell();
+        services.AddHelpTopics(topics => topics.Add("settings", new Uri("https://docs.example.org/settings")));
+        services.AddDocumentation<ExampleDocumentation>(
             documentation => documentation.Topic("example.settings", topic => topic.Help = ["settings"]));
 
-        // issue 6
+        // The main window's layout and the example's editors.
         services.AddDesktopLayout();
         services.TryAddSingleton<Projects.ExampleEditorSessions>();
         services.TryAddScoped<Projects.ExampleOpenProjects>();
 
-        // issue 7
+        // Connections and OAuth.
         services.AddDesktopConnections();
         services.AddDesktopOAuth();
         services.AddOAuthProviderStandIn(configuration);
         // The transfer dialog copies its refusals through the window's notifications.
-        DependencyInjection.ServiceCollectionExtensions.AddWindowNotifications(services);
-
-        // issue 8
+        services.AddWindowNotifications();
 
         return services;
     }

@@ -29,6 +29,23 @@ public class ExampleContext : BunitContext
 
     public string DataFolder { get; }
 
+    /// <summary>
+    /// Waits, up to five seconds, until <paramref name="check"/> holds for what a job kept in the
+    /// background after its screen had answered.
+    /// </summary>
+    public static async Task<bool> KeptAsync(Func<Task<bool>> check)
+    {
+        for (var tries = 0; tries < 50; tries++, await Task.Delay(100))
+        {
+            if (await check())
+            {
+                return true;
+            }
+        }
+
+        return false;
+    }
+
     public IConfiguration Configuration { get; }
 
     protected override void Dispose(bool disposing)

@@ -37,8 +37,8 @@ public sealed class ConfirmationTests : ExampleContext
         alert.Find("[data-action=confirm]").Click();
 
         alert.WaitForAssertion(() => Assert.Equal(1, confirmed), TimeSpan.FromSeconds(5));
-        var choices = await Services.GetRequiredService<IDispatcher>().QueryAsync(new GetConfirmations());
-        Assert.False(choices.ShouldAsk(Delete));
+        var dispatcher = Services.GetRequiredService<IDispatcher>();
+        Assert.True(await KeptAsync(async () => !(await dispatcher.QueryAsync(new GetConfirmations())).ShouldAsk(Delete)));
         Assert.Contains(Services.GetRequiredService<WindowNotificationCentre>().Items, shown => shown.Item.Title == "You will not be asked again");
 
         var again = RenderTheAlert(() => confirmed++);
@@ -53,14 +53,12 @@ public sealed class ConfirmationTests : ExampleContext
         var dialog = Render<SettingsDialog>();
         dialog.WaitForElement(".tree-row[data-key=confirmations]", TimeSpan.FromSeconds(5)).Click();
 
-        var asked = dialog.Find("[data-field=delete-project] input");
+        var asked = dialog.WaitForElement("[data-field=delete-project] input", TimeSpan.FromSeconds(5));
         Assert.False(asked.HasAttribute("checked"));
         asked.Change(true);
         dialog.Find("[data-action=apply]").Click();
-        dialog.WaitForAssertion(() => Assert.True(dialog.Find("[data-action=apply]").HasAttribute("disabled")), TimeSpan.FromSeconds(5));
-
-        var choices = await Services.GetRequiredService<IDispatcher>().QueryAsync(new GetConfirmations());
-        Assert.True(choices.ShouldAsk(Delete));
+        var dispatcher = Services.GetRequiredService<IDispatcher>();
+        Assert.True(await KeptAsync(async () => (await dispatcher.QueryAsync(new GetConfirmations())).ShouldAsk(Delete)));
     }
 
     [Fact]

@@ -29,7 +29,7 @@ public sealed class SettingsDialogTests : ExampleContext
         dialog.Find("[data-field=theme] select").Change("Dark");
         dialog.Find("[data-action=apply]").Click();
         dialog.WaitForAssertion(() => Assert.True(dialog.Find("[data-action=apply]").HasAttribute("disabled")), TimeSpan.FromSeconds(5));
-        Assert.Equal(DesktopTheme.Dark, (await SavedAsync()).Theme);
+        Assert.True(await KeptAsync(async () => (await SavedAsync()).Theme == DesktopTheme.Dark));
         Assert.Equal(0, _closed);
 
         dialog.Find(".settings-search input").Input("channel");
@@ -38,7 +38,7 @@ public sealed class SettingsDialogTests : ExampleContext
         dialog.Find("[data-field=channel] select").Change("Beta");
         dialog.Find("[data-action=ok]").Click();
         dialog.WaitForAssertion(() => Assert.Equal(1, _closed), TimeSpan.FromSeconds(5));
-        Assert.Equal(DesktopUpdateChannel.Beta, (await SavedAsync()).UpdateChannel);
+        Assert.True(await KeptAsync(async () => (await SavedAsync()).UpdateChannel == DesktopUpdateChannel.Beta));
 
         dialog.Find("[data-action=cancel]").Click();
         Assert.Equal(2, _closed);
