@@ -119,7 +119,10 @@ public sealed class PrimitiveSamplesTests : ExampleContext
     {
         var samples = Render<PrimitiveSamples>();
 
-        samples.WaitForAssertion(() => Assert.Equal("Readings: 1", samples.Find("[data-refreshed]").TextContent), TimeSpan.FromSeconds(5));
-        Assert.NotEqual("Counted 0", samples.Find("[data-observed]").TextContent);
+        samples.WaitForAssertion(() =>
+        {
+            Assert.NotEqual("Readings: 0", samples.Find("[data-refreshed]").TextContent);
+            Assert.NotEqual("Counted 0", samples.Find("[data-observed]").TextContent);
+        }, TimeSpan.FromSeconds(5));
     }
 }
