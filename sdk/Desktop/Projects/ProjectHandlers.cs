@@ -80,6 +80,7 @@ public sealed class ProjectHandlers(ProjectsStore store, TimeProvider clock) :
             Projects = kept.Projects
                 .Select(project => Same(project.Folder, command.Folder) ? project with { Folder = null } : project)
                 .ToList(),
+            Collapsed = kept.Collapsed.Where(folder => !Same(folder, command.Folder)).ToList(),
         }, cancellationToken);
 
     public Task HandleAsync(MoveProjects command, CancellationToken cancellationToken)

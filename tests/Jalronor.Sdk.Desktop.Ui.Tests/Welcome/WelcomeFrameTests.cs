@@ -1,3 +1,4 @@
+using Jalronor.Sdk.Desktop.Projects;
 using Jalronor.Sdk.Desktop.Ui.Screens.Welcome;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
@@ -47,5 +48,22 @@ public sealed class WelcomeFrameTests : ExampleContext
         Clock.Advance(WelcomeFrame.LoaderMinimum);
         frame.WaitForAssertion(() => Assert.Single(frame.FindAll("p.loaded")));
         Assert.Empty(frame.FindAll(".welcome-loading"));
+    }
+
+    [Fact]
+    public async Task The_welcome_pages_first_load_shows_the_loader_and_its_words_in_the_lists_place()
+    {
+        // The projects store is held, so the page's first load waits.
+        using ManualResetEventSlim held = new(), done = new();
+        Task holding = Task.Run(() => Services.GetRequiredService<ProjectsStore>()
+            .ChangeAsync(kept => { held.Set(); done.Wait(); return kept; }, CancellationToken.None));
+        held.Wait();
+
+        IRenderedComponent<Example.Components.Pages.Welcome> page = Render<Example.Components.Pages.Welcome>();
+        Clock.Advance(WelcomeFrame.LoaderDelay);
+
+        page.WaitForAssertion(() => Assert.Equal("Reading the projects…", page.Find(".welcome-loading [role=status]").TextContent));
+        done.Set();
+        await holding;
     }
 }

@@ -32,4 +32,18 @@ public sealed class WelcomePageTests : ProjectsContext
         ProjectEntry project = stored.All.Select(line => line.Project).OfType<ProjectEntry>().Single();
         Assert.Equal(("Orders db", "OD", null), (project.Name, project.Initials, project.Folder));
     }
+
+    [Fact]
+    public async Task A_folder_made_again_after_a_collapsed_one_of_its_name_was_removed_starts_open()
+    {
+        string id = (await Dispatcher.SendAsync(new AddProject("Orders db"))).Id;
+        await Dispatcher.SendAsync(new CreateProjectFolder("Archive", []));
+        await Dispatcher.SendAsync(new CollapseProjectFolders(new HashSet<string> { "Archive" }));
+        await Dispatcher.SendAsync(new RemoveProjectFolder("Archive"));
+        await Dispatcher.SendAsync(new CreateProjectFolder("archive", [id]));
+
+        IRenderedComponent<Example.Components.Pages.Welcome> page = Render<Example.Components.Pages.Welcome>();
+
+        page.WaitForAssertion(() => Assert.Equal("Orders db", page.Find(".project-item-name").TextContent));
+    }
 }
