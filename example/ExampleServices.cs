@@ -1,4 +1,5 @@
 using Jalronor.Sdk.Application.Dispatching;
+using Jalronor.Sdk.Desktop.Confirmations;
 using Jalronor.Sdk.Desktop.DependencyInjection;
 using Jalronor.Sdk.Desktop.Ui.DependencyInjection;
 using Jalronor.Sdk.Stubs;
@@ -41,8 +42,14 @@ public static class ExampleServices
             services.AddDesktopWelcome();
         }
 
-        // The projects.
+        // The projects; removing a folder asks first, unless the user chose not to be asked.
         services.AddDesktopProjects();
+        services.AddSingleton(new SkippableConfirmation
+        {
+            Confirmation = Components.Pages.Welcome.RemovingAFolder,
+            Labels = typeof(Components.Pages.Welcome),
+            Label = "Welcome_RemovingAFolder",
+        });
 
         // Settings, updates, file saving, dialog sizes, help and documentation.
         services.AddDesktopSettings();
@@ -53,7 +60,9 @@ public static class ExampleServices
         services.AddDesktopVersionRunning();
         services.AddDesktopHistoryTimes();
         services.AddStubSettingsShell();
-        services.AddHelpTopics(topics => topics.Add("settings", new Uri("https://docs.example.org/settings")));
+        services.AddHelpTopics(topics => topics
+            .Add("settings", new Uri("https://docs.example.org/settings"))
+            .Add("folders", new Uri("https://docs.example.org/folders")));
         services.AddDocumentation<ExampleDocumentation>(
             documentation => documentation.Topic("example.settings", topic => topic.Help = ["settings"]));
 

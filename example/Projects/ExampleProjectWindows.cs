@@ -15,8 +15,8 @@ public sealed record ExampleProject(string Key, string Name, string Initials, Id
         project.Detail);
 }
 
-/// <summary>A document of a project, opened as an editor tab.</summary>
-public sealed record ExampleDocument(string Key, string Title, string Text) : IEditorTab
+/// <summary>A document of a project, opened as an editor tab; <see cref="Modified"/> once edited and not saved.</summary>
+public sealed record ExampleDocument(string Key, string Title, string Text, bool Modified = false) : IEditorTab
 {
     public string? Icon => "tools/document";
 }
@@ -62,6 +62,13 @@ public sealed class ExampleOpenProjects(ExampleEditorSessions sessions)
         var document = new ExampleDocument($"untitled-{number}", $"untitled-{number}.txt", string.Empty);
         documents.Add(document);
         return document;
+    }
+
+    /// <summary>Keeps the text of <paramref name="document"/> for the next opening of it in this window.</summary>
+    public void Save(string project, ExampleDocument document)
+    {
+        List<ExampleDocument> documents = DocumentList(project);
+        documents[documents.FindIndex(kept => kept.Key == document.Key)] = document with { Modified = false };
     }
 
     /// <summary>

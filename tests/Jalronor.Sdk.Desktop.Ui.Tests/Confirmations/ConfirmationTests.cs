@@ -54,6 +54,7 @@ public sealed class ConfirmationTests : ExampleContext
         dialog.WaitForElement(".tree-row[data-key=confirmations]", TimeSpan.FromSeconds(5)).Click();
 
         var asked = dialog.WaitForElement("[data-field=delete-project] input", TimeSpan.FromSeconds(5));
+        Assert.Equal("Questions about losing work are always asked.", dialog.Find(".confirmations-page-note").TextContent.Trim());
         Assert.False(asked.HasAttribute("checked"));
         asked.Change(true);
         dialog.Find("[data-action=apply]").Click();

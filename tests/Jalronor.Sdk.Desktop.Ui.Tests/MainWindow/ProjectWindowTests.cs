@@ -38,4 +38,26 @@ public sealed class ProjectWindowTests : ExampleContext
             Assert.Equal(["Tables", "Views"], window.FindAll("#main-window-tool-outline li").Select(line => line.TextContent));
         });
     }
+
+    [Fact]
+    public async Task Closing_an_edited_document_asks_keeps_it_on_cancel_and_brings_its_text_back_on_discard()
+    {
+        ProjectEntry project = await Services.GetRequiredService<IDispatcher>().SendAsync(new AddProject("Alpha"));
+        IRenderedComponent<ProjectWindow> window = Render<ProjectWindow>(ps => ps.Add(p => p.Id, project.Id));
+        Task OpenTheReadme() => window.InvokeAsync(() => window.FindAll("button.example-file").First().ClickAsync(new MouseEventArgs()));
+        window.WaitForElement("button.example-file", TimeSpan.FromSeconds(10));
+        await OpenTheReadme();
+
+        window.WaitForElement("textarea.example-document").Input("# Changed");
+        window.WaitForElement(".editor-area .editor-tab-modified");
+        window.Find(".editor-area .editor-tab-close").Click();
+        window.WaitForElement(".unsaved-changes-alert [data-action=cancel]").Click();
+        Assert.Equal("# Changed", window.Find("textarea.example-document").GetAttribute("value"));
+
+        window.Find(".editor-area .editor-tab-close").Click();
+        window.WaitForElement(".unsaved-changes-alert [data-action=discard]").Click();
+        window.WaitForAssertion(() => Assert.Empty(window.FindAll(".editor-area [role=tab]")));
+        await OpenTheReadme();
+        window.WaitForAssertion(() => Assert.StartsWith("# Readme", window.Find("textarea.example-document").GetAttribute("value")));
+    }
 }

@@ -1,7 +1,10 @@
+using Jalronor.Sdk.Desktop.Confirmations;
 using Jalronor.Sdk.Desktop.Projects;
 using Jalronor.Sdk.Desktop.Ui.Example.Components.Pages;
 using Jalronor.Sdk.Desktop.Ui.Tests.Projects;
+using Jalronor.Sdk.Stubs.Browser;
 using Microsoft.AspNetCore.Components.Web;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Jalronor.Sdk.Desktop.Ui.Tests.Welcome;
 
@@ -45,5 +48,23 @@ public sealed class WelcomePageTests : ProjectsContext
         IRenderedComponent<Example.Components.Pages.Welcome> page = Render<Example.Components.Pages.Welcome>();
 
         page.WaitForAssertion(() => Assert.Equal("Orders db", page.Find(".project-item-name").TextContent));
+    }
+
+    [Fact]
+    public async Task Removing_a_folder_asks_first_offers_its_help_and_not_asking_again()
+    {
+        await StoreProjectsAsync();
+        IRenderedComponent<Example.Components.Pages.Welcome> page = Render<Example.Components.Pages.Welcome>();
+
+        page.WaitForElement(".project-group-header-expandable").ContextMenu(new MouseEventArgs { ClientX = 5, ClientY = 5 });
+        page.WaitForElement(".popup-line[data-key=remove]").Click();
+        page.WaitForElement(".alert-help").Click();
+        Assert.Equal([new Uri("https://docs.example.org/folders")], Services.GetRequiredService<RecordingBrowser>().Opened);
+        Assert.Single(page.FindAll(".project-group-header-expandable"));
+
+        page.Find(".alert-checkbox input").Change(true);
+        page.Find("[data-action=confirm]").Click();
+        page.WaitForAssertion(() => Assert.Empty(page.FindAll(".project-group-header-expandable")));
+        Assert.False((await Dispatcher.QueryAsync(new GetConfirmations())).ShouldAsk(Example.Components.Pages.Welcome.RemovingAFolder));
     }
 }
