@@ -3,7 +3,10 @@ using Jalronor.Sdk.Desktop.Projects;
 using Jalronor.Sdk.Desktop.Projects.Exchange;
 using Jalronor.Sdk.Desktop.Records;
 using Jalronor.Sdk.Desktop.Ui.Components.Connections;
+using Jalronor.Sdk.Desktop.Ui.Components.Feedback;
 using Jalronor.Sdk.Desktop.Ui.Components.Transfer;
+using Jalronor.Sdk.Desktop.Ui.Example.Components.Connections;
+using Jalronor.Sdk.Stubs.Shell;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Localization;
 
@@ -89,5 +92,41 @@ public sealed class ExchangeAndTransferTests : ExampleContext
 
         transfer.Render(ps => ps.Add(p => p.Outcome, new TransferOutcome { Path = "out.jsonl", Refusals = refusals }));
         Assert.Empty(transfer.FindAll("[data-action=copy-refusals]"));
+    }
+
+    [Fact]
+    public async Task A_faulty_secrets_mark_is_refused_by_its_line_and_an_unknown_colour_is_picked_and_told()
+    {
+        string file = Path.Combine(DataFolder, "edited.jsonl");
+        File.WriteAllText(file, "{\"name\":\"A\"}\n{\"name\":\"B\",\"secretsCarried\":\"no\"}\n{\"name\":\"C\",\"color\":\"Mauve\"}\n");
+        ConnectionsFile read = await Dispatcher.QueryAsync(new ReadConnectionsFile(file));
+        Assert.Equal(2, Assert.Single(read.Faults).Line);
+        Assert.Equal((IdentityColor.Emerald, ImportWarning.UnknownColor), (read.Candidates[1].Color, Assert.Single(read.Candidates[1].Warnings)));
+    }
+
+    [Fact]
+    public async Task An_export_stopped_while_it_downloads_ends_stopped_with_a_close()
+    {
+        JSInterop.SetupModule(BrowserFiles.Script).SetupVoid("download", _ => true);
+        ProjectEntry billing = await Dispatcher.SendAsync(new AddProject("Billing"));
+        var actions = Render<ConnectionActions>();
+        await actions.InvokeAsync(() => actions.Instance.Export([billing]));
+        await actions.InvokeAsync(() => actions.Find("[data-action=export]").Click());
+        await actions.InvokeAsync(() => actions.WaitForElement("[data-action=stop]").Click());
+        actions.WaitForAssertion(() => Assert.Equal("TransferDialog_Stopped", actions.Find(".transfer-summary").GetAttribute("data-detail")));
+        Assert.Single(actions.FindAll("[data-action=close]"));
+    }
+
+    [Fact]
+    public async Task A_failed_export_names_the_file_and_the_reason()
+    {
+        ProjectEntry billing = await Dispatcher.SendAsync(new AddProject("Billing"));
+        var actions = Render<ConnectionActions>();
+        await actions.InvokeAsync(() => actions.Instance.Export([billing]));
+        File.WriteAllText(Path.Combine(DataFolder, ProjectsStore.FileName), "not json");
+        await actions.InvokeAsync(() => actions.Find("[data-action=export]").Click());
+        actions.WaitForElement(".transfer-summary");
+        var failed = Services.GetRequiredService<WindowNotificationCentre>().Items.Single().Item;
+        Assert.Equal(("Could not save connections.jsonl", "The file could not be written."), (failed.Title, failed.Text));
     }
 }

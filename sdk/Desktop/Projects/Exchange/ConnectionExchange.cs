@@ -113,6 +113,7 @@ public sealed class ConnectionExchangeHandlers(ProjectsStore store) :
         await foreach (RecordFileEntry entry in RecordFile.ReadAsync(stream, cancellationToken))
         {
             ProjectEntry? project = null;
+            List<ImportWarning> warnings = [];
             if (entry.Fault == RecordFileFault.None)
             {
                 try
@@ -122,6 +123,14 @@ public sealed class ConnectionExchangeHandlers(ProjectsStore store) :
                     record["id"] = string.Empty;
                     if (record["initials"] is null && record["name"]?.GetValueKind() == JsonValueKind.String)
                         record["initials"] = new string([.. record["name"]!.GetValue<string>().Where(char.IsLetterOrDigit).Take(2)]).ToUpperInvariant();
+                    if (record["secretsCarried"]?.GetValue<bool>() == false)
+                        warnings.Add(ImportWarning.SecretsNotCarried);
+                    // A colour not known here is picked as a new project's is: they go round.
+                    if (record["color"]?.GetValueKind() == JsonValueKind.String && !Enum.GetNames<IdentityColor>().Contains(record["color"]!.GetValue<string>(), StringComparer.OrdinalIgnoreCase))
+                    {
+                        record["color"] = ((IdentityColor)((kept.Projects.Count + candidates.Count) % Enum.GetValues<IdentityColor>().Length)).ToString();
+                        warnings.Add(ImportWarning.UnknownColor);
+                    }
                     project = record.Deserialize<ProjectEntry>(Json);
                 }
                 catch (Exception e) when (e is JsonException or InvalidOperationException)
@@ -143,9 +152,6 @@ public sealed class ConnectionExchangeHandlers(ProjectsStore store) :
                 name = $"{nameInFile} ({n})";
             inFile.Add(name);
             string? folder = string.IsNullOrWhiteSpace(project.Folder) ? null : project.Folder.Trim();
-            List<ImportWarning> warnings = [];
-            if (entry.Record!["secretsCarried"]?.GetValue<bool>() == false)
-                warnings.Add(ImportWarning.SecretsNotCarried);
             candidates.Add(new ImportCandidate
             {
                 Index = candidates.Count,
