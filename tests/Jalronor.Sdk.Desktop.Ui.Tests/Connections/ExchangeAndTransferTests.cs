@@ -105,14 +105,17 @@ public sealed class ExchangeAndTransferTests : ExampleContext
     }
 
     [Fact]
-    public async Task An_export_stopped_while_it_downloads_ends_stopped_with_a_close()
+    public async Task A_stopped_export_ends_stopped_with_a_close()
     {
-        JSInterop.SetupModule(BrowserFiles.Script).SetupVoid("download", _ => true);
+        var download = JSInterop.SetupModule(BrowserFiles.Script).SetupVoid("download", _ => true);
         ProjectEntry billing = await Dispatcher.SendAsync(new AddProject("Billing"));
         var actions = Render<ConnectionActions>();
         await actions.InvokeAsync(() => actions.Instance.Export([billing]));
         await actions.InvokeAsync(() => actions.Find("[data-action=export]").Click());
-        await actions.InvokeAsync(() => actions.WaitForElement("[data-action=stop]").Click());
+        actions.WaitForAssertion(() => Assert.Single(download.Invocations));
+        await actions.WaitForElement("[data-action=stop]").ClickAsync(new());
+        // As the page's runtime gives up a call whose token is cancelled.
+        await actions.InvokeAsync(download.SetCanceled);
         actions.WaitForAssertion(() => Assert.Equal("TransferDialog_Stopped", actions.Find(".transfer-summary").GetAttribute("data-detail")));
         Assert.Single(actions.FindAll("[data-action=close]"));
     }
