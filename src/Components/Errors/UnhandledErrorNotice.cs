@@ -195,6 +195,9 @@ namespace Jalronor.Sdk.Desktop.Ui.Components.Errors
                 buttons.AddComponentParameter(35, "Label", Text["UnhandledErrorNotice_Reload"].Value);
                 buttons.AddComponentParameter(36, "Variant", ButtonVariant.Primary);
                 buttons.AddComponentParameter(37, "OnClick", EventCallback.Factory.Create(this, Reload));
+                // The notice takes the screen's place: the arrival's focus goes to this button,
+                // inside the alert, not back to the routes behind it.
+                buttons.AddComponentParameter(38, "data-arrival-focus", true);
                 buttons.CloseComponent();
             }));
 

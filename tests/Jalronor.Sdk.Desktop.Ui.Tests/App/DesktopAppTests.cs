@@ -1,3 +1,6 @@
+using Jalronor.Sdk.Application.Dispatching;
+using Jalronor.Sdk.Desktop.Settings;
+using Jalronor.Sdk.Desktop.Ui.Example;
 using Jalronor.Sdk.Desktop.Window;
 using Jalronor.Sdk.Desktop.Ui.Screens.App;
 using Microsoft.AspNetCore.Components;
@@ -26,5 +29,17 @@ public sealed class DesktopAppTests : ExampleContext
 
         navigation.NavigateTo("/elsewhere");
         app.WaitForAssertion(() => Assert.Equal("/elsewhere", app.Find("code.not-found-address").TextContent));
+    }
+
+    [Fact]
+    public async Task TheWindowTakesTheKeptThemeAndDensityAndFollowsAChange()
+    {
+        var dispatcher = Services.GetRequiredService<IDispatcher>();
+        await dispatcher.SendAsync(new SaveDesktopSettings(new DesktopSettings { Theme = DesktopTheme.Dark }));
+        var app = Render<DesktopApp>(parameters => parameters.Add(p => p.AppAssembly, typeof(ExampleServices).Assembly));
+        app.WaitForAssertion(() => Assert.Equal("desktop-app theme-dark density-regular", app.Find(".desktop-app").ClassName));
+
+        await dispatcher.SendAsync(new SaveDesktopSettings(new DesktopSettings { Theme = DesktopTheme.LightWithLightHeader, Density = DesktopDensity.Compact }));
+        app.WaitForAssertion(() => Assert.Equal("desktop-app theme-light theme-light-header density-compact", app.Find(".desktop-app").ClassName));
     }
 }

@@ -35,4 +35,21 @@ public sealed class WindowNotificationsTests : ExampleContext
             Assert.Empty(window.FindAll("[data-key=desktop-update]"));
         }, TimeSpan.FromSeconds(5));
     }
+
+    [Fact]
+    public async Task TheFeedFileTheSettingNamesIsOfferedAndReadAgainAtEachCheck()
+    {
+        string feed = Path.Combine(DataFolder, "feed.json");
+        Configuration["Stubs:UpdateFeed"] = feed;
+        File.WriteAllText(feed, """{ "version": "99.0.0", "notes": "Faster start\nSafer saves" }""");
+        var window = Render<WindowNotifications>(p => p
+            .Add(n => n.Product, "Example")
+            .AddCascadingValue(DesktopHostKind.Desktop));
+        window.WaitForAssertion(() => Assert.Equal("Example 99.0.0 is available",
+            window.Find("[data-key=desktop-update] .notification-title").TextContent), TimeSpan.FromSeconds(5));
+
+        File.WriteAllText(feed, """{ "version": "99.1.0", "mandatory": true }""");
+        await Services.GetRequiredService<IDispatcher>().SendAsync(new CheckForDesktopUpdate());
+        window.WaitForAssertion(() => Assert.NotNull(window.Find("dialog.mandatory-update")), TimeSpan.FromSeconds(5));
+    }
 }
