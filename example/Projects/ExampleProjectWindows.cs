@@ -77,6 +77,8 @@ public sealed class ExampleOpenProjects(ExampleEditorSessions sessions)
 
         workspace = new EditorWorkspace<ExampleDocument>();
         _workspaces[project] = workspace;
+        // Kept from the start, so the session restored without its lost tabs is the one kept.
+        workspace.Changed += (_, _) => sessions.Keep(project, workspace.ToSession());
         int dropped = 0;
         if (sessions.Of(project) is { } session)
         {
@@ -98,7 +100,6 @@ public sealed class ExampleOpenProjects(ExampleEditorSessions sessions)
             }
         }
 
-        workspace.Changed += (_, _) => sessions.Keep(project, workspace.ToSession());
         return (workspace, dropped);
     }
 

@@ -1,4 +1,10 @@
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using Jalronor.Sdk.Application.Dispatching;
+using Jalronor.Sdk.Desktop.Projects;
 using Jalronor.Sdk.Desktop.Ui.Example.Components.Connections;
+using Microsoft.AspNetCore.Components;
+using Microsoft.Extensions.DependencyInjection;
 
 namespace Jalronor.Sdk.Desktop.Ui.Tests.Connections;
 
@@ -30,5 +36,75 @@ public sealed class ConnectionDialogTests : ExampleContext
         await Act(() => dialog.Find("#ssh-tunnel [data-value=none]").Click());
         await Act(() => dialog.Find("[data-action=save]").Click());
         Assert.Equal(("Reports", null), saved);
+    }
+
+    [Fact]
+    public async Task A_key_of_another_certificate_is_bannered_as_refused_and_edit_goes_back_to_it()
+    {
+        using ECDsa key = ECDsa.Create(), other = ECDsa.Create();
+        using X509Certificate2 client = new CertificateRequest("CN=Client", key, HashAlgorithmName.SHA256)
+            .CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+        File.WriteAllText(Path.Combine(DataFolder, "client.pem"), client.ExportCertificatePem());
+        File.WriteAllText(Path.Combine(DataFolder, "other.key"), other.ExportPkcs8PrivateKeyPem());
+        var dialog = Render<ConnectionDialog>();
+        await Fill(dialog, "#connection-name", "Reports");
+        await Click(dialog, "[data-tab=credentials]");
+        await Fill(dialog, "#user-user", "ada", "#user-password", "secret");
+        await Click(dialog, "[data-tab=tls]");
+        await dialog.InvokeAsync(() => dialog.Find("#tls-identity").Change("Pem"));
+        await Fill(dialog, "#tls-certificate", Path.Combine(DataFolder, "client.pem"), "#tls-key", Path.Combine(DataFolder, "other.key"));
+
+        await Click(dialog, "[data-action=test]");
+        dialog.WaitForAssertion(() => Assert.Equal("ConnectionRefusalBanner_CertificateRefused",
+            dialog.Find(".connection-refusal").GetAttribute("data-message")), TimeSpan.FromSeconds(5));
+        await Click(dialog, "[data-tab=general]");
+        await Click(dialog, ".connection-refusal [data-action=edit]");
+        Assert.Equal("true", dialog.Find("[data-tab=tls]").GetAttribute("aria-selected"));
+    }
+
+    [Fact]
+    public async Task Testing_with_a_browser_sign_in_chosen_shows_no_browser_wait()
+    {
+        File.WriteAllText(Path.Combine(DataFolder, "client.pem"), "not a certificate");
+        var dialog = Render<ConnectionDialog>();
+        // The certificate is read in the background, so the dialog draws the test under way.
+        bool waited = false;
+        dialog.OnMarkupUpdated += (_, _) => waited |= dialog.FindAll(".connection-test-wait").Count > 0;
+        await Fill(dialog, "#connection-name", "Reports");
+        await dialog.InvokeAsync(() => dialog.Find("#connection-sign").Change("OAuth"));
+        await Click(dialog, "[data-tab=credentials]");
+        await dialog.InvokeAsync(() => dialog.Find("#oauth-flow").Change("AuthorizationCode"));
+        await Fill(dialog, "#oauth-issuer", "https://id.example.org");
+        await Click(dialog, "[data-tab=tls]");
+        await dialog.InvokeAsync(() => dialog.Find("#tls-identity").Change("Pem"));
+        await Fill(dialog, "#tls-certificate", Path.Combine(DataFolder, "client.pem"));
+
+        await Click(dialog, "[data-action=test]");
+        dialog.WaitForElement(".connection-refusal", TimeSpan.FromSeconds(5));
+        Assert.False(waited);
+    }
+
+    [Fact]
+    public async Task A_folder_the_store_refuses_is_named_on_its_field_and_nothing_is_saved()
+    {
+        var actions = Render<ConnectionActions>();
+        await actions.InvokeAsync(actions.Instance.New);
+        await Fill(actions, "#connection-name", "Reports", "#connection-folder", "a/b");
+        await Click(actions, "[data-tab=credentials]");
+        await Fill(actions, "#user-user", "ada", "#user-password", "secret");
+        await Click(actions, "[data-action=save]");
+        actions.WaitForAssertion(() => Assert.Equal("A folder's name can't contain a slash.",
+            actions.Find("#connection-folder").ParentElement!.ParentElement!.QuerySelector(".text-field-error")!.TextContent));
+        Assert.Empty((await Services.GetRequiredService<IDispatcher>().QueryAsync(new GetProjectList())).All);
+    }
+
+    private static Task Click<T>(IRenderedComponent<T> shown, string selector) where T : IComponent =>
+        shown.InvokeAsync(() => shown.Find(selector).Click());
+
+    /// <summary>Types each value into the field its selector finds, on the renderer's own turn.</summary>
+    private static async Task Fill<T>(IRenderedComponent<T> shown, params string[] fieldsAndValues) where T : IComponent
+    {
+        for (int i = 0; i < fieldsAndValues.Length; i += 2)
+            await shown.InvokeAsync(() => shown.Find(fieldsAndValues[i]).Input(fieldsAndValues[i + 1]));
     }
 }

@@ -38,4 +38,19 @@ public sealed class ProjectWindowTests : ExampleContext
             Assert.Equal(["Tables", "Views"], window.FindAll("#main-window-tool-outline li").Select(line => line.TextContent));
         });
     }
+
+    [Fact]
+    public void A_window_opened_again_after_lost_tabs_counts_them_once()
+    {
+        Services.GetRequiredService<ExampleEditorSessions>().Keep("alpha", EditorSession<ExampleDocument>.Of(
+            [EditorTabGroup<ExampleDocument>.Of([new("readme", "README.md", ""), new("untitled-9", "untitled-9.txt", "")], "readme")],
+            0, EditorSplitOrientation.SideBySide, true));
+        int Dropped()
+        {
+            using IServiceScope window = Services.CreateScope();
+            return window.ServiceProvider.GetRequiredService<ExampleOpenProjects>().WorkspaceOf("alpha").Dropped;
+        }
+
+        Assert.Equal([1, 0], new[] { Dropped(), Dropped() });
+    }
 }
