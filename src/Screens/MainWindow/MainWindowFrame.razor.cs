@@ -1116,9 +1116,9 @@ public sealed class MainWindowFrame : ComponentBase, IAsyncDisposable, IHandleEv
 			content.AddComponentParameter(30, "IdOf", _idOfTool);
 			content.AddComponentParameter(31, "LabelOf", _labelOfSplit);
 			content.AddComponentParameter(32, "Variable", ToolWindowSize);
-			// While any window is maximized the stack is hidden as a whole; the maximized window's
-			// own view is not hidden.
-			content.AddComponentParameter(33, "Hidden", arranged.Maximized != null);
+			// While a window is maximized the stacks of the other sides are hidden as a whole; the
+			// maximized window's own view is not hidden.
+			content.AddComponentParameter(33, "Hidden", arranged.IsHiddenBySide(side));
 			content.AddComponentParameter(
 				34,
 				"OnResize",

@@ -11,7 +11,9 @@ export function open(dialog, owner, sized) {
     if (!sized) return;
     let timer = 0, first = true;
     const observer = new ResizeObserver(() => {
-        if (first) { first = false; return; }
+        // Only a size set on the dialog (the user's, or the one kept) is reported: the dialog's own
+        // size, once a double-click forgets the kept one, is not.
+        if (first || !dialog.style.width) { first = false; return; }
         clearTimeout(timer);
         timer = setTimeout(() => owner.invokeMethodAsync('KeepSizeAsync',
             Math.round(dialog.offsetWidth), Math.round(dialog.offsetHeight)), 300);
