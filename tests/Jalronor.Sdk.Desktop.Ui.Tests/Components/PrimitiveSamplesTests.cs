@@ -125,4 +125,15 @@ public sealed class PrimitiveSamplesTests : ExampleContext
             Assert.NotEqual("Counted 0", samples.Find("[data-observed]").TextContent);
         }, TimeSpan.FromSeconds(5));
     }
+
+    [Fact]
+    public void TheSomeSelectedBoxIsMixedUntilItIsChecked()
+    {
+        var samples = Render<PrimitiveSamples>();
+        var box = () => samples.FindAll("[data-sample=choices] .checkbox").First(c => c.TextContent.Trim() == "Some selected").QuerySelector("input")!;
+        Assert.Equal("mixed", box().GetAttribute("aria-checked"));
+
+        box().Change(true);
+        samples.WaitForAssertion(() => Assert.Null(box().GetAttribute("aria-checked")));
+    }
 }

@@ -52,6 +52,7 @@ public sealed class MainWindowFrameTests : ExampleContext
 
         await frame.Find("#main-window-tool-files header").DoubleClickAsync(new MouseEventArgs());
         Assert.Contains("main-window-side-maximized", frame.Find("#main-window-side-bottom").ClassName);
+        Assert.Null(frame.Find("#main-window-tool-files").Closest("[hidden]"));
         await frame.Find("#main-window-tool-files").KeyDownAsync(new KeyboardEventArgs { Key = "Escape" });
         Assert.DoesNotContain("main-window-side-maximized", frame.Find("#main-window-side-bottom").ClassName);
 

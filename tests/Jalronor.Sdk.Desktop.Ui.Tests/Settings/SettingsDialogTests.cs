@@ -1,6 +1,7 @@
 using Jalronor.Sdk.Desktop.Settings;
 using Jalronor.Sdk.Desktop.Ui.Components.Settings;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Jalronor.Sdk.Desktop.Ui.Tests.Settings;
@@ -71,5 +72,17 @@ public sealed class SettingsDialogTests : ExampleContext
         Assert.True(kept);
         Assert.Equal(0, _closed);
         Assert.Equal(DesktopTheme.System, (await SavedAsync()).Theme);
+    }
+
+    [Fact]
+    public async Task EscapeInTheSearchClearsItAndOnlyThenCancels()
+    {
+        var dialog = RenderTheDialog();
+        dialog.Find(".settings-search input").Input("channel");
+
+        await dialog.Find(".settings-search input").KeyDownAsync(new KeyboardEventArgs { Key = "Escape" });
+        Assert.Equal(("", 0), (dialog.Find(".settings-search input").GetAttribute("value"), _closed));
+        await dialog.Find(".settings-search input").KeyDownAsync(new KeyboardEventArgs { Key = "Escape" });
+        Assert.Equal(1, _closed);
     }
 }

@@ -1,4 +1,5 @@
 using Jalronor.Sdk.Desktop.Ui.Screens.Welcome;
+using Jalronor.Sdk.Ui.Primitives.Inputs;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
@@ -47,5 +48,25 @@ public sealed class WelcomeFrameTests : ExampleContext
         Clock.Advance(WelcomeFrame.LoaderMinimum);
         frame.WaitForAssertion(() => Assert.Single(frame.FindAll("p.loaded")));
         Assert.Empty(frame.FindAll(".welcome-loading"));
+    }
+
+    private IRenderedComponent<WelcomeFrame> RenderTheFrame() => Render<WelcomeFrame>(ps => ps
+        .Add(p => p.Product, "Example").Add(p => p.Logo, "logo.svg").Add(p => p.SearchLabel, "Search projects"));
+
+    [Fact]
+    public void Its_icons_are_addressed_from_the_app_base_whatever_the_page()
+    {
+        NavigationManager navigation = Services.GetRequiredService<NavigationManager>();
+        navigation.NavigateTo("projects/alpha");
+        Assert.Contains($"url('{navigation.BaseUri}_content/Jalronor.Sdk/icons/general/search.svg')",
+            RenderTheFrame().Find(".search-field .icon").GetAttribute("style"));
+    }
+
+    [Fact]
+    public async Task Ctrl_F_selects_the_search_through_its_script()
+    {
+        BunitJSModuleInterop search = JSInterop.SetupModule(SearchField.Script);
+        await RenderTheFrame().Find(".welcome").KeyDownAsync(new KeyboardEventArgs { Key = "f", CtrlKey = true });
+        search.VerifyInvoke("select");
     }
 }

@@ -13,13 +13,13 @@ public sealed class WelcomePageTests : ProjectsContext
         IRenderedComponent<Example.Components.Pages.Welcome> page = Render<Example.Components.Pages.Welcome>();
 
         page.Find(".welcome").KeyDown(new KeyboardEventArgs { Key = "n", CtrlKey = true });
-        page.WaitForElement(".dialog input").Input("Orders db");
+        page.WaitForElement(".dialog input[data-autofocus]").Input("Orders db");
         page.Find(".dialog [data-action=submit]").Click();
         page.WaitForAssertion(() => Assert.Equal("Orders db", page.Find(".project-item-name").TextContent));
 
         page.Find(".project-item").Click(new MouseEventArgs { Detail = 1 });
         page.Find("[data-action=new-folder]").Click();
-        page.WaitForElement(".dialog input").Input("Shop");
+        page.WaitForElement(".dialog input[data-autofocus]").Input("Shop");
         page.Find(".dialog [data-action=submit]").Click();
         page.WaitForAssertion(() => Assert.Equal("Shop (1)", page.Find(".project-group-header-title").TextContent));
 
