@@ -105,6 +105,10 @@ public sealed class ExampleOpenProjects(ExampleEditorSessions sessions)
                 workspace.FromSession(EditorSession<ExampleDocument>.Of(
                     groups, int.Min(session.FocusedGroup, groups.Count - 1), session.Orientation, session.ToolWindowOpen));
             }
+            else
+            {
+                sessions.Keep(project, workspace.ToSession());
+            }
         }
 
         return (workspace, dropped);

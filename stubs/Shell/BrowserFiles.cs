@@ -40,7 +40,8 @@ public sealed class BrowserFiles(IJSRuntime scripts, IConfiguration configuratio
         written.Position = 0;
         await using var module = await scripts.InvokeAsync<IJSObjectReference>("import", cancellationToken, Script);
         using var content = new DotNetStreamReference(written, leaveOpen: true);
-        await module.InvokeVoidAsync("download", cancellationToken, name, content);
+        string address = await module.InvokeAsync<string>("receive", cancellationToken, content);
+        await module.InvokeVoidAsync("download", cancellationToken, name, address);
         return new PickedFileSaved(PickedFileSavedOutcome.Picked, name, Path: name);
     }
 

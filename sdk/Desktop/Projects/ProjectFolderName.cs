@@ -1,14 +1,13 @@
 using System.Diagnostics.CodeAnalysis;
-using System.Text.RegularExpressions;
 using Jalronor.Sdk.Domain;
 
 namespace Jalronor.Sdk.Desktop.Projects;
 
 /// <summary>
-/// The name of a folder of projects: trimmed, its runs of spaces made single dashes, at most
+/// The name of a folder of projects: trimmed, at most
 /// <see cref="Limit"/> characters and without a slash. Folders compare ignoring case.
 /// </summary>
-public sealed partial record ProjectFolderName
+public sealed record ProjectFolderName
 {
     public const int Limit = 60;
     public const string Required = "desktop.projects.folder_required";
@@ -22,7 +21,7 @@ public sealed partial record ProjectFolderName
     public static bool TryParse(string text, [NotNullWhen(true)] out ProjectFolderName? folder, out Error error)
     {
         folder = null;
-        string value = Spaces().Replace(text?.Trim() ?? string.Empty, "-");
+        string value = text?.Trim() ?? string.Empty;
         string? code = value.Length == 0 ? Required
             : value.Contains('/') ? HasSlash
             : value.Length > Limit ? TooLong
@@ -47,7 +46,4 @@ public sealed partial record ProjectFolderName
     };
 
     public override string ToString() => Value;
-
-    [GeneratedRegex(@"\s+")]
-    private static partial Regex Spaces();
 }

@@ -85,17 +85,31 @@ public sealed class ConnectionDialogTests : ExampleContext
     }
 
     [Fact]
-    public async Task A_folder_the_store_refuses_is_named_on_its_field_and_nothing_is_saved()
+    public async Task A_folder_that_exists_takes_a_new_connection_and_one_the_store_refuses_is_named_on_its_field()
     {
         var actions = Render<ConnectionActions>();
-        await actions.InvokeAsync(actions.Instance.New);
-        await Fill(actions, "#connection-name", "Reports", "#connection-folder", "a/b");
-        await Click(actions, "[data-tab=credentials]");
-        await Fill(actions, "#user-user", "ada", "#user-password", "secret");
-        await Click(actions, "[data-action=save]");
+        async Task SaveAsync(string name, string folder)
+        {
+            await actions.InvokeAsync(actions.Instance.New);
+            await Fill(actions, "#connection-name", name, "#connection-folder", folder);
+            await Click(actions, "[data-tab=credentials]");
+            await Fill(actions, "#user-user", "ada", "#user-password", "secret");
+            await Click(actions, "[data-action=save]");
+        }
+
+        foreach (string name in new[] { "Reports", "Billing" })
+        {
+            await SaveAsync(name, "Team");
+            actions.WaitForAssertion(() => Assert.Empty(actions.FindAll("[role=dialog]")));
+        }
+
+        await SaveAsync("Ledger", "a/b");
         actions.WaitForAssertion(() => Assert.Equal("A folder's name can't contain a slash.",
             actions.Find("#connection-folder").ParentElement!.ParentElement!.QuerySelector(".text-field-error")!.TextContent));
-        Assert.Empty((await Services.GetRequiredService<IDispatcher>().QueryAsync(new GetProjectList())).All);
+        ProjectListLines lines = await Services.GetRequiredService<IDispatcher>().QueryAsync(new GetProjectList());
+        Assert.Equal(["Team"], lines.All.Where(line => line.Folder is not null).Select(line => line.Folder!.Name));
+        Assert.Equal(["Reports", "Billing"], lines.All.Where(line => line.Project is not null).Select(line => line.Project!.Name));
+        Assert.All(lines.All.Where(line => line.Project is not null), line => Assert.Equal("Team", line.Project!.Folder));
     }
 
     private static Task Click<T>(IRenderedComponent<T> shown, string selector) where T : IComponent =>

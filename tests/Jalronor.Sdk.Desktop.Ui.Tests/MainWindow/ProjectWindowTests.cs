@@ -62,17 +62,21 @@ public sealed class ProjectWindowTests : ExampleContext
     }
 
     [Fact]
-    public void A_window_opened_again_after_lost_tabs_counts_them_once()
+    public void A_window_opened_again_after_lost_tabs_counts_them_once_even_when_every_tab_was_lost()
     {
-        Services.GetRequiredService<ExampleEditorSessions>().Keep("alpha", EditorSession<ExampleDocument>.Of(
+        var sessions = Services.GetRequiredService<ExampleEditorSessions>();
+        sessions.Keep("alpha", EditorSession<ExampleDocument>.Of(
             [EditorTabGroup<ExampleDocument>.Of([new("readme", "README.md", ""), new("untitled-9", "untitled-9.txt", "")], "readme")],
             0, EditorSplitOrientation.SideBySide, true));
-        int Dropped()
+        sessions.Keep("beta", EditorSession<ExampleDocument>.Of(
+            [EditorTabGroup<ExampleDocument>.Of([new("untitled-8", "untitled-8.txt", ""), new("untitled-9", "untitled-9.txt", "")], "untitled-9")],
+            0, EditorSplitOrientation.SideBySide, true));
+        int Dropped(string project)
         {
             using IServiceScope window = Services.CreateScope();
-            return window.ServiceProvider.GetRequiredService<ExampleOpenProjects>().WorkspaceOf("alpha").Dropped;
+            return window.ServiceProvider.GetRequiredService<ExampleOpenProjects>().WorkspaceOf(project).Dropped;
         }
 
-        Assert.Equal([1, 0], new[] { Dropped(), Dropped() });
+        Assert.Equal([1, 0, 2, 0], new[] { Dropped("alpha"), Dropped("alpha"), Dropped("beta"), Dropped("beta") });
     }
 }

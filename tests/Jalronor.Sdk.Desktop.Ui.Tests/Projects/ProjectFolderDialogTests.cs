@@ -9,7 +9,7 @@ public sealed class ProjectFolderDialogTests : ProjectsContext
 
     private IRenderedComponent<ProjectFolderDialog> RenderTheDialog(string? renaming = null) =>
         Render<ProjectFolderDialog>(ps => ps
-            .Add(p => p.Folders, new HashSet<string> { "work", "later-on" })
+            .Add(p => p.Folders, new HashSet<string> { "work", "later on" })
             .Add(p => p.Renaming, renaming)
             .Add(p => p.OnSubmit, _submitted.Add));
 

@@ -134,7 +134,7 @@ public sealed class ProjectListTests : ProjectsContext
         list.Find("[data-new-folder] input").KeyDown(new KeyboardEventArgs { Key = "Enter" });
 
         ProjectFolderCreation created = Assert.Single(_created);
-        Assert.Equal("Later-on", created.Name);
+        Assert.Equal("Later on", created.Name);
         Assert.Equal(ids[2], Assert.Single(created.Projects).Id);
         Assert.Empty(list.FindAll("[data-new-folder]"));
     }
