@@ -107,15 +107,15 @@ public sealed class ExchangeAndTransferTests : ExampleContext
     [Fact]
     public async Task A_stopped_export_ends_stopped_with_a_close()
     {
-        var download = JSInterop.SetupModule(BrowserFiles.Script).SetupVoid("download", _ => true);
+        var receive = JSInterop.SetupModule(BrowserFiles.Script).Setup<string>("receive", _ => true);
         ProjectEntry billing = await Dispatcher.SendAsync(new AddProject("Billing"));
         var actions = Render<ConnectionActions>();
         await actions.InvokeAsync(() => actions.Instance.Export([billing]));
         await actions.InvokeAsync(() => actions.Find("[data-action=export]").Click());
-        actions.WaitForAssertion(() => Assert.Single(download.Invocations));
+        actions.WaitForAssertion(() => Assert.Single(receive.Invocations));
         await actions.WaitForElement("[data-action=stop]").ClickAsync(new());
         // As the page's runtime gives up a call whose token is cancelled.
-        await actions.InvokeAsync(download.SetCanceled);
+        await actions.InvokeAsync(receive.SetCanceled);
         actions.WaitForAssertion(() => Assert.Equal("TransferDialog_Stopped", actions.Find(".transfer-summary").GetAttribute("data-detail")));
         Assert.Single(actions.FindAll("[data-action=close]"));
     }
