@@ -228,7 +228,7 @@ public sealed class EditorArea<TTab> : ComponentBase, IAsyncDisposable, IHandleE
 
     /// <summary>This has the size of the first editor group, as css.</summary>
     private string FirstGroupStyle
-        => string.Create(CultureInfo.InvariantCulture, $"{GroupSize}: {Math.Round((_length is null ? Workspace.SplitFraction : (double) FirstGroupSize / Length) * 100.0, 2)}%");
+        => string.Create(CultureInfo.InvariantCulture, $"{GroupSize}: {Math.Round((_length is null or 0 ? Workspace.SplitFraction : (double) FirstGroupSize / Length) * 100.0, 2)}%");
     #endregion
 
     #region  focus  

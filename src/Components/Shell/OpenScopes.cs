@@ -55,15 +55,15 @@ public sealed class OpenScopes<TScope, TRefusal> where TScope : class, IOpenScop
 
     /// <summary>
     /// Replaces <paramref name="key"/>'s open entry with <paramref name="scope"/> in its place and makes it current,
-    /// and is a plain <see cref="Open"/> where <paramref name="scope"/> is already open or none is open at
-    /// <paramref name="key"/>.
+    /// and is a plain <see cref="Open"/> where <paramref name="scope"/> is already open under another key or none
+    /// is open at <paramref name="key"/>.
     /// </summary>
     public void Replace(string key, TScope scope)
     {
         ArgumentNullException.ThrowIfNull(scope);
-        // When the new scope's key is already open, replacing would leave two entries with one
-        // key, so it only switches to it.
-        if (Of(scope.Key) is not null || Of(key) is not { } existing)
+        // When the new scope's key is already open as another entry, replacing would leave two
+        // entries with one key, so it only switches to it.
+        if ((scope.Key != key && Of(scope.Key) is not null) || Of(key) is not { } existing)
         {
             Open(scope);
             return;

@@ -23,6 +23,7 @@ public sealed class ArrivalFocus : ComponentBase, IAsyncDisposable
 	/// </summary>
 	private ElementReference _routes;
 	private IJSObjectReference? _module;
+	private Task<IJSObjectReference>? _import;
 	private Type? _screen;
 	private IReadOnlyDictionary<string, object?>? _values;
 	private bool _arriving;
@@ -75,8 +76,9 @@ public sealed class ArrivalFocus : ComponentBase, IAsyncDisposable
 
 		try
 		{
-			// Imported once, on the first arrival, and reused for later ones.
-			_module ??= await Scripts.InvokeAsync<IJSObjectReference>("import", Script);
+			// Imported once, on the first arrival, and reused for later ones, even those that come
+			// while it is imported.
+			_module ??= await (_import ??= Scripts.InvokeAsync<IJSObjectReference>("import", Script).AsTask());
 
 			// Disposed while the module was loading: let it go at once.
 			if (_disposed)

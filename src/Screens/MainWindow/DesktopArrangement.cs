@@ -148,6 +148,11 @@ internal sealed partial class DesktopArrangement
             }
         }
 
+        // Laid out in their arrangement order, as their buttons are; OrderBy is stable, so ties keep the
+        // declaration order.
+        beside = [.. beside.OrderBy(window => arrangement.PositionOf(window.Name).Order)];
+        under = [.. under.OrderBy(window => arrangement.PositionOf(window.Name).Order)];
+
         var sides = new Side[3];
         for (var i = 0; i < sides.Length; i++)
         {

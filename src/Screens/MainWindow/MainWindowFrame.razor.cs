@@ -299,8 +299,9 @@ public sealed class MainWindowFrame : ComponentBase, IAsyncDisposable, IHandleEv
 		System.ArgumentNullException.ThrowIfNull(ToolWindows);
 		_bar.Set(BarOf());
 		// A scope that is shown already, or is being read, is not read again; the layout is only
-		// re-resolved, because ToolWindows or Editor may have changed.
-		if (Scope == _scopeOf || Scope == _reading)
+		// re-resolved, because ToolWindows or Editor may have changed. A shown scope come back to
+		// while another is read is read again, as its saver is gone.
+		if ((Scope == _scopeOf && _reading is null) || Scope == _reading)
 		{
 			if (Scope == _scopeOf)
 			{
@@ -797,13 +798,12 @@ public sealed class MainWindowFrame : ComponentBase, IAsyncDisposable, IHandleEv
 			: ArrangeAsync(hidden);
 	}
 
-	/// <summary>Maximizes a docked tool window, or restores it when it is maximized already.</summary>
+	/// <summary>Maximizes an open docked tool window, or restores it when it is maximized already.</summary>
 	private Task ToggleMaximizedAsync(string name)
 	{
 		DesktopArrangement arranged = _desktop;
-		// Only docked windows can be maximized; for any other mode the request does nothing.
-		if (arranged is null || arranged.PositionOf(name).Mode !=
-			ToolWindowMode.Docked)
+		// Only open docked windows can be maximized; for any other the request does nothing.
+		if (arranged is null || arranged.PositionOf(name) is not { IsOpen: true, Mode: ToolWindowMode.Docked })
 		{
 			return Task.CompletedTask;
 		}
@@ -910,8 +910,8 @@ public sealed class MainWindowFrame : ComponentBase, IAsyncDisposable, IHandleEv
 			Label = Text["MainWindowFrame_Mode"],
 			Children = modes,
 		});
-		// Maximize is offered only to docked windows, matching ToggleMaximizedAsync.
-		if (state.Mode == ToolWindowMode.Docked)
+		// Maximize is offered only to open docked windows, matching ToggleMaximizedAsync.
+		if (state is { IsOpen: true, Mode: ToolWindowMode.Docked })
 		{
 			cells.Add(new PopupLine
 			{

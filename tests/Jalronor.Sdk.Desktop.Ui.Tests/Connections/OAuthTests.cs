@@ -29,6 +29,13 @@ public sealed partial class OAuthTests : ExampleContext, IAsyncLifetime
     {
         var fields = Render<OAuthFields>(ps => ps.Add(p => p.Id, "oauth").Add(p => p.Settings, SettingsOf(OAuthFlow.DeviceCode))
             .Add(p => p.Flows, [OAuthFlow.DeviceCode, OAuthFlow.AuthorizationCode]));
+        // What an issuer typed over finds while it is asked is dropped.
+        fields.Find("[data-action=discover]").Click();
+        fields.Render(ps => ps.Add(p => p.Settings, SettingsOf(OAuthFlow.DeviceCode) with { Issuer = "https://example.com" }));
+        fields.WaitForAssertion(() => Assert.False(fields.Find("[data-action=discover]").HasAttribute("aria-busy")), Patience);
+        Assert.Empty(fields.FindAll("[data-message=OAuthFields_Found]"));
+
+        fields.Render(ps => ps.Add(p => p.Settings, SettingsOf(OAuthFlow.DeviceCode)));
         fields.Find("[data-action=discover]").Click();
         fields.WaitForAssertion(() => Assert.Contains(new Uri(_provider.Issuer, "/device_authorization").AbsoluteUri,
             fields.Find("[data-message=OAuthFields_Found]").TextContent), Patience);

@@ -1,4 +1,5 @@
 using Jalronor.Sdk.Application.Dispatching;
+using Jalronor.Sdk.Application.Handlers;
 using Jalronor.Sdk.Desktop.Layout;
 using Jalronor.Sdk.Desktop.Ui.Screens.MainWindow;
 using Jalronor.Sdk.Ui.Components.Overlays;
@@ -8,7 +9,8 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Jalronor.Sdk.Desktop.Ui.Tests.MainWindow;
 
-public sealed class MainWindowFrameTests : ExampleContext
+public sealed class MainWindowFrameTests() : ExampleContext(services: services => services.AddSingleton<HeldReads>()
+    .AddSingleton<IQueryHandler<GetWindowArrangement, WindowArrangement>>(provider => provider.GetRequiredService<HeldReads>()))
 {
     private static readonly MainWindowToolWindow[] ToolWindows =
     [
@@ -40,6 +42,9 @@ public sealed class MainWindowFrameTests : ExampleContext
     {
         IRenderedComponent<MainWindowFrame> frame = RenderTheFrame("alpha");
         Assert.Empty(frame.FindAll("section.tool-window"));
+        // A closed window is not maximized, so it opens as it was.
+        await ChooseAsync(frame, "files", "maximize");
+        Assert.Null(frame.Instance.Arrangement.Maximized);
 
         await frame.Find("button.stripe-button[data-key=files]").ClickAsync(new MouseEventArgs());
         Assert.Contains("the files", frame.Find("#main-window-side-left #main-window-tool-files").TextContent);
@@ -72,5 +77,40 @@ public sealed class MainWindowFrameTests : ExampleContext
         frame.WaitForState(() => frame.Instance.Arrangement?.ToolWindows.Count == 0, TimeSpan.FromSeconds(10));
         frame.Render(ps => ps.Add(p => p.Scope, "alpha"));
         frame.WaitForState(() => frame.Instance.Arrangement?.PositionOf("outline").Mode == ToolWindowMode.Floating, TimeSpan.FromSeconds(10));
+
+        // Come back to while another scope is read, a scope is read again and stays shown.
+        HeldReads reads = Services.GetRequiredService<HeldReads>();
+        reads.Held = "beta";
+        WindowArrangement shown = frame.Instance.Arrangement;
+        frame.Render(ps => ps.Add(p => p.Scope, "beta"));
+        frame.Render(ps => ps.Add(p => p.Scope, "alpha"));
+        reads.Go.SetResult();
+        frame.WaitForState(() => frame.Instance.Arrangement != shown, TimeSpan.FromSeconds(10));
+        Assert.Equal(ToolWindowMode.Floating, frame.Instance.Arrangement.PositionOf("outline").Mode);
+    }
+
+    [Fact]
+    public async Task Lays_the_open_undocked_windows_out_in_their_arrangement_order()
+    {
+        await Services.GetRequiredService<IDispatcher>().SendAsync(new SaveWindowArrangement("gamma", WindowArrangement.Empty
+            .MovedTo("files", ToolWindowSide.Right, 1).InMode("files", ToolWindowMode.Undocked).Opened("files")
+            .MovedTo("outline", ToolWindowSide.Right, 0).InMode("outline", ToolWindowMode.Undocked).Opened("outline")));
+        IRenderedComponent<MainWindowFrame> frame = RenderTheFrame("gamma");
+        Assert.Equal(["main-window-tool-outline", "main-window-tool-files"], frame.FindAll(".main-window-undocked section.tool-window").Select(tool => tool.Id));
+    }
+
+    /// <summary>Reads the arrangements from their files, but holds the read of <see cref="Held"/> until <see cref="Go"/> is done.</summary>
+    private sealed class HeldReads(DesktopDataFolder folder) : IQueryHandler<GetWindowArrangement, WindowArrangement>
+    {
+        public string? Held { get; set; }
+
+        public TaskCompletionSource Go { get; } = new();
+
+        public async Task<WindowArrangement> HandleAsync(GetWindowArrangement query, CancellationToken cancellationToken)
+        {
+            if (query.Scope == Held)
+                await Go.Task;
+            return await new WindowArrangementFiles(folder).HandleAsync(query, cancellationToken);
+        }
     }
 }
