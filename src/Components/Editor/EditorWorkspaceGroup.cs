@@ -208,10 +208,10 @@ public sealed class EditorWorkspaceGroup<TTab> where TTab : class, IEditorTab
         {
             // The instance already in the group is the one moved, and its panel id is kept; the
             // instance passed in is not stored.
-            var mock = _tabs[at];
+            var moved = _tabs[at];
 
             _tabs.RemoveAt(at);
-            _tabs.Insert(to, mock);
+            _tabs.Insert(to, moved);
         }
         else
         {
