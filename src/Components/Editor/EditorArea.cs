@@ -207,7 +207,7 @@ public sealed class EditorArea<TTab> : ComponentBase, IAsyncDisposable, IHandleE
             // 250 for minimum, maximum and default.
             if (Length < 2 * least)
             {
-                var half = Pixels(0.5);
+                var half = Pixels(EditorWorkspace<TTab>.DefaultSplit);
                 return new SplitterLimits() {
                     Minimum = half, Maximum = half, Default = half
                 };
@@ -216,9 +216,9 @@ public sealed class EditorArea<TTab> : ComponentBase, IAsyncDisposable, IHandleE
             // 1200 side by side gives a minimum of max(240, 320) = 320 and a maximum of min(960,
             // 880) = 880.
             return new SplitterLimits() {
-                Minimum = Math.Max(Pixels(.2), least),
-                Maximum = Math.Min(Pixels(.8), Length - least),
-                Default = Pixels(0.5)
+                Minimum = Math.Max(Pixels(EditorWorkspace<TTab>.MinimumSplit), least),
+                Maximum = Math.Min(Pixels(EditorWorkspace<TTab>.MaximumSplit), Length - least),
+                Default = Pixels(EditorWorkspace<TTab>.DefaultSplit)
             };
         }
     }
