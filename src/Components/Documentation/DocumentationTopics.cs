@@ -42,14 +42,12 @@ public sealed class DocumentationTopics
         // each text read.
         var ownNames = NamesOfTheCulture();
 
-        var document = new DocumentationEdition
+        return new DocumentationEdition
         {
             Culture = culture.Name,
             Product = _product,
             Topics = [.. _topics.Select(topic => Document(topic, ownNames))],
         };
-
-        return document;
     }
 
     /// <summary>
