@@ -634,18 +634,17 @@ public sealed class EditorArea<TTab> : ComponentBase, IAsyncDisposable, IHandleE
                 }
             case GroupZone when drag.Index >= 0:
                 {
-                    var from = drag;
                     // Only the target group shows the preview; the group the tab comes from keeps
                     // its current tabs.
-                    if (from.Group != group.Id
-                        && IndexOfGroup(from.Group) is var source and >= 0
+                    if (drag.Group != group.Id
+                        && IndexOfGroup(drag.Group) is var source and >= 0
                     )
                     {
                         var other = Workspace.Groups[source];
-                        if (other.IndexOf(from.Key) is var place and >= 0)
+                        if (other.IndexOf(drag.Key) is var place and >= 0)
                         {
-                            var at = group.PlaceOf(from.Key, group.IndexOfPlace(from.Key, from.Index));
-                            var existing = group.IndexOf(from.Key);
+                            var at = group.PlaceOf(drag.Key, group.IndexOfPlace(drag.Key, drag.Index));
+                            var existing = group.IndexOf(drag.Key);
                             // A tab that is already in the target group is reused, and otherwise
                             // its item is built from the source group.
                             var moved = existing >= 0 ? items[existing] : Item(other, other.Tabs[place]);
