@@ -827,9 +827,9 @@ public sealed class EditorArea<TTab> : ComponentBase, IAsyncDisposable, IHandleE
         if (!youMay || _disposed || IndexOfGroup(group.Id) < 0) { return false; }
         // This tells whether the selected tab goes, so that the tab of the request is opened
         // again afterwards.
-        var punctured = false;
+        var selectedGoes = false;
         // This is worked out before any close, because closing changes the group's selection.
-        foreach (var tab in asked) { punctured |= tab.Key == group.Selected; }
+        foreach (var tab in asked) { selectedGoes |= tab.Key == group.Selected; }
         foreach (var tab in asked)
         {
             // Closing the last tab of a group may remove the group.
@@ -843,7 +843,7 @@ public sealed class EditorArea<TTab> : ComponentBase, IAsyncDisposable, IHandleE
         }
         // After closing the others, or after a close that removed the selected tab, the request's
         // tab is selected again if it is still there.
-        if (closing != Closing.Tab && (closing == Closing.Others || punctured)
+        if (closing != Closing.Tab && (closing == Closing.Others || selectedGoes)
             && IndexOfGroup(group.Id) is var at2 and >= 0
             && group.IndexOf(key) is var keep and >= 0)
         {
