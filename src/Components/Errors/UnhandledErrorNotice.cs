@@ -36,7 +36,7 @@ namespace Jalronor.Sdk.Desktop.Ui.Components.Errors
     /// </remarks>
     public sealed partial class UnhandledErrorNotice : ComponentBase, IDisposable
     {
-        private const string ThePath = "{0}";
+        private const string PathPlaceholder = "{0}";
 
         private const string Scope = "b-gqpclf47aw";
 
@@ -87,7 +87,7 @@ namespace Jalronor.Sdk.Desktop.Ui.Components.Errors
             // text before and after it. A translation without the placeholder leaves the whole
             // text in _before and _after empty.
             string[] split = Text["UnhandledErrorNotice_Log"].Value
-                               .Split(ThePath, 2, StringSplitOptions.None);
+                               .Split(PathPlaceholder, 2, StringSplitOptions.None);
 
             _before = split[0];
             _after = split is [_, { } after] ? after : string.Empty;
