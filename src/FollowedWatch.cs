@@ -21,7 +21,7 @@ namespace Jalronor.Sdk.Desktop.Ui
 		private readonly Func<T, Task> _told;
 		private readonly Microsoft.Extensions.Logging.ILogger _log;
 		private readonly Func<Exception, Task> _failed;
-		private readonly CancellationToken _piece;
+		private readonly CancellationToken _cancellationToken;
 
 		private T _last;
 		private Boolean _anyHanded;
@@ -36,7 +36,7 @@ namespace Jalronor.Sdk.Desktop.Ui
 			_told       = told;
 			_log        = log;
 			_failed     = failed;
-			_piece      = cancellationToken;
+			_cancellationToken = cancellationToken;
 		}
 
 		/// <summary>
@@ -72,8 +72,8 @@ namespace Jalronor.Sdk.Desktop.Ui
 				// stays readable through LastOr, but a waiter waits for a fresh one.
 				if (_handedInThisFollowing)
 					now = Task.FromResult( _last );
-				else if (_piece.IsCancellationRequested)
-					now = Task.FromCanceled<T>( _piece );
+				else if (_cancellationToken.IsCancellationRequested)
+					now = Task.FromCanceled<T>( _cancellationToken );
 				else if (!waiter.Answer.Task.IsCompleted)
 				{
 					_waiting.Add( waiter );
@@ -117,7 +117,7 @@ namespace Jalronor.Sdk.Desktop.Ui
 
 		private async Task FollowAsync( Int32 following )
 		{
-			await Watches.FollowAsync( _dispatcher, _query, TellAsync, _log, failure => FailAsync( following, failure ), _piece ).ConfigureAwait( false );
+			await Watches.FollowAsync( _dispatcher, _query, TellAsync, _log, failure => FailAsync( following, failure ), _cancellationToken ).ConfigureAwait( false );
 
 			List<Waiter> waiting;
 			using (_gate.EnterScope())
@@ -135,8 +135,8 @@ namespace Jalronor.Sdk.Desktop.Ui
 			// longer hands.
 			foreach (var waiter in waiting)
 			{
-				if (_piece.IsCancellationRequested)
-					waiter.Answer.TrySetCanceled( _piece );
+				if (_cancellationToken.IsCancellationRequested)
+					waiter.Answer.TrySetCanceled( _cancellationToken );
 				else
 					waiter.Answer.TrySetException( new InvalidOperationException( $"The watch {((Object) _query)!.GetType().Name} ended before handing an item." ) );
 				waiter.Stopped.Dispose();
