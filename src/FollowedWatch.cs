@@ -138,7 +138,7 @@ namespace Jalronor.Sdk.Desktop.Ui
 				if (_cancellationToken.IsCancellationRequested)
 					waiter.Answer.TrySetCanceled( _cancellationToken );
 				else
-					waiter.Answer.TrySetException( new InvalidOperationException( $"The watch {((Object) _query)!.GetType().Name} ended before handing an item." ) );
+					waiter.Answer.TrySetException( new InvalidOperationException( $"The watch {_query.GetType().Name} ended before handing an item." ) );
 				waiter.Stopped.Dispose();
 			}
 		}
@@ -275,7 +275,7 @@ namespace Jalronor.Sdk.Desktop.Ui
 			}
 			catch (Exception failure)
 			{
-				TheWatchFailed( log, ((Object) query)!.GetType().Name, failure );
+				TheWatchFailed( log, query.GetType().Name, failure );
 				// The watch may be given up while the failure is reported.
 				try { await InTheContextStarted( started, () => failed( failure ), cancellationToken ).ConfigureAwait( false ); }
 				catch (OperationCanceledException) when (cancellationToken.IsCancellationRequested) { }
