@@ -19,7 +19,7 @@ namespace Jalronor.Sdk.Desktop.Ui
 		private readonly IDispatcher _dispatcher;
 		private readonly IStreamQuery<T> _query;
 		private readonly Func<T, Task> _told;
-		private readonly Microsoft.Extensions.Logging.ILogger _log;
+		private readonly ILogger _log;
 		private readonly Func<Exception, Task> _failed;
 		private readonly CancellationToken _cancellationToken;
 
@@ -29,7 +29,7 @@ namespace Jalronor.Sdk.Desktop.Ui
 		private Boolean _following;
 		private Int32 _followingCount;
 
-		internal FollowedWatch( IDispatcher dispatcher, IStreamQuery<T> query, Func<T, Task> told, Microsoft.Extensions.Logging.ILogger log, Func<Exception, Task> failed, CancellationToken cancellationToken )
+		internal FollowedWatch( IDispatcher dispatcher, IStreamQuery<T> query, Func<T, Task> told, ILogger log, Func<Exception, Task> failed, CancellationToken cancellationToken )
 		{
 			_dispatcher = dispatcher;
 			_query      = query;
@@ -232,7 +232,7 @@ namespace Jalronor.Sdk.Desktop.Ui
 		///   canceled, handing each item to <paramref name="told" /> and each
 		///   failure to <paramref name="failed" />; the result holds its latest item.
 		/// </summary>
-		public static FollowedWatch<T> Follow<T>( IDispatcher dispatcher, IStreamQuery<T> query, Func<T, Task> told, Microsoft.Extensions.Logging.ILogger log, Func<Exception, Task> failed, CancellationToken cancellationToken )
+		public static FollowedWatch<T> Follow<T>( IDispatcher dispatcher, IStreamQuery<T> query, Func<T, Task> told, ILogger log, Func<Exception, Task> failed, CancellationToken cancellationToken )
 		{
 			ArgumentNullException.ThrowIfNull( dispatcher );
 			ArgumentNullException.ThrowIfNull( query );
@@ -252,7 +252,7 @@ namespace Jalronor.Sdk.Desktop.Ui
 		///   <paramref name="told" /> ends it: <paramref name="log" /> says so, and
 		///   <paramref name="failed" /> hears of it. Cancellation ends it quietly.
 		/// </summary>
-		public static async Task FollowAsync<T>( IDispatcher dispatcher, IStreamQuery<T> query, Func<T, Task> told, Microsoft.Extensions.Logging.ILogger log, Func<Exception, Task> failed, CancellationToken cancellationToken )
+		public static async Task FollowAsync<T>( IDispatcher dispatcher, IStreamQuery<T> query, Func<T, Task> told, ILogger log, Func<Exception, Task> failed, CancellationToken cancellationToken )
 		{
 			// Captured before the first await: afterwards the code runs on pool threads, and told
 			// must still reach the window's own context.
@@ -295,6 +295,6 @@ namespace Jalronor.Sdk.Desktop.Ui
 			EventName = nameof(TheWatchFailed),
 			Level     = LogLevel.Warning,
 			Message   = "The watch {Watch} failed; the window keeps what it last showed of it, and says so." )]
-		private static partial void TheWatchFailed( Microsoft.Extensions.Logging.ILogger log, String watch, Exception exception );
+		private static partial void TheWatchFailed( ILogger log, String watch, Exception exception );
 	}
 }
