@@ -383,9 +383,9 @@ public sealed class NotFoundScreen : ComponentBase, IDisposable
         // The split is capped at two parts around the first "{0}". For example, "Nothing at {0}
         // here" gives "Nothing at " and " here". A text without the placeholder gives one part,
         // and _after stays empty.
-        var before = Text["NotFoundScreen_TextAt"].Value.Split(TheAddress, 2);
-        _before = before[0];
-        _after = before is [_, var after] ? after : string.Empty;
+        var parts = Text["NotFoundScreen_TextAt"].Value.Split(TheAddress, 2);
+        _before = parts[0];
+        _after = parts is [_, var after] ? after : string.Empty;
         // The state starts from the address shown now. Readdress keeps it current as the location
         // changes.
         _failed = new(FailedNow());
