@@ -7,8 +7,6 @@ using Jalronor.Sdk.Ui.Components.Tabs;
 using Jalronor.Sdk.Ui.Primitives.Inputs;
 using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Localization;
-using Drawing = Jalronor.Sdk.Ui.Components.Graphs.GraphDrawing;
-using Lanes = Jalronor.Sdk.Ui.Components.Charts.TimeLanesLayout;
 namespace Jalronor.Sdk.Desktop.Ui.Screens.Components;
 
 /// <summary>
@@ -48,9 +46,9 @@ public sealed partial class PrimitiveSamples : ComponentBase
     // Runs after _chart, _chartFrom and _chartTo are all set, since drawing reads them.
     DrawTheChart();
     // the graph draws this screen's nodes and edges, and nothing else
-    _graphDrawing = Drawing.Of( _graphNodes, GraphEdges );
+    _graphDrawing = GraphDrawing.Of( _graphNodes, GraphEdges );
     // the lanes lay out this screen's three lanes over the last hour, "now" pinned five minutes back
-    _timeLanesLayout = Lanes.Of(TimeLaneSamples, from: _chartTo.AddHours( -1 ), to: _chartTo, now: _chartTo.AddMinutes( -5 ),
+    _timeLanesLayout = TimeLanesLayout.Of(TimeLaneSamples, from: _chartTo.AddHours( -1 ), to: _chartTo, now: _chartTo.AddMinutes( -5 ),
                                 zone: Clock.LocalTimeZone); 
     _address = Text["PrimitiveSamples_AddressValue"];
     _wrongAddress = Text["PrimitiveSamples_AddressWrong"];

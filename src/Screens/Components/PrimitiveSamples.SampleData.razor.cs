@@ -65,7 +65,7 @@ public sealed partial class PrimitiveSamples : ComponentBase
         // render at once. The "N" format gives 32 hex digits with no hyphens.
         _ids = $"primitive-samples-{Guid.NewGuid():N}";
         // The two columns start at 160 each.
-        _columns = new TableColumns("primitive-samples", [("name", 160), ("value", 160)]);
+        _columns = new TableColumns("primitive-samples", [(NameColumn, 160), ("value", 160)]);
         // Both display options start switched on. The set uses ordinal comparison, so the
         // constants must match exactly.
         _shown = new HashSet<string>(StringComparer.Ordinal) { ShowIcons, ShowCaptions };
@@ -87,13 +87,13 @@ public sealed partial class PrimitiveSamples : ComponentBase
         _search = string.Empty;
         _unfound = string.Empty;
         _regex = true;
-        _order = "name";
-        _hintedOrder = "name";
-        _refusedOrder = "name";
-        _cellOrder = "name";
-        _toolbarOrder = "name";
-        _listOrder = "name";
-        _suggestedOrder = "name";
+        _order = ByName;
+        _hintedOrder = ByName;
+        _refusedOrder = ByName;
+        _cellOrder = ByName;
+        _toolbarOrder = ByName;
+        _listOrder = ByName;
+        _suggestedOrder = ByName;
         _suggested = true;
         _encoding = "UTF-8";
         // This value is not among Encodings, so the dropdown starts with a value that matches no
@@ -145,7 +145,7 @@ public sealed partial class PrimitiveSamples : ComponentBase
         ];
     }
 
-    private static readonly IReadOnlyList<string> TheBars = ["system", "macos", "windows", "windows-maximized"];
+    private static readonly IReadOnlyList<string> TheBars = ["system", MacOSBar, WindowsBar, WindowsMaximizedBar];
 
     /// <summary>
     /// Half the refresh period, so the observed counter updates twice for each refresh.

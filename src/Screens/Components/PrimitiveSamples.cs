@@ -386,7 +386,7 @@ public sealed partial class PrimitiveSamples
 
     private void ResizeTheNames(int width)
     {
-        _columns = _columns.Resized("name", width);
+        _columns = _columns.Resized(NameColumn, width);
         Redraw(_tableDrawn);
     }
 

@@ -183,8 +183,8 @@ public sealed partial class PrimitiveSamples
     private bool _preserveCase;
     private string _suggestedOrder = ByName;
     private bool _suggested;
-    private string _encoding = Jalronor.Sdk.Ui.Strings.Untitled.Value;
-    private string _wrongEncoding = Jalronor.Sdk.Ui.Strings.Untitled.Value;
+    private string _encoding = Strings.Untitled.Value;
+    private string _wrongEncoding = Strings.Untitled.Value;
     private string _customEncoding = string.Empty;
     private string? _confirmedEncoding;
     private bool _remember;
