@@ -423,8 +423,8 @@ internal sealed partial class DesktopArrangement
 
             // Values are compared with the default equality comparer, so reference types without
             // their own Equals match only when they are the same instance.
-            if (!other.TryGetValue(name, out TValue? value2) ||
-                !EqualityComparer<TValue>.Default.Equals(value, value2))
+            if (!other.TryGetValue(name, out TValue? otherValue) ||
+                !EqualityComparer<TValue>.Default.Equals(value, otherValue))
             {
                 return false;
             }
@@ -447,7 +447,7 @@ internal sealed partial class DesktopArrangement
 
             // Uses object.Equals, so two window instances match only if their type defines value
             // equality or they are the same instance.
-            if (!other.TryGetValue(name, out MainWindowToolWindow? value2) || !Equals(value, value2))
+            if (!other.TryGetValue(name, out MainWindowToolWindow? otherValue) || !Equals(value, otherValue))
             {
                 return false;
             }

@@ -127,7 +127,7 @@ public sealed class MainWindowFrame : ComponentBase, IAsyncDisposable, IHandleEv
 	// Set from OnParametersSetAsync once a scope's own layout has been read, no arrangement before then.
 	private WindowArrangement _arrangement;
 	private DesktopArrangement _desktop;
-	private string _scopeOf;
+	private string _shownScope;
 	private string _reading;
 
 	private SpacedSave _save;
@@ -225,7 +225,7 @@ public sealed class MainWindowFrame : ComponentBase, IAsyncDisposable, IHandleEv
 	{
 		// Opening one window restores another one that is maximized, so the opened one is not
 		// hidden behind it.
-		System.ArgumentNullException.ThrowIfNull(name);
+		ArgumentNullException.ThrowIfNull(name);
 		if (_arrangement is null)
 		{
 			return Task.CompletedTask;
@@ -242,7 +242,7 @@ public sealed class MainWindowFrame : ComponentBase, IAsyncDisposable, IHandleEv
 	/// </summary>
 	public Task ChangeArrangementAsync(Func<WindowArrangement, WindowArrangement> change)
 	{
-		System.ArgumentNullException.ThrowIfNull(change);
+		ArgumentNullException.ThrowIfNull(change);
 		if (_arrangement is null)
 		{
 			return Task.CompletedTask;
@@ -250,7 +250,7 @@ public sealed class MainWindowFrame : ComponentBase, IAsyncDisposable, IHandleEv
 
 		WindowArrangement arrangement = change(_arrangement);
 		// A change that returns no arrangement is rejected instead of clearing the layout.
-		System.ArgumentNullException.ThrowIfNull(arrangement, nameof(change));
+		ArgumentNullException.ThrowIfNull(arrangement, nameof(change));
 		return ArrangeAsync(arrangement);
 	}
 
@@ -295,15 +295,15 @@ public sealed class MainWindowFrame : ComponentBase, IAsyncDisposable, IHandleEv
 
 	protected override async Task OnParametersSetAsync()
 	{
-		System.ArgumentNullException.ThrowIfNull(Scope);
-		System.ArgumentNullException.ThrowIfNull(ToolWindows);
+		ArgumentNullException.ThrowIfNull(Scope);
+		ArgumentNullException.ThrowIfNull(ToolWindows);
 		_bar.Set(BarOf());
 		// A scope that is shown already, or is being read, is not read again; the layout is only
 		// re-resolved, because ToolWindows or Editor may have changed. A shown scope come back to
 		// while another is read is read again, as its saver is gone.
-		if ((Scope == _scopeOf && _reading is null) || Scope == _reading)
+		if ((Scope == _shownScope && _reading is null) || Scope == _reading)
 		{
-			if (Scope == _scopeOf)
+			if (Scope == _shownScope)
 			{
 				Resolve();
 			}
@@ -315,7 +315,7 @@ public sealed class MainWindowFrame : ComponentBase, IAsyncDisposable, IHandleEv
 		// Marked before the first await, so a second parameter set for the same scope returns
 		// above instead of starting another read.
 		_reading = scope;
-		// The old scope's saver goes before _scopeOf and _arrangement switch, because SaveAsync
+		// The old scope's saver goes before _shownScope and _arrangement switch, because SaveAsync
 		// reads both when it runs.
 		if (_save is not null)
 		{
@@ -348,7 +348,7 @@ public sealed class MainWindowFrame : ComponentBase, IAsyncDisposable, IHandleEv
 		// from the previous scope outlives the read.
 		_reading = null;
 		_arrangement = arrangement;
-		_scopeOf = scope;
+		_shownScope = scope;
 		_menu = null;
 		_fractions.Clear();
 		// The editor state exists only from the first read on; Resolve does nothing while it is
@@ -373,7 +373,7 @@ public sealed class MainWindowFrame : ComponentBase, IAsyncDisposable, IHandleEv
 	/// Before any read the frame renders so the caption bar shows; while another scope is being
 	/// read, the old layout is not redrawn against the new parameters.
 	/// </summary>
-	protected override bool ShouldRender() => _arrangement is null || _scopeOf == Scope;
+	protected override bool ShouldRender() => _arrangement is null || _shownScope == Scope;
 
 	protected override async Task OnAfterRenderAsync(bool firstRender)
 	{
@@ -547,7 +547,7 @@ public sealed class MainWindowFrame : ComponentBase, IAsyncDisposable, IHandleEv
 	private async Task SaveAsync(CancellationToken cancellationToken)
 	{
 		// Nothing is saved until a scope has been read.
-		if (_arrangement is not { } arrangement || _scopeOf is not { } scope)
+		if (_arrangement is not { } arrangement || _shownScope is not { } scope)
 		{
 			return;
 		}
@@ -1289,7 +1289,7 @@ public sealed class MainWindowFrame : ComponentBase, IAsyncDisposable, IHandleEv
 	{
 		_barContent = bar => content =>
 		{
-			content.OpenComponent<Jalronor.Sdk.Ui.Components.Shell.MainToolbar>(121);
+			content.OpenComponent<MainToolbar>(121);
 			content.AddMultipleAttributes(122, bar.Dragged ? TheCaption : null);
 			content.AddComponentParameter(123, "Before", (RenderFragment)(before =>
 			{
