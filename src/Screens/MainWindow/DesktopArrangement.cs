@@ -354,7 +354,7 @@ internal sealed partial class DesktopArrangement
     /// <summary>
     /// Whether two window arrangements agree on their splits, toggles, columns and hidden columns.
     /// </summary>
-    public static bool KeepTheSameForTheApp(WindowArrangement one, WindowArrangement other)
+    public static bool SameForTheApp(WindowArrangement one, WindowArrangement other)
     {
         ArgumentNullException.ThrowIfNull(one);
         ArgumentNullException.ThrowIfNull(other);

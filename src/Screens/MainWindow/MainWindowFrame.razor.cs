@@ -1522,7 +1522,7 @@ public sealed class MainWindowFrame : ComponentBase, IAsyncDisposable, IHandleEv
 			/// </summary>
 			public bool Equals(EditorView one, EditorView other) => ReferenceEquals(one, other) ||
 			                                                      (one is not null && other is not null &&
-			                                                       ReferenceEquals(one.Editor, other.Editor) && DesktopArrangement.KeepTheSameForTheApp(
+			                                                       ReferenceEquals(one.Editor, other.Editor) && DesktopArrangement.SameForTheApp(
 				                                                       one.Arrangement,
 				                                                       other.Arrangement));
 
