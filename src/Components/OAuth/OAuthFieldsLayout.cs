@@ -56,11 +56,11 @@ internal static class OAuthFieldsLayout
         // A refusal already recorded for the discovery address outranks the issuer refusal, which
         // only fills an empty slot.
         if (!refusals.ContainsKey(OAuthField.Issuer)
-            && issuerRefused is { } refusal2
-            && KeyOf(refusal2)
-                is { } next)
+            && issuerRefused is { } issuerReason
+            && KeyOf(issuerReason)
+                is { } issuerKey)
         {
-            refusals[OAuthField.Issuer] = next;
+            refusals[OAuthField.Issuer] = issuerKey;
         }
 
         return refusals;
