@@ -32,7 +32,7 @@ public sealed class OAuthTokenState : ComponentBase, IDisposable
     /// A countdown in minutes and seconds needs to read the time itself once a second; a longer
     /// interval leaves it visibly stuck, a shorter one only re-reports a value that did not change.
     /// </remarks>
-    private static readonly TimeSpan TheCountdown = TimeSpan.FromSeconds(1);
+    private static readonly TimeSpan CountdownRefresh = TimeSpan.FromSeconds(1);
 
     private readonly CancellationTokenSource _gone = new();
     private readonly ObservedState<Shown> _shown = new(Shown.Nothing, null);
@@ -130,12 +130,12 @@ public sealed class OAuthTokenState : ComponentBase, IDisposable
     }
 
     /// <summary>Where a browser flow's device code goes, posted onto the renderer thread.</summary>
-    private sealed class Told : IProgress<OAuthDeviceCode>
+    private sealed class DeviceCodeReporter : IProgress<OAuthDeviceCode>
     {
         private readonly OAuthTokenState _state;
 
         /// <summary>Binds this reporter to <paramref name="state"/>, the component it reports to.</summary>
-        public Told(OAuthTokenState state)
+        public DeviceCodeReporter(OAuthTokenState state)
         {
             _state = state;
         }
@@ -350,7 +350,7 @@ public sealed class OAuthTokenState : ComponentBase, IDisposable
                 builder.AddComponentParameter(58, "State", _remaining);
                 builder.AddComponentParameter(59, "Delay", TimeSpan.Zero);
                 builder.AddComponentParameter(60, "Refresh", (Func<CancellationToken, Task<string>>)RemainingAsync);
-                builder.AddComponentParameter(61, "RefreshEvery", (TimeSpan?)TheCountdown);
+                builder.AddComponentParameter(61, "RefreshEvery", CountdownRefresh);
                 builder.AddComponentParameter(62, "ChildContent", (RenderFragment<string>)(remaining => countdown =>
                 {
                     countdown.OpenElement(0, "span");
@@ -458,11 +458,11 @@ public sealed class OAuthTokenState : ComponentBase, IDisposable
     /// </summary>
     private async Task ObtainAsync()
     {
-        var flow = Jalronor.Sdk.Desktop.OAuth.Settings.OAuthClientSettings.TryCreate(
+        var created = OAuthClientSettings.TryCreate(
             Settings,
-            out var direction,
+            out var client,
             out var refused);
-        if (!flow)
+        if (!created)
         {
             // When the settings do not form a flow, nothing is sent; the refused fields go to the
             // parent to show next to the settings.
@@ -478,9 +478,9 @@ public sealed class OAuthTokenState : ComponentBase, IDisposable
         var outcome = await Dispatcher.SendAsync(
             new ObtainOAuthToken(
                 Slot,
-                direction,
+                client,
                 Secrets,
-                new Told(this)),
+                new DeviceCodeReporter(this)),
             _gone.Token);
         // When the obtain returns, the device code is dropped whatever the outcome, so the code
         // and countdown no longer show.
