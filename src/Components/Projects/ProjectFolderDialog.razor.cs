@@ -101,12 +101,12 @@ public sealed class ProjectFolderDialog : ComponentBase
         if (written.Length == 0 ||
             ProjectFolderName.TryParse(written, out _, out Error error)) return null;
 
-        // Any error code other than the two named ones reads as "required". The 60 passed to the
+        // Any error code other than the two named ones reads as "required". The limit passed to the
         // text is only shown to the user; the parser decides the actual limit.
         return error.Code switch
         {
-            "desktop.projects.folder_too_long" => Text["ProjectFolderDialog_TooLong", 60].Value,
-            "desktop.projects.folder_has_slash" => Text["ProjectFolderDialog_HasSlash"].Value,
+            ProjectFolderName.TooLong => Text["ProjectFolderDialog_TooLong", ProjectFolderName.Limit].Value,
+            ProjectFolderName.HasSlash => Text["ProjectFolderDialog_HasSlash"].Value,
             _ => Text["ProjectFolderDialog_Required"].Value,
         };
     }
@@ -121,7 +121,7 @@ public sealed class ProjectFolderDialog : ComponentBase
             : Refusal.Value switch
             {
                 ProjectOrganizeRefusal.NameRequired => Text["ProjectFolderDialog_Required"].Value,
-                ProjectOrganizeRefusal.NameTooLong => Text["ProjectFolderDialog_TooLong", 60].Value,
+                ProjectOrganizeRefusal.NameTooLong => Text["ProjectFolderDialog_TooLong", ProjectFolderName.Limit].Value,
                 ProjectOrganizeRefusal.HasSlash => Text["ProjectFolderDialog_HasSlash"].Value,
                 ProjectOrganizeRefusal.FolderNotEmpty => Text["ProjectFolderDialog_Taken"].Value,
                 _ => throw new ArgumentOutOfRangeException(

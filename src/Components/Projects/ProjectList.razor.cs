@@ -342,8 +342,8 @@ public sealed partial class ProjectList : ComponentBase, IAsyncDisposable
         if (!ProjectFolderName.TryParse(written, out var folder, out var error))
             return (error.Code switch
             {
-                "desktop.projects.folder_too_long" => Text["ProjectList_FolderTooLong", 60].Value,
-                "desktop.projects.folder_has_slash" => Text["ProjectList_FolderHasSlash"].Value,
+                ProjectFolderName.TooLong => Text["ProjectList_FolderTooLong", ProjectFolderName.Limit].Value,
+                ProjectFolderName.HasSlash => Text["ProjectList_FolderHasSlash"].Value,
                 _ => Text["ProjectList_FolderRequired"].Value,
             });
         return IsTaken(folder!.Value) ? Text["ProjectList_FolderTaken"].Value : null;
