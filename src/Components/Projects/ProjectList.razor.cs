@@ -21,8 +21,7 @@ public sealed partial class ProjectList : ComponentBase, IAsyncDisposable
     internal const float LineHeight = 48f;
     internal const int Margin = 10;
     /// <summary>
-    /// Lists up to this many lines render whole; longer ones are virtualized. The razor markup
-    /// compares against the literal 60, so both must change together.
+    /// Lists up to this many lines render whole; longer ones are virtualized.
     /// </summary>
     internal const int WholeLimit = 60;
 
