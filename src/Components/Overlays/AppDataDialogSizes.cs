@@ -9,10 +9,10 @@ namespace Jalronor.Sdk.Desktop.Ui.Components.Overlays;
 /// <see cref="IDialogSizes"/>: each call travels through the dispatcher as a
 /// query or command.
 /// </summary>
-public sealed class AppDataDialogSizes(Jalronor.Sdk.Application.Dispatching.IDispatcher dispatcher)
+public sealed class AppDataDialogSizes(IDispatcher dispatcher)
     : IDialogSizes
 {
-    private readonly Jalronor.Sdk.Application.Dispatching.IDispatcher _dispatcher =
+    private readonly IDispatcher _dispatcher =
         dispatcher ?? throw new ArgumentNullException(nameof(dispatcher));
 
     /// <summary>
@@ -28,7 +28,7 @@ public sealed class AppDataDialogSizes(Jalronor.Sdk.Application.Dispatching.IDis
         ArgumentException.ThrowIfNullOrWhiteSpace(key);
 
         var read = await _dispatcher.QueryAsync(
-            new Desktop.Dialogs.GetDialogSize(key), cancellationToken).ConfigureAwait(false);
+            new GetDialogSize(key), cancellationToken).ConfigureAwait(false);
 
         // A missing stored size comes back as null rather than a zero-sized dialog.
         return read is null
@@ -49,7 +49,7 @@ public sealed class AppDataDialogSizes(Jalronor.Sdk.Application.Dispatching.IDis
         // The size is copied into the desktop type field by field, so the stored value does not
         // share the caller's instance.
         await _dispatcher.SendAsync(
-            new Desktop.Dialogs.KeepDialogSize(
+            new KeepDialogSize(
                 key,
                 new DesktopDialogSize
                 {
@@ -66,6 +66,6 @@ public sealed class AppDataDialogSizes(Jalronor.Sdk.Application.Dispatching.IDis
 
         // Forgetting goes through the same command pipeline as keeping, so both share one store.
         await _dispatcher.SendAsync(
-            new Desktop.Dialogs.ForgetDialogSize(key), cancellationToken).ConfigureAwait(false);
+            new ForgetDialogSize(key), cancellationToken).ConfigureAwait(false);
     }
 }

@@ -78,7 +78,7 @@ public sealed class ProjectGroupHeader : ComponentBase
         await OnToggle.InvokeAsync();
     }
 
-    private Task AskAtPointerAsync(Microsoft.AspNetCore.Components.Web.MouseEventArgs press) =>
+    private Task AskAtPointerAsync(MouseEventArgs press) =>
         OnContextMenu.InvokeAsync(PopupOrigin.At(press.ClientX, press.ClientY));
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)

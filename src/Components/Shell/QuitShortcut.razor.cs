@@ -24,7 +24,7 @@ public sealed class QuitShortcut : ComponentBase, IAsyncDisposable
     IDispatcher Dispatcher { get; set; } = null!;
 
     [Inject]
-    Jalronor.Sdk.Ui.Keyboard Keyboard { get; set; } = null!;
+    Keyboard Keyboard { get; set; } = null!;
 
     [Inject]
     IJSRuntime Scripts { get; set; } = null!;
