@@ -55,16 +55,16 @@ public sealed class ProjectCell : ComponentBase
             // The tooltip supplies its id through context.DescribedBy, and aria-describedby ties
             // the icon to that text. Sequence numbers restart at 0 because this fragment is a
             // separate tree.
-            builder.AddAttribute(15, "ChildContent", (RenderFragment<TooltipTarget>)(context => __builder2 =>
+            builder.AddAttribute(15, "ChildContent", (RenderFragment<TooltipTarget>)(context => inner =>
             {
-                __builder2.OpenElement(0, "span");
-                __builder2.AddAttribute(1, "class", "project-item-tunnel");
-                __builder2.AddAttribute(2, "aria-describedby", context.DescribedBy);
-                __builder2.OpenComponent<Icon>(3);
-                __builder2.AddComponentParameter(4, "Name", "ssh");
-                __builder2.AddComponentParameter(5, "Label", Text["ProjectCell_Tunneled"].Value);
-                __builder2.CloseComponent();
-                __builder2.CloseElement();
+                inner.OpenElement(0, "span");
+                inner.AddAttribute(1, "class", "project-item-tunnel");
+                inner.AddAttribute(2, "aria-describedby", context.DescribedBy);
+                inner.OpenComponent<Icon>(3);
+                inner.AddComponentParameter(4, "Name", "ssh");
+                inner.AddComponentParameter(5, "Label", Text["ProjectCell_Tunneled"].Value);
+                inner.CloseComponent();
+                inner.CloseElement();
             }));
             builder.CloseComponent();
         }

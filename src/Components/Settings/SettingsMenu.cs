@@ -104,7 +104,7 @@ public sealed class SettingsMenu : ComponentBase
             builder.AddComponentParameter(7, "Label", Text["SettingsMenu_Label"].Value);
             builder.AddComponentParameter(8, "Expanded", _open);
             builder.AddComponentParameter(9, "OnClick", EventCallback.Factory.Create(this, Toggle));
-            builder.AddComponentReferenceCapture(10, __value => _header = (HeaderButton)__value);
+            builder.AddComponentReferenceCapture(10, button => _header = (HeaderButton)button);
             builder.CloseComponent();
         }
         else
@@ -113,7 +113,7 @@ public sealed class SettingsMenu : ComponentBase
             builder.AddComponentParameter(12, "Icon", "general/settings");
             builder.AddComponentParameter(13, "Label", Text["SettingsMenu_Label"].Value);
             builder.AddComponentParameter(14, "OnClick", EventCallback.Factory.Create(this, Toggle));
-            builder.AddComponentReferenceCapture(15, __value => _toolbar = (ToolbarButton)__value);
+            builder.AddComponentReferenceCapture(15, button => _toolbar = (ToolbarButton)button);
             builder.CloseComponent();
         }
 
