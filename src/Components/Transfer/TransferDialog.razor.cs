@@ -175,7 +175,7 @@ public sealed partial class TransferDialog : ComponentBase, IDisposable
             }
     }
 
-    private string Summary => Text[SummaryKey, (object)_shown, Outcome?.Path ?? string.Empty];
+    private string Summary => Text[SummaryKey, _shown, Outcome?.Path ?? string.Empty];
 
     private string SummaryKey => Outcome?.Path switch
     {
@@ -224,8 +224,6 @@ public sealed partial class TransferDialog : ComponentBase, IDisposable
             && ReferenceEquals(Outcome, _outcomeLaidOut)
             && OnStop.HasDelegate == _stopsLaidOut;
 
-        var changedOutputOnly = laidOutAlready;
-
         _titleLaidOut = Title;
         _totalLaidOut = Total;
         _outcomeLaidOut = Outcome;
@@ -248,7 +246,7 @@ public sealed partial class TransferDialog : ComponentBase, IDisposable
             heldCount = Counted(Done);
         }
 
-        _skipped = changedOutputOnly && !heldCount;
+        _skipped = laidOutAlready && !heldCount;
 
         if (Outcome is not null)
         {

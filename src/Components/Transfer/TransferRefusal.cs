@@ -15,7 +15,7 @@ public sealed record TransferRefusal
     /// The refusal a record file's <paramref name="entry"/> calls for, with its reason localized; an entry without a
     /// fault is no refusal and is rejected.
     /// </summary>
-    public static TransferRefusal Of(RecordFileEntry entry, IStringLocalizer<TransferRefusal> text, int maxRecordLength = 16 * 1024 * 1024)
+    public static TransferRefusal Of(RecordFileEntry entry, IStringLocalizer<TransferRefusal> text, int maxRecordLength = RecordFile.MaximumRecordLength)
     {
         ArgumentNullException.ThrowIfNull(entry);
         ArgumentNullException.ThrowIfNull(text);
