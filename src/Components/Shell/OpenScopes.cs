@@ -107,8 +107,7 @@ public sealed class OpenScopes<TScope, TRefusal> where TScope : class, IOpenScop
     {
         if (Of(key) is not { } open)
             return null!;
-        List<TScope> removed = [open];
-        return RemoveEach(removed).Single();
+        return RemoveEach([open]).Single();
     }
 
     /// <summary>
