@@ -109,8 +109,8 @@ internal static class OAuthFieldsLayout
         // Capacity of three matches the three endpoints checked below.
         List<string> lines = new(3);
 
-        foreach ((string key,
-                     Uri?) pair in new (string, Uri? Value)[]
+        foreach ((string name,
+                     Uri? uri) in new (string, Uri?)[]
                      {
                          (
                              "OAuthFields_AuthorizationEndpoint",
@@ -126,9 +126,6 @@ internal static class OAuthFieldsLayout
                          ),
                      })
         {
-            (string name,
-             Uri? uri) = pair;
-
             // Endpoints that are not set produce no line, so with none set the result is an empty
             // string.
             if (uri is not null)
