@@ -20,7 +20,7 @@ namespace Jalronor.Sdk.Desktop.Ui.Components.Connections;
 /// </summary>
 public sealed class SshHostKeyQuestion : ComponentBase
 {
-    [Inject] IStringLocalizer<SshHostKeyQuestion> _l { get; set; } = null!;
+    [Inject] IStringLocalizer<SshHostKeyQuestion> Localized { get; set; } = null!;
 
     [Parameter][EditorRequired] public required string Host { get; set; }
 
@@ -58,7 +58,7 @@ public sealed class SshHostKeyQuestion : ComponentBase
     Button? _cancel;
 
     // what the markup shows, with the fingerprints filled in
-    string Text => _l[TextKey, Fingerprint, KeptFingerprint ?? string.Empty];
+    string Text => Localized[TextKey, Fingerprint, KeptFingerprint ?? string.Empty];
     /// <summary>
     /// Three texts: a changed key with a remembered fingerprint, a changed key without one, and an
     /// unknown host. KeptFingerprint matters only when Changed; an unknown host always gets the
@@ -88,8 +88,8 @@ public sealed class SshHostKeyQuestion : ComponentBase
         builder.OpenComponent<Alert>(5);
         builder.AddComponentParameter(6, "Kind", Changed ? AlertKind.Warning : AlertKind.Question);
         builder.AddComponentParameter(7, "Title", Changed
-            ? _l["SshHostKeyQuestion_ChangedTitle", Host].Value
-            : _l["SshHostKeyQuestion_UnknownTitle", Host].Value);
+            ? Localized["SshHostKeyQuestion_ChangedTitle", Host].Value
+            : Localized["SshHostKeyQuestion_UnknownTitle", Host].Value);
         builder.AddComponentParameter(8, "Text", Text);
         // The length is that of the filled-in, localized text, so the same question can be wide in
         // one language and not in another.
@@ -106,7 +106,7 @@ public sealed class SshHostKeyQuestion : ComponentBase
             buttons.OpenComponent<Button>(13);
             buttons.AddComponentParameter(14, "data-action", "cancel");
             buttons.AddComponentParameter(15, "OnClick", EventCallback.Factory.Create(this, OnCancel));
-            buttons.AddComponentParameter(16, "Label", _l["SshHostKeyQuestion_Cancel"].Value);
+            buttons.AddComponentParameter(16, "Label", Localized["SshHostKeyQuestion_Cancel"].Value);
             // The captured reference is what FocusTheCancelAsync uses; removing it silently
             // disables the initial focus on Cancel.
             buttons.AddComponentReferenceCapture(17, value => _cancel = (Button)value);
@@ -116,7 +116,7 @@ public sealed class SshHostKeyQuestion : ComponentBase
             buttons.AddComponentParameter(20, "data-action", "trust");
             buttons.AddComponentParameter(21, "Variant", ButtonVariant.Primary);
             buttons.AddComponentParameter(22, "OnClick", EventCallback.Factory.Create(this, OnTrust));
-            buttons.AddComponentParameter(23, "Label", _l["SshHostKeyQuestion_Trust"].Value);
+            buttons.AddComponentParameter(23, "Label", Localized["SshHostKeyQuestion_Trust"].Value);
             buttons.CloseComponent();
         }));
         builder.CloseComponent();
