@@ -18,7 +18,7 @@ public sealed class ConnectionRefusalBanner : ComponentBase
    string? _titleWorded;
    Func<string, string?>? _otherTextWorded;
    Func<string, string>? _secretNameWorded;
-   string? _under, _lineKey;
+   string? _detail, _lineKey;
 
    /// <summary>The refusal whose words show, one level down where a second line belongs.</summary>
    [Parameter, EditorRequired]
@@ -70,7 +70,7 @@ public sealed class ConnectionRefusalBanner : ComponentBase
       // A title takes the line's place, so the refusal's full reason and detail move down to the
       // detail line together.
       _line = Title ?? Reason(Localized, Refusal, OtherText);
-      _under = Title is null ? Said(Localized, Refusal, SecretName) : Worded(Localized, Refusal, OtherText, SecretName);
+      _detail = Title is null ? DetailOf(Localized, Refusal, SecretName) : Worded(Localized, Refusal, OtherText, SecretName);
       // The data-message key names only a line worded from a refusal, so a titled banner carries
       // none.
       _lineKey = Title is null ? ReasonKeyOf(Refusal, OtherText) : null;
@@ -86,7 +86,7 @@ public sealed class ConnectionRefusalBanner : ComponentBase
       builder.AddComponentParameter(4, "Kind", BannerKind.Error);
       builder.AddComponentParameter(5, "Inline", Inline);
       builder.AddComponentParameter(6, "Text", _line);
-      builder.AddComponentParameter(7, "Detail", _under);
+      builder.AddComponentParameter(7, "Detail", _detail);
       // With neither Edit nor Retry bound, no actions area is passed at all, rather than an empty
       // one.
       builder.AddComponentParameter(8, "Actions", OnEdit.HasDelegate || OnRetry.HasDelegate ? TheActions : null);
@@ -123,7 +123,7 @@ public sealed class ConnectionRefusalBanner : ComponentBase
       ArgumentNullException.ThrowIfNull(text);
       ArgumentNullException.ThrowIfNull(refusal);
       var reason = Reason(text, refusal, otherText);
-      var detail = Said(text, refusal, secretName);
+      var detail = DetailOf(text, refusal, secretName);
       // With no detail the reason stands alone; otherwise both go through one localized format, so
       // the language decides how they join.
       return detail is null ? reason : text["ConnectionRefusalBanner_WithDetail", reason, detail].Value;
@@ -176,12 +176,12 @@ public sealed class ConnectionRefusalBanner : ComponentBase
    /// Arms are tried in order, so the secrets and SSH host cases take precedence over the plain
    /// detail line.
    /// </summary>
-   static string? Said(IStringLocalizer<ConnectionRefusalBanner> text, ConnectionRefusal refusal, Func<string, string>? secretName) => refusal switch
+   static string? DetailOf(IStringLocalizer<ConnectionRefusalBanner> text, ConnectionRefusal refusal, Func<string, string>? secretName) => refusal switch
    {
       { Reason: ConnectionRefusalReason.SecretsMissing, MissingSecrets.Count: > 0 }
          => text["ConnectionRefusalBanner_Missing", string.Join(", ", refusal.MissingSecrets!.Select(secretName ?? (name => name)))].Value,
       { Reason: ConnectionRefusalReason.SshForwardingDenied } => null,
-      { Reason: ConnectionRefusalReason.SshHostUnknown or ConnectionRefusalReason.SshHostKeyChanged, Fingerprint: { } sshFp } => sshFp,
+      { Reason: ConnectionRefusalReason.SshHostUnknown or ConnectionRefusalReason.SshHostKeyChanged, Fingerprint: { } fingerprint } => fingerprint,
       { Detail.Length: > 0 } => refusal.Detail,
       _ => null,
    };
