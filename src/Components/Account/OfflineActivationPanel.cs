@@ -78,23 +78,23 @@ public sealed class OfflineActivationPanel : ComponentBase
     private bool Filled => !string.IsNullOrWhiteSpace(_key);
 
     // The explanation, with the page and the section emphasised; built again only when the page changes.
-    private RenderFragment? Said { get; set; }
+    private RenderFragment? Explanation { get; set; }
 
     /// <summary>
-    /// This is the Page value that Said was last built from, compared ordinally so any change in
+    /// This is the Page value that Explanation was last built from, compared ordinally so any change in
     /// case or characters rebuilds it.
     /// </summary>
-    private string? SaidOf { get; set; }
+    private string? ExplainedPage { get; set; }
 
     protected override void OnParametersSet()
     {
-        // Said is null only before the first parameter set, so the first render always has an
+        // Explanation is null only before the first parameter set, so the first render always has an
         // explanation. After that it is rebuilt only when Page changes.
-        if (Said is null || !string.Equals(Page, SaidOf, StringComparison.Ordinal))
+        if (Explanation is null || !string.Equals(Page, ExplainedPage, StringComparison.Ordinal))
         {
-            SaidOf = Page;
+            ExplainedPage = Page;
             // Page and the localized section name are the parts of the text that get emphasised.
-            Said = Emphasis.Of(Text["Offline_Text"].Value, [Page, Text["Offline_Section"].Value]);
+            Explanation = Emphasis.Of(Text["Offline_Text"].Value, [Page, Text["Offline_Section"].Value]);
         }
     }
 
@@ -158,7 +158,7 @@ public sealed class OfflineActivationPanel : ComponentBase
         builder.AddAttribute(10, "data-message", "Offline_Text");
         // This renders the cached fragment rather than building the emphasis again on every
         // render.
-        builder.AddContent(11, Said);
+        builder.AddContent(11, Explanation);
         builder.CloseElement();
         builder.AddMarkupContent(12, "\n\n    ");
 
