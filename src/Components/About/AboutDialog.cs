@@ -20,7 +20,7 @@ public sealed partial class AboutDialog
     /// <summary>
     /// The version shown when no version is given and the running build reports none.
     /// </summary>
-    const string OfAMachineOfDevelopment = "0.0.0";
+    const string UnknownVersion = "0.0.0";
 
     // The message key and outcome of the last copy, shown beside the copy button.
     (string Message, bool Delivered)? _copy;
@@ -58,7 +58,7 @@ public sealed partial class AboutDialog
     /// A given version wins over the build's own once trimmed, so " 2.1 " shows as "2.1". A blank
     /// one falls back to the build's version, then to the constant.
     /// </summary>
-    string VersionRunning => string.IsNullOrWhiteSpace(Version) ? (string.IsNullOrEmpty(Running.Version) ? OfAMachineOfDevelopment : Running.Version) : Version.Trim();
+    string VersionRunning => string.IsNullOrWhiteSpace(Version) ? (string.IsNullOrEmpty(Running.Version) ? UnknownVersion : Running.Version) : Version.Trim();
 
     /// <summary>
     /// Resolved once at initialization, so a build cascaded later is not picked up.
