@@ -242,7 +242,7 @@ public sealed class ConfirmationAlert : ComponentBase
     {
         // Falls back to the raw confirmation key when the choices are missing or no skippable
         // confirmation has this key.
-        var @switch = _choices is null ? null : Localizers.LabelOf(_choices, Confirmation.Key);
+        var label = _choices is null ? null : Localizers.LabelOf(_choices, Confirmation.Key);
 
         // The notice key includes the confirmation key, so each confirmation has its own notice
         // key.
@@ -251,7 +251,7 @@ public sealed class ConfirmationAlert : ComponentBase
             Key = $"confirmation-skipped:{Confirmation.Key}",
             Kind = NotificationKind.Info,
             Title = Localized["ConfirmationAlert_Skipped_Title"],
-            Text = Localized["ConfirmationAlert_Skipped_Text", @switch ?? Confirmation.Key],
+            Text = Localized["ConfirmationAlert_Skipped_Text", label ?? Confirmation.Key],
             Action = new NotificationAction
             {
                 Label = Localized["ConfirmationAlert_Skipped_OpenSettings"],
