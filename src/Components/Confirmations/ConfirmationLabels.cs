@@ -53,17 +53,17 @@ internal static class ConfirmationLabels
     {
         // One localizer per translations type, shared by every confirmation declared with that
         // type.
-        var enclosures = new Dictionary<Type, IStringLocalizer>();
+        var localizersByType = new Dictionary<Type, IStringLocalizer>();
 
         var list = new List<ConfirmationChoice>(choices.Skippable.Count);
 
         foreach (var skippable in choices.Skippable)
         {
-            if (!enclosures.TryGetValue(skippable.Labels, out var text))
+            if (!localizersByType.TryGetValue(skippable.Labels, out var text))
             {
                 text = localizers.Create(skippable.Labels);
 
-                enclosures[skippable.Labels] = text;
+                localizersByType[skippable.Labels] = text;
             }
 
             var confirmation = skippable.Confirmation;
