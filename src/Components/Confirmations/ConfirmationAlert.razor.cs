@@ -263,23 +263,23 @@ public sealed class ConfirmationAlert : ComponentBase
     // Ignored while an answer is being given, so that cancelling does not interfere with it.
     private Task CancelAsync() => _answering ? Task.CompletedTask : OnCancel.InvokeAsync();
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         // Nothing renders while the choices are loading or when the confirmation is skipped.
         if (_asking)
         {
-            __builder.OpenComponent<Alert>(0);
-            __builder.AddComponentParameter(1, "Kind", Kind);
-            __builder.AddComponentParameter(2, "Title", Title);
-            __builder.AddComponentParameter(3, "Text", Text);
-            __builder.AddComponentParameter(4, "Wide", Wide);
-            __builder.AddComponentParameter(5, "DoNotAskAgain", DoNotAskAgainOption);
-            __builder.AddComponentParameter(6, "OnHelp", EventCallback.Factory.Create(this, OnHelp));
+            builder.OpenComponent<Alert>(0);
+            builder.AddComponentParameter(1, "Kind", Kind);
+            builder.AddComponentParameter(2, "Title", Title);
+            builder.AddComponentParameter(3, "Text", Text);
+            builder.AddComponentParameter(4, "Wide", Wide);
+            builder.AddComponentParameter(5, "DoNotAskAgain", DoNotAskAgainOption);
+            builder.AddComponentParameter(6, "OnHelp", EventCallback.Factory.Create(this, OnHelp));
             // Closing the dialog also goes through CancelAsync, so it is ignored while an answer
             // runs.
-            __builder.AddComponentParameter(7, "OnCancel", EventCallback.Factory.Create(this, CancelAsync));
-            __builder.AddAttribute(8, "ChildContent", (RenderFragment)(content => content.AddContent(9, ChildContent)));
-            __builder.AddAttribute(10, "Buttons", (RenderFragment)(buttons =>
+            builder.AddComponentParameter(7, "OnCancel", EventCallback.Factory.Create(this, CancelAsync));
+            builder.AddAttribute(8, "ChildContent", (RenderFragment)(content => content.AddContent(9, ChildContent)));
+            builder.AddAttribute(10, "Buttons", (RenderFragment)(buttons =>
             {
                 // A blank or whitespace-only label hides the alternative button.
                 if (!string.IsNullOrWhiteSpace(AlternativeLabel))
@@ -307,7 +307,7 @@ public sealed class ConfirmationAlert : ComponentBase
                 buttons.AddComponentParameter(27, "OnClick", EventCallback.Factory.Create(this, ConfirmAsync));
                 buttons.CloseComponent();
             }));
-            __builder.CloseComponent();
+            builder.CloseComponent();
         }
     }
 }

@@ -83,41 +83,41 @@ public sealed class ConfirmationsPage : ComponentBase
     /// <summary>
     /// The page only reflects Choices and Busy, so the parent owns every switch's state.
     /// </summary>
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenElement(0, "div");
-        __builder.AddAttribute(1, "class", "confirmations-page");
+        builder.OpenElement(0, "div");
+        builder.AddAttribute(1, "class", "confirmations-page");
         // Scope attribute that Blazor's isolated CSS for this component matches on. Every element
         // styled by that stylesheet needs it.
-        __builder.AddAttribute(2, "b-vz6cydoojb");
+        builder.AddAttribute(2, "b-vz6cydoojb");
 
         // No key is set, so switches are matched by position when Choices changes between renders.
         foreach (var choice in Choices)
         {
-            __builder.OpenComponent<Checkbox>(3);
-            __builder.AddComponentParameter(4, "data-field", choice.Confirmation.Key);
-            __builder.AddComponentParameter(5, "Label", choice.Label);
-            __builder.AddComponentParameter(6, "Hint", choice.Hint);
+            builder.OpenComponent<Checkbox>(3);
+            builder.AddComponentParameter(4, "data-field", choice.Confirmation.Key);
+            builder.AddComponentParameter(5, "Label", choice.Label);
+            builder.AddComponentParameter(6, "Hint", choice.Hint);
             // A switch that is on means the user is asked, so turning it off skips the
             // confirmation.
-            __builder.AddComponentParameter(7, "Checked", choice.Asked);
+            builder.AddComponentParameter(7, "Checked", choice.Asked);
             // Each iteration captures its own choice, so the callback reports the switch's
             // confirmation. Choices is not changed here, and the parent has to supply the new
             // Asked value.
-            __builder.AddComponentParameter(8, "CheckedChanged", EventCallback.Factory.Create<bool>(this, asked => AskedChanged.InvokeAsync(new ConfirmationAsked { Confirmation = choice.Confirmation, Asked = asked })));
+            builder.AddComponentParameter(8, "CheckedChanged", EventCallback.Factory.Create<bool>(this, asked => AskedChanged.InvokeAsync(new ConfirmationAsked { Confirmation = choice.Confirmation, Asked = asked })));
             // One flag disables every switch, so only one change is saved at a time.
-            __builder.AddComponentParameter(9, "Disabled", Busy);
-            __builder.CloseComponent();
+            builder.AddComponentParameter(9, "Disabled", Busy);
+            builder.CloseComponent();
         }
 
-        __builder.OpenElement(10, "div");
-        __builder.AddAttribute(11, "class", "confirmations-page-note");
-        __builder.AddAttribute(12, "b-vz6cydoojb");
-        __builder.OpenComponent<Hint>(13);
+        builder.OpenElement(10, "div");
+        builder.AddAttribute(11, "class", "confirmations-page-note");
+        builder.AddAttribute(12, "b-vz6cydoojb");
+        builder.OpenComponent<Hint>(13);
         // The note shows even when Choices is empty.
-        __builder.AddComponentParameter(14, "Text", (string)Text["ConfirmationsPage_AlwaysAsked"]);
-        __builder.CloseComponent();
-        __builder.CloseElement();
-        __builder.CloseElement();
+        builder.AddComponentParameter(14, "Text", (string)Text["ConfirmationsPage_AlwaysAsked"]);
+        builder.CloseComponent();
+        builder.CloseElement();
+        builder.CloseElement();
     }
 }
