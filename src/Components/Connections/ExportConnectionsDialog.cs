@@ -68,38 +68,38 @@ public sealed class ExportConnectionsDialog : ComponentBase
     /// </summary>
     private Task CancelAsync() => Exporting ? Task.CompletedTask : OnCancel.InvokeAsync();
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenComponent<Dialog>(0);
-        __builder.AddComponentParameter(1, "Title", Title);
-        __builder.AddComponentParameter(2, "OnCancel", EventCallback.Factory.Create(this, CancelAsync));
-        __builder.AddAttribute(3, "ChildContent", (RenderFragment)(__builder2 => {
-            __builder2.OpenComponent<Checkbox>(4);
-            __builder2.AddComponentParameter(5, "Label", (string)Text!["ExportConnections_CarrySecrets"]);
-            __builder2.AddComponentParameter(6, "Hint", (string)Text!["ExportConnections_PlainText"]);
-            __builder2.AddComponentParameter(7, "Disabled", Exporting);
-            __builder2.AddComponentParameter(8, "Checked", _carrySecrets);
-            __builder2.AddComponentParameter(9, "CheckedChanged", EventCallback.Factory.Create<bool>(this, Carry));
-            __builder2.CloseComponent();
+        builder.OpenComponent<Dialog>(0);
+        builder.AddComponentParameter(1, "Title", Title);
+        builder.AddComponentParameter(2, "OnCancel", EventCallback.Factory.Create(this, CancelAsync));
+        builder.AddAttribute(3, "ChildContent", (RenderFragment)(content => {
+            content.OpenComponent<Checkbox>(4);
+            content.AddComponentParameter(5, "Label", (string)Text!["ExportConnections_CarrySecrets"]);
+            content.AddComponentParameter(6, "Hint", (string)Text!["ExportConnections_PlainText"]);
+            content.AddComponentParameter(7, "Disabled", Exporting);
+            content.AddComponentParameter(8, "Checked", _carrySecrets);
+            content.AddComponentParameter(9, "CheckedChanged", EventCallback.Factory.Create<bool>(this, Carry));
+            content.CloseComponent();
         }
         ));
-        __builder.AddAttribute(10, "Buttons", (RenderFragment)(__builder2 => {
-            __builder2.OpenComponent<Button>(11);
-            __builder2.AddComponentParameter(12, "data-action", "cancel");
-            __builder2.AddComponentParameter(13, "Disabled", Exporting);
-            __builder2.AddComponentParameter(14, "OnClick", EventCallback.Factory.Create(this, CancelAsync));
-            __builder2.AddComponentParameter(15, "Label", (string)Text!["ExportConnections_Cancel"]);
-            __builder2.CloseComponent();
-            __builder2.AddMarkupContent(16, "\n        ");
-            __builder2.OpenComponent<Button>(17);
-            __builder2.AddComponentParameter(18, "data-action", "export");
-            __builder2.AddComponentParameter(19, "Variant", ButtonVariant.Primary);
-            __builder2.AddComponentParameter(20, "Disabled", Exporting);
-            __builder2.AddComponentParameter(21, "OnClick", EventCallback.Factory.Create(this, ExportAsync));
-            __builder2.AddComponentParameter(22, "Label", (string)Text!["ExportConnections_Export"]);
-            __builder2.CloseComponent();
+        builder.AddAttribute(10, "Buttons", (RenderFragment)(buttons => {
+            buttons.OpenComponent<Button>(11);
+            buttons.AddComponentParameter(12, "data-action", "cancel");
+            buttons.AddComponentParameter(13, "Disabled", Exporting);
+            buttons.AddComponentParameter(14, "OnClick", EventCallback.Factory.Create(this, CancelAsync));
+            buttons.AddComponentParameter(15, "Label", (string)Text!["ExportConnections_Cancel"]);
+            buttons.CloseComponent();
+            buttons.AddMarkupContent(16, "\n        ");
+            buttons.OpenComponent<Button>(17);
+            buttons.AddComponentParameter(18, "data-action", "export");
+            buttons.AddComponentParameter(19, "Variant", ButtonVariant.Primary);
+            buttons.AddComponentParameter(20, "Disabled", Exporting);
+            buttons.AddComponentParameter(21, "OnClick", EventCallback.Factory.Create(this, ExportAsync));
+            buttons.AddComponentParameter(22, "Label", (string)Text!["ExportConnections_Export"]);
+            buttons.CloseComponent();
         }
         ));
-        __builder.CloseComponent();
+        builder.CloseComponent();
     }
 }
