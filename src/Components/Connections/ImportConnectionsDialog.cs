@@ -128,158 +128,158 @@ public sealed class ImportConnectionsDialog : ComponentBase
 
     private Task CancelAsync() => Importing ? Task.CompletedTask : OnCancel.InvokeAsync();
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenComponent<Dialog>(0);
-        __builder.AddComponentParameter(1, "Title", (string)Text!["ImportConnections_Title"]);
-        __builder.AddComponentParameter(2, "OnCancel", EventCallback.Factory.Create(this, CancelAsync));
-        __builder.AddAttribute(3, "ChildContent", (RenderFragment)(__builder2 => {
+        builder.OpenComponent<Dialog>(0);
+        builder.AddComponentParameter(1, "Title", (string)Text!["ImportConnections_Title"]);
+        builder.AddComponentParameter(2, "OnCancel", EventCallback.Factory.Create(this, CancelAsync));
+        builder.AddAttribute(3, "ChildContent", (RenderFragment)(content => {
             // An empty file shows a banner instead of the list; Import stays disabled because
             // ChosenCount is then 0.
             if (Candidates.Count == 0)
             {
-                __builder2.OpenElement(4, "div");
-                __builder2.AddAttribute(5, "class", "import-connections-empty");
-                __builder2.AddAttribute(6, "data-message", "ImportConnections_Empty");
-                __builder2.AddAttribute(7, "b-orzr85m9yf");
-                __builder2.OpenComponent<Banner>(8);
-                __builder2.AddComponentParameter(9, "Kind", BannerKind.Info);
-                __builder2.AddComponentParameter(10, "Inline", true);
-                __builder2.AddComponentParameter(11, "Text", (string)Text!["ImportConnections_Empty"]);
-                __builder2.CloseComponent();
-                __builder2.CloseElement();
+                content.OpenElement(4, "div");
+                content.AddAttribute(5, "class", "import-connections-empty");
+                content.AddAttribute(6, "data-message", "ImportConnections_Empty");
+                content.AddAttribute(7, "b-orzr85m9yf");
+                content.OpenComponent<Banner>(8);
+                content.AddComponentParameter(9, "Kind", BannerKind.Info);
+                content.AddComponentParameter(10, "Inline", true);
+                content.AddComponentParameter(11, "Text", (string)Text!["ImportConnections_Empty"]);
+                content.CloseComponent();
+                content.CloseElement();
             }
             else
             {
-                __builder2.OpenElement(12, "ul");
-                __builder2.AddAttribute(13, "class", "import-connections");
-                __builder2.AddAttribute(14, "aria-label", (string)Text!["ImportConnections_List"]);
-                __builder2.AddAttribute(15, "b-orzr85m9yf");
-                __builder2.OpenComponent<Virtualize<int>>(16);
+                content.OpenElement(12, "ul");
+                content.AddAttribute(13, "class", "import-connections");
+                content.AddAttribute(14, "aria-label", (string)Text!["ImportConnections_List"]);
+                content.AddAttribute(15, "b-orzr85m9yf");
+                content.OpenComponent<Virtualize<int>>(16);
                 // Virtualize walks plain positions; each row is looked up again by RowOf, so the
                 // spacing relies on every row being exactly RowHeight high.
-                __builder2.AddComponentParameter(17, "Items", (ICollection<int>)_places);
-                __builder2.AddComponentParameter(18, "ItemSize", RowHeight);
-                __builder2.AddComponentParameter(19, "OverscanCount", Margin);
+                content.AddComponentParameter(17, "Items", _places);
+                content.AddComponentParameter(18, "ItemSize", RowHeight);
+                content.AddComponentParameter(19, "OverscanCount", Margin);
                 // The spacers are li elements so the ul holds only list items.
-                __builder2.AddComponentParameter(20, "SpacerElement", "li");
-                __builder2.AddComponentParameter(21, "ItemContent", (RenderFragment<int>)RowOf);
-                __builder2.CloseComponent();
-                __builder2.CloseElement();
+                content.AddComponentParameter(20, "SpacerElement", "li");
+                content.AddComponentParameter(21, "ItemContent", (RenderFragment<int>)RowOf);
+                content.CloseComponent();
+                content.CloseElement();
             }
         }
         ));
-        __builder.AddAttribute(22, "Buttons", (RenderFragment)(__builder2 => {
-            __builder2.OpenComponent<Button>(23);
-            __builder2.AddComponentParameter(24, "data-action", "cancel");
-            __builder2.AddComponentParameter(25, "Disabled", Importing);
-            __builder2.AddComponentParameter(26, "OnClick", EventCallback.Factory.Create(this, CancelAsync));
-            __builder2.AddComponentParameter(27, "Label", (string)Text!["ImportConnections_Cancel"]);
-            __builder2.CloseComponent();
-            __builder2.AddMarkupContent(28, "\n        ");
-            __builder2.OpenComponent<Button>(29);
-            __builder2.AddComponentParameter(30, "data-action", "import");
-            __builder2.AddComponentParameter(31, "data-count", ChosenCount);
-            __builder2.AddComponentParameter(32, "Variant", ButtonVariant.Primary);
-            __builder2.AddComponentParameter(33, "Disabled", Importing || ChosenCount == 0);
-            __builder2.AddComponentParameter(34, "OnClick", EventCallback.Factory.Create(this, ImportAsync));
+        builder.AddAttribute(22, "Buttons", (RenderFragment)(buttons => {
+            buttons.OpenComponent<Button>(23);
+            buttons.AddComponentParameter(24, "data-action", "cancel");
+            buttons.AddComponentParameter(25, "Disabled", Importing);
+            buttons.AddComponentParameter(26, "OnClick", EventCallback.Factory.Create(this, CancelAsync));
+            buttons.AddComponentParameter(27, "Label", (string)Text!["ImportConnections_Cancel"]);
+            buttons.CloseComponent();
+            buttons.AddMarkupContent(28, "\n        ");
+            buttons.OpenComponent<Button>(29);
+            buttons.AddComponentParameter(30, "data-action", "import");
+            buttons.AddComponentParameter(31, "data-count", ChosenCount);
+            buttons.AddComponentParameter(32, "Variant", ButtonVariant.Primary);
+            buttons.AddComponentParameter(33, "Disabled", Importing || ChosenCount == 0);
+            buttons.AddComponentParameter(34, "OnClick", EventCallback.Factory.Create(this, ImportAsync));
             // The button counts the chosen, not all candidates, e.g. "Import 3" when 2 of 5 are
             // left out.
-            __builder2.AddComponentParameter(35, "Label", (string)Text!["ImportConnections_Import", ChosenCount]);
-            __builder2.CloseComponent();
+            buttons.AddComponentParameter(35, "Label", (string)Text!["ImportConnections_Import", ChosenCount]);
+            buttons.CloseComponent();
         }
         ));
-        __builder.CloseComponent();
+        builder.CloseComponent();
     }
 
     /// <summary>
     /// A row as it is laid out; <see cref="ImportConnectionsRow"/> draws it again only when something about it
     /// has changed, since the virtualized list hands every visible row a fresh fragment of its own on each flush.
     /// </summary>
-    internal RenderFragment Drawing(ImportCandidate candidate, bool chosen) => __builder2 => {
-        __builder2.OpenElement(36, "li");
-        __builder2.AddAttribute(37, "class", "import-connections-row");
-        __builder2.AddAttribute(38, "b-orzr85m9yf");
-        __builder2.OpenElement(39, "span");
-            __builder2.AddAttribute(40, "class", "import-connections-box");
-            __builder2.AddAttribute(41, "b-orzr85m9yf");
-        __builder2.OpenComponent<Checkbox>(42);
-        __builder2.AddComponentParameter(43, "Label", candidate.Name);
-            __builder2.AddComponentParameter(44, "LabelHidden", true);
-            __builder2.AddComponentParameter(45, "Disabled", Importing);
-            __builder2.AddComponentParameter(46, "Checked", chosen);
+    internal RenderFragment Drawing(ImportCandidate candidate, bool chosen) => builder => {
+        builder.OpenElement(36, "li");
+        builder.AddAttribute(37, "class", "import-connections-row");
+        builder.AddAttribute(38, "b-orzr85m9yf");
+        builder.OpenElement(39, "span");
+            builder.AddAttribute(40, "class", "import-connections-box");
+            builder.AddAttribute(41, "b-orzr85m9yf");
+        builder.OpenComponent<Checkbox>(42);
+        builder.AddComponentParameter(43, "Label", candidate.Name);
+            builder.AddComponentParameter(44, "LabelHidden", true);
+            builder.AddComponentParameter(45, "Disabled", Importing);
+            builder.AddComponentParameter(46, "Checked", chosen);
             // The handler captures this candidate, so a click changes only its own Index in the
             // left-out set.
-            __builder2.AddComponentParameter(47, "CheckedChanged", EventCallback.Factory.Create<bool>(this, turned => Choose(candidate, turned)));
-        __builder2.CloseComponent();
-        __builder2.CloseElement();
-        __builder2.AddMarkupContent(48, "\n        ");
-        __builder2.OpenElement(49, "span");
-            __builder2.AddAttribute(50, "class", "import-connections-line");
+            builder.AddComponentParameter(47, "CheckedChanged", EventCallback.Factory.Create<bool>(this, turned => Choose(candidate, turned)));
+        builder.CloseComponent();
+        builder.CloseElement();
+        builder.AddMarkupContent(48, "\n        ");
+        builder.OpenElement(49, "span");
+            builder.AddAttribute(50, "class", "import-connections-line");
             // A null value leaves the attribute off entirely for candidates outside a folder.
-            __builder2.AddAttribute(51, "data-detail", candidate.Folder == null ? null : "ImportConnections_SummaryInFolder");
+            builder.AddAttribute(51, "data-detail", candidate.Folder == null ? null : "ImportConnections_SummaryInFolder");
             // Clicking the line flips the choice by reading the current state at click time rather
             // than the chosen value the row was drawn with.
-            __builder2.AddAttribute(52, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Choose(candidate, !IsChosen(candidate))));
-            __builder2.AddAttribute(53, "b-orzr85m9yf");
-        __builder2.OpenComponent<ProjectCell>(54);
-        __builder2.AddComponentParameter(55, "Initials", candidate.Initials);
-            __builder2.AddComponentParameter(56, "Color", IdentityColors.ToProjectColor(candidate.Color));
-            __builder2.AddComponentParameter(57, "Name", candidate.Name);
-            __builder2.AddComponentParameter(58, "Detail", SummaryOf(candidate));
-            __builder2.AddComponentParameter(59, "Tunneled", candidate.Tunneled);
-            __builder2.AddComponentParameter(60, "Favorite", candidate.Favorite);
-            __builder2.AddComponentParameter(61, "MissingSecrets", SecretLabels(candidate.MissingSecrets));
-            __builder2.AddAttribute(62, "LeadingHints", (RenderFragment)(__builder3 => {
+            builder.AddAttribute(52, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, () => Choose(candidate, !IsChosen(candidate))));
+            builder.AddAttribute(53, "b-orzr85m9yf");
+        builder.OpenComponent<ProjectCell>(54);
+        builder.AddComponentParameter(55, "Initials", candidate.Initials);
+            builder.AddComponentParameter(56, "Color", IdentityColors.ToProjectColor(candidate.Color));
+            builder.AddComponentParameter(57, "Name", candidate.Name);
+            builder.AddComponentParameter(58, "Detail", SummaryOf(candidate));
+            builder.AddComponentParameter(59, "Tunneled", candidate.Tunneled);
+            builder.AddComponentParameter(60, "Favorite", candidate.Favorite);
+            builder.AddComponentParameter(61, "MissingSecrets", SecretLabels(candidate.MissingSecrets));
+            builder.AddAttribute(62, "LeadingHints", (RenderFragment)(hints => {
                 // Only one rename hint shows; any other NameTakenBy value draws none.
                 switch (candidate.NameTakenBy)
                 {
                     case ImportNameTaken.Here:
-                        __builder3.OpenComponent<Hint>(63);
-                        __builder3.AddComponentParameter(64, "data-message", "ImportConnections_Renamed");
-                        __builder3.AddComponentParameter(65, "Text", (string)Text!["ImportConnections_Renamed", candidate.NameInFile]);
-                        __builder3.CloseComponent();
+                        hints.OpenComponent<Hint>(63);
+                        hints.AddComponentParameter(64, "data-message", "ImportConnections_Renamed");
+                        hints.AddComponentParameter(65, "Text", (string)Text!["ImportConnections_Renamed", candidate.NameInFile]);
+                        hints.CloseComponent();
                         break;
                     case ImportNameTaken.InFile:
-                        __builder3.OpenComponent<Hint>(66);
-                        __builder3.AddComponentParameter(67, "data-message", "ImportConnections_RenamedInFile");
-                        __builder3.AddComponentParameter(68, "Text", (string)Text!["ImportConnections_RenamedInFile", candidate.NameInFile]);
-                        __builder3.CloseComponent();
+                        hints.OpenComponent<Hint>(66);
+                        hints.AddComponentParameter(67, "data-message", "ImportConnections_RenamedInFile");
+                        hints.AddComponentParameter(68, "Text", (string)Text!["ImportConnections_RenamedInFile", candidate.NameInFile]);
+                        hints.CloseComponent();
                         break;
                 }
             }
             ));
-            __builder2.AddAttribute(69, "ChildContent", (RenderFragment)(__builder3 => {
+            builder.AddAttribute(69, "ChildContent", (RenderFragment)(content => {
                 if (candidate.NewFolder)
                 {
-                    __builder3.OpenComponent<Hint>(70);
-                    __builder3.AddComponentParameter(71, "data-message", "ImportConnections_NewFolder");
+                    content.OpenComponent<Hint>(70);
+                    content.AddComponentParameter(71, "data-message", "ImportConnections_NewFolder");
                     // A new folder implies a folder name, which the ! asserts.
-                    __builder3.AddComponentParameter(72, "Text", (string)Text!["ImportConnections_NewFolder", candidate.Folder!]);
-                    __builder3.CloseComponent();
+                    content.AddComponentParameter(72, "Text", (string)Text!["ImportConnections_NewFolder", candidate.Folder!]);
+                    content.CloseComponent();
                 }
 
                 foreach (string path in candidate.MissingFiles)
                 {
-                    __builder3.OpenComponent<Hint>(73);
-                    __builder3.AddComponentParameter(74, "data-message", "ImportConnections_FileMissing");
-                    __builder3.AddComponentParameter(75, "Text", (string)Text!["ImportConnections_FileMissing", path]);
-                    __builder3.CloseComponent();
+                    content.OpenComponent<Hint>(73);
+                    content.AddComponentParameter(74, "data-message", "ImportConnections_FileMissing");
+                    content.AddComponentParameter(75, "Text", (string)Text!["ImportConnections_FileMissing", path]);
+                    content.CloseComponent();
                 }
 
                 foreach (var warning in candidate.Warnings)
                 {
-                    __builder3.OpenComponent<Hint>(76);
+                    content.OpenComponent<Hint>(76);
                     // Importer warnings carry no data-message since their text comes from the
                     // caller.
-                    __builder3.AddComponentParameter(77, "Text", WarningText(warning));
-                    __builder3.CloseComponent();
+                    content.AddComponentParameter(77, "Text", WarningText(warning));
+                    content.CloseComponent();
                 }
             }
             ));
-        __builder2.CloseComponent();
-        __builder2.CloseElement();
-        __builder2.CloseElement();
+        builder.CloseComponent();
+        builder.CloseElement();
+        builder.CloseElement();
     };
 }
 
