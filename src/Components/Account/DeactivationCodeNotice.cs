@@ -46,10 +46,7 @@ public sealed class DeactivationCodeNotice : ComponentBase
     {
         // The result of the last attempt replaces any earlier one, so a failed retry after a
         // success shows the failure.
-        bool copied = await Clipboard.WriteAsync(Code, default);
-
-        // The outcome is remembered and reported beside the button.
-        _copied = copied;
+        _copied = await Clipboard.WriteAsync(Code, default);
     }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
