@@ -116,13 +116,13 @@ public sealed class ArrivalFocus : ComponentBase, IAsyncDisposable
 		return true;
 	}
 
-	protected override void BuildRenderTree(RenderTreeBuilder __builder)
+	protected override void BuildRenderTree(RenderTreeBuilder builder)
 	{
-__builder.OpenElement(0, "div");
-__builder.AddAttribute(1, "class", "arrival-focus");
-__builder.AddAttribute(2, "b-zps9cp9gvr");
-__builder.AddElementReferenceCapture(3, (__value) => { _routes = __value; });
-__builder.AddContent(4, ChildContent);
-__builder.CloseElement();
+builder.OpenElement(0, "div");
+builder.AddAttribute(1, "class", "arrival-focus");
+builder.AddAttribute(2, "b-zps9cp9gvr");
+builder.AddElementReferenceCapture(3, (element) => { _routes = element; });
+builder.AddContent(4, ChildContent);
+builder.CloseElement();
 	}
 }
